@@ -1,0 +1,17 @@
+using UnityEngine;
+
+/// <summary>
+/// Event asking the chef to play an animation, optionally with a prop prefab.
+/// </summary>
+public class ChefRequestAnimEvent : ZGameEvent
+{
+    public Chef.eParams anim { get; private set; }
+
+    public GameObject pfProp { get; private set; }
+
+    public ChefRequestAnimEvent(Chef.eParams eAnim, GameObject pfProp)
+    {
+        this.anim = eAnim;
+        this.pfProp = pfProp;
+    }
+}

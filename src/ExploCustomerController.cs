@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class CustomerEnterEvent : ZGameEvent
+{
+    public CustomerEnterEvent() { }
+}
+
+public class CustomerServedEvent : ZGameEvent
+{
+    public CustomerServedEvent() { }
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Event with no data; raising it is the whole message.
+/// </summary>
+public class FacebookPhotoToggled : ZGameEvent
+{
+    public FacebookPhotoToggled()
+    {}
+}
