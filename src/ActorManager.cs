@@ -356,7 +356,7 @@ public class ActorManager : MonoBehaviour
   Actor newActor = null;
   // Priority: a named available character, then another customer type with its own prefab, then a
   // random pooled body with a default controller.
-  if( s != null && s.subRequirement.m_Character != CharacterRes.Character.eType.None &&
+  if( s != null && s.subRequirement.m_Character != CharacterType.None &&
    CharacterRes.Get.IsAvailable(s.subRequirement.m_Character) )
   {
    newActor = Game.Get.bodyPool.GetBody(Environment.get.m_CustomerAnchor, s.subRequirement.m_Character, HeadUse.customerOrder );
@@ -370,7 +370,7 @@ public class ActorManager : MonoBehaviour
     newActor.Attach(characterData.m_CustomerAttachments);
    }
   }
-  else if( s != null && s.subRequirement.m_OtherCustomerType != OtherCustomerTypes.eType.None )
+  else if( s != null && s.subRequirement.m_OtherCustomerType != CustomerTypes.None )
   {
    OtherCustomerTypes.Info oInfo = OtherCustomerTypes.GetInfo( s.subRequirement.m_OtherCustomerType );
    GameObject oNewCustomerObject = Prefabber.Build( oInfo.m_Prefab, Environment.get.m_CustomerAnchor, true );
@@ -726,7 +726,7 @@ public class ActorManager : MonoBehaviour
 
   // Other customer types come from their own prefab and are destroyed; pooled bodies are left
   // alone here.
-  if( actor.customerType != OtherCustomerTypes.eType.None )
+  if( actor.customerType != CustomerTypes.None )
   {
    ZDestroy.Destroy(actor.gameObject);
   }

@@ -113,7 +113,7 @@ public class AdSystemGame : MonoBehaviour
     /// </summary>
     /// <returns>True if provider exists and play starts. False if play fails before starting.</returns>
     /// <param name="fnOnAdEndedGame">Function to execute when ad session ends.</param>
-    public static bool PlayStandard(OnAdEndedGameFn fnOnAdEndedGame)
+    public static bool PlayStandard(OnAdEndedGameFn fnOnAdEndedGame = null)
     {
         // -1 marks a standard ad; rewarded plays store the caller's type.
         RewardType = -1;
@@ -250,7 +250,7 @@ public class AdSystemGame : MonoBehaviour
             && !m_bConfigureAdSelector)
         {
             bool bIsSpender = zFriendFlixUser.isSpender(zCurrentUser.instance);
-            bool bShowAdsToSpenders = Config.getValue<bool>("ShowAdsToSpenders", false);
+            bool bShowAdsToSpenders = GameConfig.getValue<bool>("ShowAdsToSpenders", false);
             if (!bIsSpender || bShowAdsToSpenders)
                 m_bConfigureAdSelector = true;
         }
@@ -270,7 +270,7 @@ public class AdSystemGame : MonoBehaviour
             bool bALStandard = oSelector.IsProviderAvailableForAdType(EProviders.AppLovin.ToString(), ZAdProvider.EAdTypes.Standard);
             bool bALRewarded = oSelector.IsProviderAvailableForAdType(EProviders.AppLovin.ToString(), ZAdProvider.EAdTypes.Rewarded);
             bool bZadeStandard = oSelector.IsProviderAvailableForAdType(EProviders.Zade.ToString(), ZAdProvider.EAdTypes.Standard);
-            string sAdConfig = Config.getValue<string>("AdConfig", String.Empty);
+            string sAdConfig = GameConfig.getValue<string>("AdConfig", String.Empty);
             // The bundled default is used when the remote config is empty or fails to configure.
             if (String.IsNullOrEmpty(sAdConfig)
                 || !oSelector.Configure(sAdConfig))

@@ -6,7 +6,7 @@ using Wellezo.Dravalin.Services.Common;
 using Wellezo.Dravalin.Services.Track;
 using Gender = Wellezo.Dravalin.Services.Track.Gender;
 
-public class Analytics : MonoBehaviour
+public partial class Analytics : MonoBehaviour
 {
 	private ZEventBank m_EventBank;
 	private bool m_bInitStarted = false;
@@ -189,7 +189,7 @@ public class Analytics : MonoBehaviour
 	{
 		get
 		{
-			return Config.getValue<bool>("ZTrackEnabled", true);
+			return GameConfig.getValue<bool>("ZTrackEnabled", true);
 		}
 	}
 	private bool m_bZTrackReady { get { return m_bZTrackEnabled && m_bZTrackInitialized; } }
@@ -769,7 +769,7 @@ public class Analytics : MonoBehaviour
 	
 	public static void IAP(IAPManager.zIAPProduct oProduct, IAPManager.PurchaseStatus eStatus, string sOrderID, string sError, string sInfo)
 	{
-		bool bSuccess = eStatus == IAPManager.PurchaseStatus.Success || eStatus == IAPManager.PurchaseStatus.CompletedAsync;
+		bool bSuccess = eStatus == IAPManager.PurchaseStatus.Completed || eStatus == IAPManager.PurchaseStatus.CompletedAsync;
 		LogEventUP("IAP", "Coins", oProduct.friendlyNameAN, eStatus.ToString(), new SOList {
 			{ "v", oProduct.priceCents },
 			{ "product_id", oProduct.m_Identifier },

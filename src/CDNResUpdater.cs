@@ -51,7 +51,7 @@ public class CDNResUpdater : MonoBehaviour
     string GetAssetBundle(int i)
     {
         // The second column is the default used when the config key is absent.
-        return Config.getValue<string>((m_ResToUpdate[i, 0] as string), (m_ResToUpdate[i, 1] as string));
+        return GameConfig.getValue<string>((m_ResToUpdate[i, 0] as string), (m_ResToUpdate[i, 1] as string));
     }
     string GetResPath(int i)
     {

@@ -194,7 +194,7 @@ public class CharacterRes : SimpleRes<CharacterRes>, CDNImportable, SimpleRes<Ch
         {
             if (SimpleRes<CharacterRes>.instance == null)
             {
-                SimpleRes<CharacterRes>.LoadInstance("@" + Config.getValue<string>("CharactersAssetBundle", "characters") + "/CharacterRes");
+                SimpleRes<CharacterRes>.LoadInstance("@" + GameConfig.getValue<string>("CharactersAssetBundle", "characters") + "/CharacterRes");
             }
             if (SimpleRes<CharacterRes>.instance == null)
             {

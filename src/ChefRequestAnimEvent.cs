@@ -9,7 +9,7 @@ public class ChefRequestAnimEvent : ZGameEvent
 
     public GameObject pfProp { get; private set; }
 
-    public ChefRequestAnimEvent(Chef.eParams eAnim, GameObject pfProp)
+    public ChefRequestAnimEvent(Chef.eParams eAnim, GameObject pfProp = null)
     {
         this.anim = eAnim;
         this.pfProp = pfProp;

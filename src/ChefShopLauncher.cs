@@ -13,7 +13,7 @@ public class ChefShopLauncher : MonoBehaviour
 	{
 		// The config flag picks which shop prefab is built; when it is absent the first prefab is
 		// used.
-		if (Config.getValue("ShowChefShopUI_V2", false))
+		if (GameConfig.getValue("ShowChefShopUI_V2", false))
 		{
 			m_shopObject = UIPrefabber.Build(m_ShopPrefabNew, null);
 		}

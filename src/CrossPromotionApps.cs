@@ -563,7 +563,7 @@ public class CrossPromotionApps : MonoBehaviour
 			// Map
 			case MAP_EVENT_NAME:
 				{
-					int nMinLevelForCrossPromo = Config.getValue("CrossPromotionAppFirstLevelShown_Map", 0);
+					int nMinLevelForCrossPromo = GameConfig.getValue("CrossPromotionAppFirstLevelShown_Map", 0);
 					if (!zFriendFlixUser.hasProgressedToLevel(nMinLevelForCrossPromo))
 					{
 						return null;
@@ -573,7 +573,7 @@ public class CrossPromotionApps : MonoBehaviour
 			// Lives
 			case OUT_OF_LIVES_EVENT_NAME:
 				{
-					int nMinLevelForCrossPromo = Config.getValue("CrossPromotionAppFirstLevelShown_OutOfLives", 0);
+					int nMinLevelForCrossPromo = GameConfig.getValue("CrossPromotionAppFirstLevelShown_OutOfLives", 0);
 					if (!zFriendFlixUser.hasProgressedToLevel(nMinLevelForCrossPromo))
 					{
 						return null;

@@ -170,7 +170,7 @@ public class CustomLevelMap : MonoBehaviour
 			bool earned = levelProgress[i].stars > 0;
 
 			mapNodeCS.SetCustomCallbacks(new MapNode.ProgressCallback(GetProgress), new MapNode.FriendProgressCallback(GetFriendProgress));
-			mapNodeCS.Set(i, false);
+			mapNodeCS.Set(i, false, true);
 
 			// Only unlocked levels with no stars yet play the unlock sequence; earned or locked
 			// nodes skip it.

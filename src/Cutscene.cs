@@ -155,7 +155,7 @@ public class Cutscene : MonoBehaviour
 
     private void OnEnable()
     {
-        m_EventBank = new ZEventBank(this,
+        m_EventBank = new ZEventBank(
             ZEventBank.Listener<UIMessageEvent>(OnUIMessage),
             ZEventBank.Listener<AnimatorEvent>(OnAnimatorEvent),
             ZEventBank.Listener<PhotoboothDoneEvent>(OnPhotoboothDoneEvent),
@@ -702,7 +702,7 @@ public class Cutscene : MonoBehaviour
         {
             // Config can hide guest selection for the chef. SousChef always shows it, and every
             // other type falls through to the default head.
-            return Config.getValue<bool>("ShowGuestSelection", true);
+            return GameConfig.getValue<bool>("ShowGuestSelection", true);
         }
         else if (type == CharacterType.SousChef)
         {

@@ -371,13 +371,13 @@ public class DynamicSaleSystem : MonoBehaviour
         // Make sure we clear our sales info everytime we start a build
         ClearSales();
 
-        if (!Config.isLoaded)
+        if (!GameConfig.isLoaded)
         {
             return;
         }
 
         //Don't show a sale to the user if they haven't reached the required level
-        int nRequiredLevel = Config.getValue("DynamicSalesRequiredLevel", 13);
+        int nRequiredLevel = GameConfig.getValue("DynamicSalesRequiredLevel", 13);
         // The level index is zero-based. With the default of 13, index 12 or higher passes.
         if (zFriendFlixUser.lastCompletedLevelIndex < nRequiredLevel - 1)
         {

@@ -18,9 +18,9 @@ public class EnableByConfigValue : MonoBehaviour
 		{
 			// Each entry is skipped entirely before config loads, so its object keeps whatever
 			// active state the scene gave it.
-			if (!string.IsNullOrEmpty(oSet.m_Key) && Config.isLoaded)
+			if (!string.IsNullOrEmpty(oSet.m_Key) && GameConfig.isLoaded)
 			{
-				bool bVisible = Config.getValue(oSet.m_Key, false);
+				bool bVisible = GameConfig.getValue(oSet.m_Key, false);
 				// Active when the flag equals m_IsSet, so m_IsSet false shows the object only
 				// while the flag is off or missing.
 				UIGlobal.setActiveSafe(oSet.m_GameObject, oSet.m_IsSet == bVisible);

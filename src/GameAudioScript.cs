@@ -554,7 +554,7 @@ public class GameAudioScript : MonoBehaviour
                 StartCoroutine(PowerupDoubleSpatulaCR());
                 break;
 
-            case PuzzlePresentationEvent.types.PuzzleIntro:
+            case PuzzlePresentationEvent.types.IntroStart:
                 PlayPuzzleMusic();
                 break;
 

@@ -253,6 +253,10 @@ public class IAPManager : MonoBehaviour
 
         m_BillingSupported = platformHasIAP();
 
+        // A purchase that completes with none under way (one the store hands back unfinished) is
+        // granted as the coin store grants its own.
+        setDefaultIAPPurchaseCompleteCallback(oProduct => zFriendFlixUser.DoIAPPurchase(oProduct, oProduct.priceCents, 0.0f));
+
         // For Amazon devices, display a message
         bool isAmazonDevice = BuildAndroid.MANUFACTURER == "Amazon";
         if (isAmazonDevice)

@@ -58,7 +58,7 @@ public class LoadingHintRes : SimpleRes<LoadingHintRes>, CDNImportable, SimpleRe
     
 	public void Import () {
 		LoadingHintRes.Get.Merge(this);
-		DynamicStringSystem.instance.BuildStringsFromFile("@"+Config.getValue<string>("LoadingHintResAssetBundle","loadinghints")+"/strings");
+		DynamicStringSystem.instance.BuildStringsFromFile("@"+GameConfig.getValue<string>("LoadingHintResAssetBundle","loadinghints")+"/strings");
 	}
 	/// <summary>
 	/// A hint with an ID already listed replaces the entry in place and keeps its play count. A new
@@ -99,7 +99,7 @@ public class LoadingHintRes : SimpleRes<LoadingHintRes>, CDNImportable, SimpleRe
         }
         // The downloaded hint list loads after the counts exist, because Merge adds counts for new
         // IDs.
-        LoadingHintRes cdnlhr = Prefabber.Load<LoadingHintRes>("@" + Config.getValue<string>("LoadingHintResAssetBundle", "loadinghints") + "/LoadingHintRes");
+        LoadingHintRes cdnlhr = Prefabber.Load<LoadingHintRes>("@" + GameConfig.getValue<string>("LoadingHintResAssetBundle", "loadinghints") + "/LoadingHintRes");
         if (cdnlhr != null) Merge(cdnlhr);
     }
     public void Save() {

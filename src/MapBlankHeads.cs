@@ -20,7 +20,7 @@ public class MapBlankHeads : MapFriendOverride {
 
         // Both the config switch and a friend count below the threshold are needed for the blank
         // group.
-        m_IsOveridden = Config.getValue("ShowMapBlankHeads", true) && nFriendsNoCharacter < m_LocalFriendsRequiredForNormal;
+        m_IsOveridden = GameConfig.getValue("ShowMapBlankHeads", true) && nFriendsNoCharacter < m_LocalFriendsRequiredForNormal;
 
         m_BlankGroup.SetActive(m_IsOveridden);
         m_NormalGroup.SetActive(!m_IsOveridden);

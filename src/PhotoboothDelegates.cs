@@ -10,7 +10,8 @@ public class PhotoboothDoneEvent : ZGameEvent
         None = -1, 
         Changed = 0,
         ReturnToTitle = 1,
-        DeleteRequested = 2
+        DeleteRequested = 2,
+        Accepted = 3
     }
 
     public Result m_eResult;

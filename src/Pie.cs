@@ -322,7 +322,7 @@ public class Pie : MonoBehaviour
 	int m_nNumPiecesGettingSplashed = 0;
 
 	//hit effect
-	Puzzle.HitInfo m_hitInfo = null;
+	Puzzle.HitInfo m_hitInfo;
 
 	//The type of piece which will be splashed to make the pie (if possible)
 	public PuzzlePiece.eMatchingPieceType m_ePieceTypeToSplash = PuzzlePiece.eMatchingPieceType.none;

@@ -81,7 +81,7 @@ public class PostGameAnims : SimpleRes<PostGameAnims>, CDNImportable, SimpleRes<
 		}
 
 		// Check for remote config updates.
-		PostGameAnims fromCDN = Prefabber.Load<PostGameAnims>("@" + Config.getValue<string>("PostGameAnimsAssetBundle", "postgameanims") + "/PostGameAnims");
+		PostGameAnims fromCDN = Prefabber.Load<PostGameAnims>("@" + GameConfig.getValue<string>("PostGameAnimsAssetBundle", "postgameanims") + "/PostGameAnims");
 		if(fromCDN != null)
 			Merge(fromCDN);
 	}

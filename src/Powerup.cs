@@ -32,7 +32,7 @@ public class Powerup
 	public int GetUnlockCount()
 	{
 		// A config flag limits pregame powerup FTUE awards to one.
-		if(m_PreGame && Config.getValue<bool>("PreGamePowerupFTUEAwardOnlyOne", false))
+		if(m_PreGame && GameConfig.getValue<bool>("PreGamePowerupFTUEAwardOnlyOne", false))
 			return 1;
 		return m_UnlockCount;
 	}

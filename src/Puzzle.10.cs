@@ -9,6 +9,7 @@ public partial class Puzzle : MonoBehaviour
 {
 	private enum EExtendGameModifierOperator
 	{
+		eNone,
 		Add,
 		Multiply
 	}
@@ -46,7 +47,7 @@ public partial class Puzzle : MonoBehaviour
 		{
 			// The config value indexes MORE_MOVES_FIRST_TIME_PRODUCTS, so it must stay within that
 			// array's bounds.
-			if (sProductID == MORE_MOVES_FIRST_TIME_PRODUCTS[Config.getValue("FirstTimeOutOfMovesOfferType", 0)])
+			if (sProductID == MORE_MOVES_FIRST_TIME_PRODUCTS[GameConfig.getValue("FirstTimeOutOfMovesOfferType", 0)])
 			{
 				zCurrentUser.instance.addInt("HasPurchasedMoreMovesIntro", 1, 0, UserDataStore.LocalAndServer);
 			}

@@ -72,7 +72,7 @@ public partial class Puzzle : MonoBehaviour
         return (pp0.transform.position.y < pp1.transform.position.y) ? -1 : 1;
     }
 
-    public static void SortByPiecesByPosition(List<PuzzlePiece> ppl, bool bottomToTop)
+    public static void SortByPiecesByPosition(List<PuzzlePiece> ppl, bool bottomToTop = false)
     {
         if (bottomToTop)
         {

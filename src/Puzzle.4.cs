@@ -770,7 +770,7 @@ public partial class Puzzle : MonoBehaviour
     {		
 		yield return new WaitForSeconds(Game.Get.puzzleLevelGameRes.m_PathSettings.m_StartRegenDelay);
 
-        var game = Game.Get;
+        var game = this;
         var pv = game.puzzleView;
         foreach (var oCoord in pv.crbActive.cre)
         {

@@ -365,7 +365,7 @@ public partial class Puzzle : MonoBehaviour
                             // was seen at 10:00:00, the next one can play after 10:03:00. When no
                             // date has been stored, DateTime.MinValue is used, so the first check
                             // always passes.
-                            var secondsBetweenAds = Config.getValue("OutOfLivesAdCooldownSeconds", 180);
+                            var secondsBetweenAds = GameConfig.getValue("OutOfLivesAdCooldownSeconds", 180);
                             var lastDateTime = LocalSaveData.getDate("LastSeenOutOfLivesAdDateTime", DateTime.MinValue).AddSeconds(secondsBetweenAds);
                             if (DateTime.Now > lastDateTime)
                             {
@@ -677,7 +677,7 @@ public partial class Puzzle : MonoBehaviour
 
         // Only under this config test does a no-funds failure on the out-of-moves screen arm the
         // flag. The coin store close event below then reopens the confirmation.
-        if (Config.getValue("OutOfMoves_ReducePurchaseFrictionTest", false))
+        if (GameConfig.getValue("OutOfMoves_ReducePurchaseFrictionTest", false))
         {
             if (oPurchaseResult.m_oPurchaseResult == CoinPurchaseProducts.PurchaseResult.FailedNoFunds)
             { 
@@ -1150,7 +1150,7 @@ public partial class Puzzle : MonoBehaviour
         }
         else
         {
-            int firstTimeMoreMovesProductIndex = Config.getValue("FirstTimeOutOfMovesOfferType", 0);
+            int firstTimeMoreMovesProductIndex = GameConfig.getValue("FirstTimeOutOfMovesOfferType", 0);
             // An index at or past the end of the array falls back to the regular product. For
             // example, with 2 first-time products an index of 2 gives MORE_MOVES_PRODUCT.
             chosenMoreMovesProduct = MORE_MOVES_FIRST_TIME_PRODUCTS.Length <= firstTimeMoreMovesProductIndex ? MORE_MOVES_PRODUCT : MORE_MOVES_FIRST_TIME_PRODUCTS[firstTimeMoreMovesProductIndex];
@@ -1200,7 +1200,7 @@ public partial class Puzzle : MonoBehaviour
                 }
             }
 
-            if (Config.getValue("OutOfMoves_ReducePurchaseFrictionTest", false))
+            if (GameConfig.getValue("OutOfMoves_ReducePurchaseFrictionTest", false))
             {
                 // Under the friction test, the store opens only when setWentToCoinStore returns
                 // true and the platform IAP setup worked.
@@ -1223,7 +1223,7 @@ public partial class Puzzle : MonoBehaviour
                         }
                         else
                         {
-                            Debug.Log("ExtendGame", "not showing, error popup already displayed");
+                            Debug.Log("ExtendGame: not showing, error popup already displayed");
                         }
                     }
                 }
@@ -1258,7 +1258,7 @@ public partial class Puzzle : MonoBehaviour
         int extendAssistNumApplies = LocalSaveData.getInt("PuzzleExtendAssistNumApplies", 0);
         // The number of applies is capped across sessions. With the default maximum of 1, a single
         // stored apply turns it off.
-        if (extendAssistNumApplies >= Config.getValue("PuzzleExtendAssistMaxAppliesAllowed", 1))
+        if (extendAssistNumApplies >= GameConfig.getValue("PuzzleExtendAssistMaxAppliesAllowed", 1))
         {
             return false;
         }

@@ -58,8 +58,8 @@ public partial class Puzzle : MonoBehaviour
 					{
 						// Defaults keep the price within 20..1024. For example, 15 * 1.2 = 18 is
 						// raised to 20.
-						int nMinPrice = Config.getValue<int>("ExtendPuzzleGameCoinProgressivePricingMinPrice", 20);
-						int nMaxPrice = Config.getValue<int>("ExtendPuzzleGameCoinProgressivePricingMaxPrice", 1024);
+						int nMinPrice = GameConfig.getValue<int>("ExtendPuzzleGameCoinProgressivePricingMinPrice", 20);
+						int nMaxPrice = GameConfig.getValue<int>("ExtendPuzzleGameCoinProgressivePricingMaxPrice", 1024);
 						
 						if (m_nExtendGameCostOverride < nMinPrice)
 						{
@@ -126,14 +126,14 @@ public partial class Puzzle : MonoBehaviour
 	bool shouldShowFirstTimeOutOfMoveOffer()
 	{
 		//based on config, should we show this?
-		if (!Config.getValue<bool>("EnableFirstTimeOutOfMovesOffer", true)) return false;
+		if (!GameConfig.getValue<bool>("EnableFirstTimeOutOfMovesOffer", true)) return false;
 	
 		//have not seen this dialog and not purchased from it
 		int nLog = zCurrentUser.instance.getInt("HasPurchasedMoreMovesIntro", 0, UserDataStore.LocalAndServer);
 		if (nLog > 0) return false;
 		
 		//is this type unlocked for the current level?
-		string s = MORE_MOVES_FIRST_TIME_PRODUCTS[Config.getValue<int>("FirstTimeOutOfMovesOfferType", 0)];
+		string s = MORE_MOVES_FIRST_TIME_PRODUCTS[GameConfig.getValue<int>("FirstTimeOutOfMovesOfferType", 0)];
 		if (!CoinPurchaseProducts.instance.isProductUnlocked(s)) return false;
 
 		CoinPurchaseProduct p = CoinPurchaseProducts.instance.getProduct(s);
@@ -161,7 +161,7 @@ public partial class Puzzle : MonoBehaviour
 		//Don't show to Converted Players by default.
 		//If Config is set to show starter pack to convertedPlayers show it regardless of player time convert status
 		bool isConvertedPlayer = GameConfig.Get.IsConverted && !GameConfig.Get.IsLapsedPayer;
-		bool showToSpenders = Config.getValue<bool>("StarterPackShowToSpenders", false);
+		bool showToSpenders = GameConfig.getValue<bool>("StarterPackShowToSpenders", false);
 		if (isConvertedPlayer && !showToSpenders)
 		{
 			return false;
@@ -170,20 +170,20 @@ public partial class Puzzle : MonoBehaviour
 		// Level and chapter indices are 0-based, so 1 is added. With the default minimum of 6, the
 		// first five levels never get the offer.
 		int currentLevelIndex = Game.Get.selectedLevelIndex + 1;
-		if (currentLevelIndex < Config.getValue<int>("StarterPackMinLevel", 6))
+		if (currentLevelIndex < GameConfig.getValue<int>("StarterPackMinLevel", 6))
 		{
 			return false;
 		}
 		
 		int currentChapter = Game.Get.selected.levelSetIndex + 1;
-		if (currentChapter > Config.getValue<int>("StarterPackMaxChapter", 100))
+		if (currentChapter > GameConfig.getValue<int>("StarterPackMaxChapter", 100))
 		{
 			return false;
 		}
 		
 		//timed session
 		DateTime lastDisplayDate = LocalSaveData.getDate("LastSeenStarterPackOfferDate", FBUtil.GetDateFormat(), DateTime.MinValue);
-		if (DateTime.Now.Subtract(lastDisplayDate).TotalHours < Config.getValue<int>("StarterPackTimeHours", 48))
+		if (DateTime.Now.Subtract(lastDisplayDate).TotalHours < GameConfig.getValue<int>("StarterPackTimeHours", 48))
 		{
 			return false;
 		}
@@ -233,10 +233,10 @@ public partial class Puzzle : MonoBehaviour
 				}
 				
 				// default to sold at regular price
-				if (!bFreeMovesTest && Config.getValue<bool>("ExtendPuzzleGameDynamicPricingEnabled", false))
+				if (!bFreeMovesTest && GameConfig.getValue<bool>("ExtendPuzzleGameDynamicPricingEnabled", false))
 				{
 					int? newPrice = null;
-					int minRequiredLevel =  Config.getValue<int>("ExtendPuzzleGameDynamicPricingMinLevel", 23);
+					int minRequiredLevel =  GameConfig.getValue<int>("ExtendPuzzleGameDynamicPricingMinLevel", 23);
 					int currentCoins = zSybeZoUser.coins(zCurrentUser.instance);
 
 					if (zSybeZoUser.hasProgressedToLevel(minRequiredLevel))

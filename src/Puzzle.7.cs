@@ -593,22 +593,22 @@ public partial class Puzzle : MonoBehaviour
         {
             if (timerEvent != null && (TestSetup.get != null))
             {
-                if (Mathf.Max((Mathf.Min(1, Time.timeSinceLevelLoad - movesEvent.Delta))) != 1)
+                if (Mathf.Max((Mathf.Min(1, Time.timeSinceLevelLoad - movesEvent.timeStart))) != 1)
                 {
-                    timerEvent.SetPaused(false);
+                    timerEvent.PauseResume();
                 }
 
                 // Bonus rounds repeat while the remaining time in milliseconds is above a value
                 // clamped to at most 1. The timer runs during this loop and is paused again after
                 // it.
-                while (System.TimeSpan.FromSeconds(timerEvent.timeRemaining).TotalMilliseconds > Mathf.Max((Mathf.Min(1,Time.timeSinceLevelLoad - timerEvent.Delta))))
+                while (System.TimeSpan.FromSeconds(timerEvent.timeLeft).TotalMilliseconds > Mathf.Max((Mathf.Min(1,Time.timeSinceLevelLoad - movesEvent.timeStart))))
                 {
                     yield return StartCoroutine(MatchThree_crGeneratePlayerBonus());
                     IEnumerator handler = DispensePlayerBonusXC(movesEvent.movesLeft, Puzzle.BonusType.TimeBonus, null);
                     while (handler.MoveNext())
                         yield return handler.Current;
                 }
-                timerEvent.SetPaused(true);
+                timerEvent.Pause();
             }
         }
         
@@ -712,14 +712,16 @@ public partial class Puzzle : MonoBehaviour
         }
     }
     
-    public IEnumerable<BoardCell> GetBoardCells(CRPair crMin, CRPair crMax)
+    public List<BoardCell> GetBoardCells(CRPair crMin, CRPair crMax)
     {
+        List<BoardCell> l = new List<BoardCell>();
         foreach (var cr in CRPair.BlockSet(crMin, crMax))
         {
             var bc = GetBoardCell(cr);
             if (bc != null)
-                yield return bc;
+                l.Add(bc);
         }
+        return l;
     }
 
     //Get by CRPair

@@ -446,12 +446,6 @@ public partial class Puzzle : MonoBehaviour
 	//---------------------------------------------------------------------------
 	#region [Level Pack] UI
 	//---------------------------------------------------------------------------
-	[Serializable]
-	public class ui
-	{
-		public string m_puzzleHints;
-	}
-
 	public ui m_UI;
 
 	private GameObject m_UIRoundOver;

@@ -17,7 +17,7 @@ public class PuzzleAssistance
 	public PuzzleAssistance()
 	{
 		// The debug toggle writes straight into the test setup, so the next style pick sees it.
-		DebugMenu.AddBool("Assistance/Assist Enabled", TestSetup.get.m_AssistanceEnabled, (b) => { TestSetup.get.m_AssistanceEnabled = b; }, persist: true);
+		DebugMenu.AddBool("Assistance/Assist Enabled", TestSetup.get.m_AssistanceEnabled, (b) => { TestSetup.get.m_AssistanceEnabled = b; }, bKeepExistingValue: true);
 		LoadData();
 	}
 
@@ -82,7 +82,7 @@ public class PuzzleAssistance
 		var puzzle = m_rPuzzle.puzzleLevelData.puzzleLevel;
 		float fBias = m_rStyle.m_Bias + qq.m_Bias;	// style + quals
 		fBias += puzzle.m_AssistanceBias; 
-		fBias += Config.getValue("AssistanceBias", 0f);
+		fBias += GameConfig.getValue("AssistanceBias", 0f);
 		fBias *= m_rStyle.m_BiasScale;
 
 		float fXEL = m_fFCRatio * m_rStyle.m_XScaleEnduranceLimit * qq.m_XScaleEnduranceLimit;
@@ -332,7 +332,7 @@ public class PuzzleAssistance
 		var puzzle = m_rPuzzle.puzzleLevelData.puzzleLevel;
 		float fBias = m_rStyle.m_Bias + qq.m_Bias;	// style + quals
 		fBias += puzzle.m_AssistanceBias;
-		fBias += Config.getValue("AssistanceBias", 0f);
+		fBias += GameConfig.getValue("AssistanceBias", 0f);
 		fBias *= m_rStyle.m_BiasScale;
 
 		float fXEL = m_fFCRatio * m_rStyle.m_XScaleEnduranceLimit * qq.m_XScaleEnduranceLimit;

@@ -32,6 +32,7 @@ public class PuzzlePieceMotionEvent : ZGameEvent
     public enum types
     {
         stackhit,
+        bounceUpdate,
         startMoving,
         stopMoving,
         /// <summary>

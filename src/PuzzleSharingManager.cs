@@ -194,7 +194,7 @@ public class PuzzleSharingManager : MonoBehaviour
 
                 const string CONFIG_DefaultToMessages = "PuzzleSharingSuccessThroughMessages";
                 // Defaults to sending through messages when the config value is absent.
-                bool successThroughMessages = Config.getValue(CONFIG_DefaultToMessages, true);
+                bool successThroughMessages = GameConfig.getValue(CONFIG_DefaultToMessages, true);
                 if (successThroughMessages)
                 {
                     zFriendFlixUser.sendAppRequestCustomThroughMessages(request, sendAppRequestCallback);
@@ -225,7 +225,7 @@ public class PuzzleSharingManager : MonoBehaviour
     private void SendLevelEndAnalytics(PuzzleRoundOverEvent e, CustomLevelInfo levelInfo)
     {
         PuzzleProgressEvent p = e.puzzle.progressEvent;
-        SOList analytics = CustomLevelProgression.BuildLevelEndAnalytics(e, levelInfo);
+        SOList analytics = CustomLevelProgression.BuildLevelEndAnalytics(e, levelInfo, 0);
         Analytics.LogEventUP("Puzzle", "PuzzleSharing", null, p.resultString, analytics);
     }
 
@@ -324,7 +324,7 @@ public class PuzzleSharingManager : MonoBehaviour
         // Despite the constant's name, the config value is a maximum: help is offered only with
         // this many lives or fewer. The default 0 requires no lives left.
         const string CONFIG_MinUserLives = "PuzzleSharingMaxLives";
-        int maxLives = Config.getValue(CONFIG_MinUserLives, 0);
+        int maxLives = GameConfig.getValue(CONFIG_MinUserLives, 0);
         if (Game.Get.progressTracking.life.lives > maxLives)
         {
             return false;
@@ -332,7 +332,7 @@ public class PuzzleSharingManager : MonoBehaviour
 
 
         const string CONFIG_FailedCount = "PuzzleSharingMinFails";
-        int minFails = Config.getValue(CONFIG_FailedCount, 0);
+        int minFails = GameConfig.getValue(CONFIG_FailedCount, 0);
         const string LocalSaveData_FailedCurrentLevelCount = "FailedCurrentLevelCount";
         // The default minimum of 0 fails lets any count pass.
         int fails = LocalSaveData.getInt(LocalSaveData_FailedCurrentLevelCount, 0);

@@ -4,7 +4,7 @@ using System.Text;
 using System.Collections;
 
 /// <summary>
-/// Reads save data written in format 57.
+/// Reads and writes save data in format 57.
 /// </summary>
 public static class SaveGameFormat57
 {
@@ -13,6 +13,51 @@ public static class SaveGameFormat57
     {
         // we need to be able to deserialize the current format
         SaveGame.RegisterDeserializer( 57, Deserialize );
+        SaveGame.RegisterSerializer( 57, Serialize );
+    }
+
+    /// <summary>
+    /// The inverse of Deserialize: a 16-bit count, then per entry its type byte, key length,
+    /// ASCII key, 32-bit value length and value, then the checksum, all XORed the same way.
+    /// </summary>
+    private static byte[] Serialize( Hashtable oHashtable )
+    {
+        System.IO.MemoryStream oStream = new System.IO.MemoryStream();
+        System.IO.BinaryWriter oWriter = new System.IO.BinaryWriter( oStream );
+        Int16 nCount = 0x0;
+        oWriter.Write( nCount );
+        foreach( DictionaryEntry oEntry in oHashtable )
+        {
+            SaveGame.ESystemValueTypes eType = ( oEntry.Value == null ) ? SaveGame.ESystemValueTypes.eSVTfail : SaveGame.ConverToSVT( oEntry.Value.GetType() );
+            byte[] aKey = Encoding.ASCII.GetBytes( (string)oEntry.Key );
+            if( eType == SaveGame.ESystemValueTypes.eSVTfail || aKey.Length > 0xFF ) continue;
+            byte[] aValue = SaveGame.ConvertObjectToBytes( oEntry.Value, eType );
+            oWriter.Write( (byte)eType );
+            oWriter.Write( (byte)aKey.Length );
+            oWriter.Write( aKey );
+            oWriter.Write( aValue.Length );
+            oWriter.Write( aValue );
+            nCount++;
+        }
+        oWriter.Flush();
+        byte[] aData = oStream.ToArray();
+        BitConverter.GetBytes( nCount ).CopyTo( aData, 0x0 );
+
+        int nChecksum = 0x0;
+        for( int i = 0x0; i < aData.Length; i++ )
+        {
+            nChecksum += aData[i];
+        }
+        byte[] aFile = new byte[aData.Length + 0x4];
+        aData.CopyTo( aFile, 0x0 );
+        BitConverter.GetBytes( nChecksum ).CopyTo( aFile, aData.Length );
+
+        int nRandom = 57;
+        for( int i = 0x0; i < aFile.Length; i++ )
+        {
+            aFile[i] = (byte)( aFile[i] ^ nRandom++ );
+        }
+        return aFile;
     }
 
     /// <summary>

@@ -281,7 +281,7 @@ public class ScratcherRewards : MonoBehaviour
 			return new System.TimeSpan( 0, 1, 0 );
 		}
 
-		int				nHours = Config.getValue<int>( "DailyReturnBonusTimeHours", 24 );	// 24 hrs
+		int				nHours = GameConfig.getValue<int>( "DailyReturnBonusTimeHours", 24 );	// 24 hrs
 		return new System.TimeSpan( nHours, 0, 0 );
 	}
 
@@ -292,7 +292,7 @@ public class ScratcherRewards : MonoBehaviour
 			return new System.TimeSpan( 0, 2, 15 );	// 2.25 min
 		}
 
-		int				nHours = Config.getValue<int>( "DailyReturnBonusTimeHours", 24 );	// 24 hrs
+		int				nHours = GameConfig.getValue<int>( "DailyReturnBonusTimeHours", 24 );	// 24 hrs
 		// Adds a quarter. 24 hours gives 24 + 48>>2 = 30, the late limit before the streak resets.
 		nHours = nHours + ((nHours + nHours) >> 2);
 		return new System.TimeSpan( nHours, 0, 0 );

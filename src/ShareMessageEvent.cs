@@ -13,8 +13,8 @@ public class ShareMessageEvent : ZGameEvent
 	/// The optional arguments default to a share with no screenshot or attachment that still shows
 	/// a confirmation.
 	/// </summary>
-	public ShareMessageEvent ( string sShareLocation, MsgType eType, string[] sTo,
-		string sSubject, string sMsg, SocialShareText shareText, zSocial.OnMsgDone callback, 
+	public ShareMessageEvent ( string sShareLocation, MsgType eType, string[] sTo = null,
+		string sSubject = null, string sMsg = null, SocialShareText shareText = null, zSocial.OnMsgDone callback = null, 
 		bool bTakeScreenshot = false, string sFilename = "", byte[] attachment = null, 
 		PhotoUtils.CustomScreenShotInfo pCustomScreenshotInfo = null, 
 		PhotoUtils.TakeScreenshotFinishedCallback pScreenshotFinishedCallback = null, bool showConfirmation = true, 

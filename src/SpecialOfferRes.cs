@@ -67,14 +67,14 @@ public class SpecialOfferRes : SimpleRes<SpecialOfferRes>
                 case OfferType.SweetenThePot:
                     // The config value indexes m_Offers directly with no bounds check, so it must
                     // stay below the number of configured sets.
-                    int biggestpackpurchasedindex_sweeten = Config.getValue("StoreSweetenOfferType", 0);
+                    int biggestpackpurchasedindex_sweeten = GameConfig.getValue("StoreSweetenOfferType", 0);
 
                     foreach (IAPAndGift product in offertype.m_Offers[biggestpackpurchasedindex_sweeten].m_ProductIDs)
                     {
                         zIAPProduct productinfo = IAPManager.instance.getIAPProduct(product.m_IAP);
                         productinfo.bundledGifts = product.m_Gifts;
 
-                        int HammersGiftQuantity = Config.getValue("NumberOfHammersInStoreSweetenOfferGiftBox", -1);
+                        int HammersGiftQuantity = GameConfig.getValue("NumberOfHammersInStoreSweetenOfferGiftBox", -1);
                         if (HammersGiftQuantity > 0)
                             foreach (zIAPProduct.BundledGift bundledgift in productinfo.bundledGifts)
                                 if (bundledgift.m_InBox && bundledgift.m_GiftType == zFriendFlixUser.GiftTypes.PowerupFriend)
@@ -83,7 +83,7 @@ public class SpecialOfferRes : SimpleRes<SpecialOfferRes>
                     break;
 
                 case OfferType.Upsell:
-                    int biggestpackpurchasedindex_upsell = Config.getValue("StoreUpsellOfferType", 0);
+                    int biggestpackpurchasedindex_upsell = GameConfig.getValue("StoreUpsellOfferType", 0);
 
                     List<IAPAndGift> productlist = offertype.m_Offers[biggestpackpurchasedindex_upsell].m_ProductIDs;
                     zIAPProduct productinfo_upsell = null;
@@ -117,7 +117,7 @@ public class SpecialOfferRes : SimpleRes<SpecialOfferRes>
         switch (offertype)
         {
             case OfferType.SweetenThePot:
-                int biggestpackpurchasedindex = Config.getValue("StoreSweetenOfferType", 0);
+                int biggestpackpurchasedindex = GameConfig.getValue("StoreSweetenOfferType", 0);
 
                 // This index counts only store-visible packs below the biggest one bought, as
                 // computed in Tracking; it picks which product in the set is sweetened.
@@ -136,7 +136,7 @@ public class SpecialOfferRes : SimpleRes<SpecialOfferRes>
 
                     // A positive config value overrides the quantity of the first in-box powerup
                     // gift; -1 or 0 keeps the configured quantity.
-                    int HammersGiftQuantity = Config.getValue("NumberOfHammersInStoreSweetenOfferGiftBox", -1);
+                    int HammersGiftQuantity = GameConfig.getValue("NumberOfHammersInStoreSweetenOfferGiftBox", -1);
                     if (HammersGiftQuantity > 0)
                         foreach (zIAPProduct.BundledGift bundledgift in productinfo.bundledGifts)
                             if (bundledgift.m_InBox && bundledgift.m_GiftType == zFriendFlixUser.GiftTypes.PowerupFriend)
@@ -151,7 +151,7 @@ public class SpecialOfferRes : SimpleRes<SpecialOfferRes>
                     return null;
 
             case OfferType.Upsell:
-                int waysOfferShown = Config.getValue("StoreUpsellOfferType", 0);
+                int waysOfferShown = GameConfig.getValue("StoreUpsellOfferType", 0);
                 float highestamountspent = zCurrentUser.instance.getFloat("HighestAmountSpent", 0f);
 
                 List<IAPAndGift> productlist = specialoffertype.m_Offers[waysOfferShown].m_ProductIDs;
@@ -173,7 +173,7 @@ public class SpecialOfferRes : SimpleRes<SpecialOfferRes>
                 return productinfo_upsell;
                 
             case OfferType.WelcomePack:
-                if (zFriendFlixUser.hasProgressedToLevel(Config.getValue("WelcomePackMinLevel", 8)))
+                if (zFriendFlixUser.hasProgressedToLevel(GameConfig.getValue("WelcomePackMinLevel", 8)))
                 {
                     DateTime welcomepackoffer_showndate;
                     // The first showing stamps the start date; the duration window is measured
@@ -197,7 +197,7 @@ public class SpecialOfferRes : SimpleRes<SpecialOfferRes>
                     }
                     m_SpecialOfferHasExpiration = true;
                     // With the default of 48 the offer expires two days after the start date.
-                    m_SpecialOfferExpiration = welcomepackoffer_showndate + new TimeSpan(0, Config.getValue("WelcomePackDuration", 48), 0, 0);
+                    m_SpecialOfferExpiration = welcomepackoffer_showndate + new TimeSpan(0, GameConfig.getValue("WelcomePackDuration", 48), 0, 0);
                     string productID = specialoffertype.m_Offers[0].m_ProductIDs[0].m_IAP;
                     zIAPProduct productinfo_welcomepack = IAPManager.instance.getIAPProduct(productID);
                     return productinfo_welcomepack;
@@ -217,15 +217,15 @@ public class SpecialOfferRes : SimpleRes<SpecialOfferRes>
     /// </summary>
     private static OfferType SelectOfferType()
     {
-        if (Config.getValue("EnableWelcomePack", true) && !zFriendFlixUser.isSpender(zCurrentUser.instance) && 
+        if (GameConfig.getValue("EnableWelcomePack", true) && !zFriendFlixUser.isSpender(zCurrentUser.instance) && 
             (!zCurrentUser.instance.getBool("HasOfferedWelcomePack", false) ||
-            (DateTime.Now - zCurrentUser.instance.getDate("WelcomePackOfferStartDate", FBUtil.GetDateFormat(), DateTime.MinValue)).TotalHours < Config.getValue("WelcomePackDuration", 48)) &&
-            (Config.getValue("OnlyWelcomePackUntilItIsOffered", true) || zFriendFlixUser.hasProgressedToLevel(Config.getValue("WelcomePackMinLevel", 8))))
+            (DateTime.Now - zCurrentUser.instance.getDate("WelcomePackOfferStartDate", FBUtil.GetDateFormat(), DateTime.MinValue)).TotalHours < GameConfig.getValue("WelcomePackDuration", 48)) &&
+            (GameConfig.getValue("OnlyWelcomePackUntilItIsOffered", true) || zFriendFlixUser.hasProgressedToLevel(GameConfig.getValue("WelcomePackMinLevel", 8))))
             return OfferType.WelcomePack;
         else
         {
-            int upsellweight = Config.getValue("UpsellOfferTypeWeight", 1);
-            int sweetenweight = Config.getValue("SweetenOfferTypeWeight", 1);
+            int upsellweight = GameConfig.getValue("UpsellOfferTypeWeight", 1);
+            int sweetenweight = GameConfig.getValue("SweetenOfferTypeWeight", 1);
             // Weighted pick between the two bank offers; with both weights at 1 the split is 0.5,
             // so a roll below 0.5 gives Upsell.
             float cointoss = UnityEngine.Random.value;
@@ -249,10 +249,10 @@ public class SpecialOfferRes : SimpleRes<SpecialOfferRes>
         if (considering == OfferType.WelcomePack)
             return true;
 
-        if (Config.getValue("NeverShowSpecialOffer", false))
+        if (GameConfig.getValue("NeverShowSpecialOffer", false))
             return false;
         
-        if (Config.getValue("AlwaysShowSpecialOffer", true))
+        if (GameConfig.getValue("AlwaysShowSpecialOffer", true))
             return true;
 
         int currentlevel = Game.Get.progressTracking.maxLevel.levelInfo.level;
@@ -260,11 +260,11 @@ public class SpecialOfferRes : SimpleRes<SpecialOfferRes>
         // the defaults, Range excludes the maximum, so 4 to 8 days and 12 to 23 levels.
         if (DateTime.Now > LocalSaveData.getDate("NextBankSpecialOfferDate", DateTime.MinValue) || (currentlevel > LocalSaveData.getInt("NextBankSpecialOfferLevel", 0)))
         {
-            int daysforward = UnityEngine.Random.Range(Config.getValue("SpecialOfferFrequencyDaysMinimum", 4), Config.getValue("SpecialOfferFrequencyDaysMaximum", 9));
+            int daysforward = UnityEngine.Random.Range(GameConfig.getValue("SpecialOfferFrequencyDaysMinimum", 4), GameConfig.getValue("SpecialOfferFrequencyDaysMaximum", 9));
 
             LocalSaveData.setDate("NextBankSpecialOfferDate", DateTime.Now + new TimeSpan(daysforward, 0, 0, 0), FBUtil.GetDateFormat());
 
-            int currentlevelforward = UnityEngine.Random.Range(Config.getValue("SpecialOfferFrequencyLevelsMinimum", 12), Config.getValue("SpecialOfferFrequencyLevelsMaximum", 24));
+            int currentlevelforward = UnityEngine.Random.Range(GameConfig.getValue("SpecialOfferFrequencyLevelsMinimum", 12), GameConfig.getValue("SpecialOfferFrequencyLevelsMaximum", 24));
 
             LocalSaveData.setInt("NextBankSpecialOfferLevel", currentlevel + currentlevelforward); 
 

@@ -20,7 +20,7 @@ public class ToggleForConfigBool : MonoBehaviour
 	
 	void Start()
 	{
-		bool val = Config.getValue( m_ConfigKey, m_DefaultValue );
+		bool val = GameConfig.getValue( m_ConfigKey, m_DefaultValue );
 
 		// Every entry needs an assigned object, because a null m_Object throws here.
 		foreach ( ObjectInfo pObjInfo in m_MutualExclusionObjectInfoList ) {

@@ -29,7 +29,7 @@ public class UIAppRequestsButton : MonoBehaviour {
 			DateTime dateLastReceived = LocalSaveData.getDate("LastDismissedMessagesLoginReminderDate", DateTime.MinValue);
 			// Example: dismissed at 10:00 with the 48-hour default means it shows again after
 			// 10:00 two days later. Never dismissed means it shows at once.
-			DateTime dateCanReceive = dateLastReceived.AddHours(Config.getValue<int>("MessagesLoginReminderFrequencyHours",48));
+			DateTime dateCanReceive = dateLastReceived.AddHours(GameConfig.getValue<int>("MessagesLoginReminderFrequencyHours",48));
 			if(DateTime.Now > dateCanReceive) {
 				m_LoginReminderGroup.SetActive(true);
 				m_ShowingReminder = true;

@@ -7,7 +7,7 @@ public class UIAppUpdate : MonoBehaviour {
 	public UILabel m_UpdateText;
 
 	void Start() {
-		int amount = Config.getValue<int>("AppUpdateRewardAmount",0);
+		int amount = GameConfig.getValue<int>("AppUpdateRewardAmount",0);
 		// A reward of 0 or less, or no config value, shows the plain update prompt.
 		bool incentivized = amount > 0;
 

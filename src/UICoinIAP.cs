@@ -134,7 +134,7 @@ public class UICoinIAP : MonoBehaviour
 			}
 
 			// The percent badge is off unless the config key turns it on.
-			bool bShowCoinBonusPercentBadgeInBank = Config.getValue<bool>("DisplayCoinBonusPercentBadgeInBank",false);
+			bool bShowCoinBonusPercentBadgeInBank = GameConfig.getValue<bool>("DisplayCoinBonusPercentBadgeInBank",false);
 			if (bShowCoinBonusPercentBadgeInBank)
 			{
 				UIGlobal.setActiveSafe(m_BonusBadge, true);

@@ -69,7 +69,7 @@ public class UICoinStore : MonoBehaviour
 
 	void Awake() 
 	{
-		Analytics.LogEventUP("Engagement", "Bank", "Open");
+		Analytics.LogEventUP("Engagement", "Bank", "Open", string.Empty);
 	}
 
 	void OnDestroy()
@@ -286,7 +286,7 @@ public class UICoinStore : MonoBehaviour
 			//Timeout after a given time by sending out a connection required notification event.
 			TimeSpan timeSpendWaitingForReady = DateTime.Now - m_TimeoutTimer;
 			// Waits 15 seconds by default before asking for a connection and exiting.
-			if(timeSpendWaitingForReady.TotalSeconds > Config.getValue<int>("CoinStoreTimeoutSeconds",15))
+			if(timeSpendWaitingForReady.TotalSeconds > GameConfig.getValue<int>("CoinStoreTimeoutSeconds",15))
 			{
 				m_bTimedOut = true;
 				ZEventSystem.Raise(new ShowConnectionRequiredEvent(Exit));

@@ -1348,7 +1348,7 @@ public class UILocalFriendsList : MonoBehaviour
 			// old head does not take the icon with it. It is then attached to the new head.
 			m_ActiveSlot.m_pAvatar.m_CameraInstance.transform.SetParent(m_FriendsParent.transform, false);
 			FriendBuilder componentInChildren = m_ActiveSlot.m_pAvatar.avatar.GetComponentInChildren<FriendBuilder>();
-			HeadBase headBase = componentInChildren.RebuildHead(mEditinguser);
+			HeadBase headBase = componentInChildren.RebuildHead(mEditinguser).GetComponent<HeadBase>();
 			Transform transform = headBase.transform;
 			m_ActiveSlot.m_pAvatar.m_CameraInstance.transform.SetParent(transform, false);
 			// The icon's scale is the inverse of the new head's scale, so a rebuilt head keeps the

@@ -152,13 +152,13 @@ public class UINoMoreLivesPopup : MonoBehaviour
 		}
 		
 		bool bConverted = (GameConfig.Get.IsConverted && !GameConfig.Get.IsLapsedPayer);
-		bool bEnabled = Config.getValue<bool>("EnableVideoForLife", true);
+		bool bEnabled = GameConfig.getValue<bool>("EnableVideoForLife", true);
 
-		int nMinLevel = Config.getValue<int>("VideoForLifeMinLevel", 45);
-		int nVideoCount = bConverted ? Config.getValue<int>("VideoForLifeVideosPerSessionSpender", 0) : Config.getValue<int>("VideoForLifeVideosPerSession", 2);
+		int nMinLevel = GameConfig.getValue<int>("VideoForLifeMinLevel", 45);
+		int nVideoCount = bConverted ? GameConfig.getValue<int>("VideoForLifeVideosPerSessionSpender", 0) : GameConfig.getValue<int>("VideoForLifeVideosPerSession", 2);
 
-		int nSessionLength = Config.getValue<int>("VideoForLifePlaySessionLength", 180);
-		int nSessionCooldown = Config.getValue<int>("VideoForLifeSessionCooldown", 180);
+		int nSessionLength = GameConfig.getValue<int>("VideoForLifePlaySessionLength", 180);
+		int nSessionCooldown = GameConfig.getValue<int>("VideoForLifeSessionCooldown", 180);
 
 		DateTime xLastSessionStart = LocalSaveData.getDate("VideoForLifeLastSessionStart", DateTime.MinValue);
 		int nVideosThisSession = LocalSaveData.getInt("VideoForLifeVideosThisSession", 0);
@@ -200,8 +200,8 @@ public class UINoMoreLivesPopup : MonoBehaviour
 		if (eResult == ZAdProvider.EAdResults.SuccessReward || eResult == ZAdProvider.EAdResults.Success)
 		{
 			bool bConverted = (GameConfig.Get.IsConverted && !GameConfig.Get.IsLapsedPayer);
-			int nVideoCount = bConverted ? Config.getValue<int>("VideoForLifeVideosPerSessionSpender", 0) : Config.getValue<int>("VideoForLifeVideosPerSession", 2);
-			int nSessionLength = Config.getValue<int>("VideoForLifePlaySessionLength", 180);
+			int nVideoCount = bConverted ? GameConfig.getValue<int>("VideoForLifeVideosPerSessionSpender", 0) : GameConfig.getValue<int>("VideoForLifeVideosPerSession", 2);
+			int nSessionLength = GameConfig.getValue<int>("VideoForLifePlaySessionLength", 180);
 
 			int nVideosThisSession = LocalSaveData.getInt("VideoForLifeVideosThisSession", 0);
 

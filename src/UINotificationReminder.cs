@@ -46,7 +46,7 @@ public class UINotificationReminder : MonoBehaviour
 	/// </summary>
 	public void OnClose(bool bAccepted)
 	{
-		PostAnalytics(bAccepted ? Analytics.eAMOfferAction.accepted : Analytics.eAMOfferAction.rejected);
+		PostAnalytics(bAccepted ? Analytics.eAMOfferAction.accepted : Analytics.eAMOfferAction.declined);
 
 		if (bAccepted)
 		{

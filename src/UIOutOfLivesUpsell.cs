@@ -26,10 +26,10 @@ public class UIOutOfLivesUpsell : MonoBehaviour
 	{
 		System.TimeSpan xTimeSinceLastPurchase = System.DateTime.Now - zCurrentUser.instance.getDate("LastBoughtOutOfLives", FBUtil.GetDateFormat(), System.DateTime.MinValue, UserDataStore.LocalAndServer);
 
-		if (	xTimeSinceLastPurchase.TotalDays > Config.getValue<int>("MinDaysSinceLastOutOfLivesPurchaseForUpsell", 21) &&
-			Config.getValue<bool>("ShowLivesUpsell", true) == true)
+		if (	xTimeSinceLastPurchase.TotalDays > GameConfig.getValue<int>("MinDaysSinceLastOutOfLivesPurchaseForUpsell", 21) &&
+			GameConfig.getValue<bool>("ShowLivesUpsell", true) == true)
 		{
-			if ((System.DateTime.Now - LocalSaveData.getDate("LastSeenLivesUpsell", System.DateTime.MinValue)).TotalHours > Config.getValue<int>("LivesUpsellFrequencyHours",48))
+			if ((System.DateTime.Now - LocalSaveData.getDate("LastSeenLivesUpsell", System.DateTime.MinValue)).TotalHours > GameConfig.getValue<int>("LivesUpsellFrequencyHours",48))
 			{
 				LocalSaveData.setDate("LastSeenLivesUpsell", System.DateTime.Now, FBUtil.GetDateFormat());
 				return true;

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using zcnputil;
 
 /// <summary>
 /// Out-of-moves screen: picks a random encouraging chef animation, may offer a discounted coin
@@ -206,7 +205,7 @@ public class UIOutOfMoves : MonoBehaviour
 			// The sale applies only when the player is at least two coins short of the full cost.
 			if(iCoins < iCost -1)
 			{
-				int iMinSaleCost = Config.getValue<int>("OutOfMovesSaleMinAmount", 3);
+				int iMinSaleCost = GameConfig.getValue<int>("OutOfMovesSaleMinAmount", 3);
 				m_nSaleCost = Mathf.FloorToInt((iCoins + 1) / 10.0f) * 10;
 				m_nSaleCost = Mathf.Clamp(m_nSaleCost, iMinSaleCost, iCost);
 				// While the last offer is still within its window, the stored price is reused, so
@@ -242,11 +241,11 @@ public class UIOutOfMoves : MonoBehaviour
 		{
 			return false;
 		}
-		if (!Config.getValue<bool>("OutOfMovesSaleActive", true))
+		if (!GameConfig.getValue<bool>("OutOfMovesSaleActive", true))
 		{
 			return false;
 		}
-		int iMinLevel = Config.getValue<int>("OutOfMovesSaleMinLevel",15);
+		int iMinLevel = GameConfig.getValue<int>("OutOfMovesSaleMinLevel",15);
 		// levelIndex > iMinLevel - 1 means levelIndex >= iMinLevel. With the default of 15, level
 		// index 15 is the first one that qualifies.
 		bool bPastLevelRequirement = Game.Get.progressTracking.maxLevel.levelInfo.levelIndex > iMinLevel - 1;
@@ -278,9 +277,9 @@ public class UIOutOfMoves : MonoBehaviour
 			}
 			
 
-			if (Config.getValue<bool>("OutOfMovesSaleUseLevelLogic", true))
+			if (GameConfig.getValue<bool>("OutOfMovesSaleUseLevelLogic", true))
 			{
-				if (Config.getValue<bool>("OutOfMovesSaleLimitToSameLevel", true))
+				if (GameConfig.getValue<bool>("OutOfMovesSaleLimitToSameLevel", true))
 				{
 					// Switching to a different level resets the fail count, so the required number
 					// of fails must happen on a single level.
@@ -298,7 +297,7 @@ public class UIOutOfMoves : MonoBehaviour
 				LocalSaveData.setInt("OutOfMovesSaleFails",iFails);
 				
 				// if we didnt pass our failure criteria to show, we return false
-				if(iFails < Config.getValue<int>("OutOfMovesSaleFailsRequired", 4))
+				if(iFails < GameConfig.getValue<int>("OutOfMovesSaleFailsRequired", 4))
 				{
 					return false;
 				}
@@ -588,7 +587,7 @@ public class UIOutOfMoves : MonoBehaviour
 			}
 
 			// Check to see if we are close to the objective.
-			int iCloseThreshold = Config.getValue<int>(e_SpecialConfigValue, /*default*/1);
+			int iCloseThreshold = GameConfig.getValue<int>(e_SpecialConfigValue, /*default*/1);
 			// Because an amount of 0 also passes this check, a round whose items are all of type
 			// None counts as close.
 			if (iLowestAmount <= iCloseThreshold)
@@ -646,7 +645,7 @@ public class UIOutOfMoves : MonoBehaviour
 		{
 			// A negative value, meaning the score is past the goal, also counts as close.
 			int iLeft = pLevelData.scoreGoal - Puzzle.get.progressEvent.score;
-			int iCloseThreshold = Config.getValue<int>("OutOfMovesScoreCloseThreshold", /*default*/5000);
+			int iCloseThreshold = GameConfig.getValue<int>("OutOfMovesScoreCloseThreshold", /*default*/5000);
 			if (iLeft <= iCloseThreshold)
 			{
 				bIsCloseToObjective = true;

@@ -75,7 +75,7 @@ public class UIPrePostGame : UIPrePostFailCommon
 
         if (m_RateThisLevelGroup != null)
         {
-            bool showRateThisLevel = Config.getValue<bool>("ShowRateThisLevel", true);
+            bool showRateThisLevel = GameConfig.getValue<bool>("ShowRateThisLevel", true);
             m_RateThisLevelGroup.SetActive(showRateThisLevel);
         }
 

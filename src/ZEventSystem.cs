@@ -67,6 +67,7 @@ public static class ZEventSystem
 	}
 	
 	/// Post and Set
+	public static void Raise<T>( T e ) where T : ZGameEvent { Raise( (ZGameEvent)e ); }
 	public static void Raise( ZGameEvent e )
 	{
 		// A null event is ignored.

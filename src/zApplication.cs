@@ -435,8 +435,8 @@ public class zApplication : MonoBehaviour
         int systemMemorySize = SystemInfo.systemMemorySize;
         // Uses |= so a true value set earlier, for example from the debug toggle, is never cleared
         // here. The thresholds are in MB, against SystemInfo.systemMemorySize.
-        isLowMemoryDevice |= systemMemorySize < Config.getValue("AndroidLowMemory", 900);
-        isLowResDevice |= systemMemorySize < Config.getValue("AndroidLowResolution", 250);
+        isLowMemoryDevice |= systemMemorySize < GameConfig.getValue("AndroidLowMemory", 900);
+        isLowResDevice |= systemMemorySize < GameConfig.getValue("AndroidLowResolution", 250);
         maxTextureSize = GetMaxTextureSize();
         Game.SetQuality(Game.eQuality.auto, true);
     }
@@ -712,7 +712,7 @@ public class zApplication : MonoBehaviour
                 {
                     m_nNextResolutionCheck = 250;
 
-                    string mode = Config.getValue<string>("DownresScreenMode", "always");
+                    string mode = GameConfig.getValue<string>("DownresScreenMode", "always");
                     bool bCondition = false;
                     // An unknown mode leaves bCondition false and behaves like "never", except
                     // that performance is still tracked.
@@ -734,12 +734,12 @@ public class zApplication : MonoBehaviour
                     if (bCondition)
                     {
                         // The default of 30 fps gives a threshold of about 0.0333 s per frame.
-                        if (m_fAverageDeltaTime > 1f / Config.getValue("DownresScreenFPS", 30))
+                        if (m_fAverageDeltaTime > 1f / GameConfig.getValue("DownresScreenFPS", 30))
                         {
                             IsLowPerformance = true;
                             int width = Screen.width;
                             int height = Screen.height;
-                            int targetPixels = Config.getValue("DownresScreenSize", 1280);
+                            int targetPixels = GameConfig.getValue("DownresScreenSize", 1280);
                             // Both sides must exceed the target. With the default 1280, a
                             // 1920x1080 screen stays as it is because 1080 is not above 1280,
                             // while 2560x1440 drops to 1280x720.
@@ -753,7 +753,7 @@ public class zApplication : MonoBehaviour
                     }
                     else
                     {
-                        if (m_fAverageDeltaTime > 1f / Config.getValue("DownresScreenFPS", 30))
+                        if (m_fAverageDeltaTime > 1f / GameConfig.getValue("DownresScreenFPS", 30))
                         {
                             IsLowPerformance = true;
                             Analytics.TrackPerformance(1, "low_performance");

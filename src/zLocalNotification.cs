@@ -461,12 +461,12 @@ public class zLocalNotification : MonoBehaviour
 	const string OLD_GROUP_TYPE = "Old";
 	static string GetGroupType()
 	{
-		return Config.GetString( "LocalNotificationGroupType", OLD_GROUP_TYPE );
+		return GameConfig.GetString( "LocalNotificationGroupType", OLD_GROUP_TYPE );
 	}
 
 	void Post()
 	{			
-		if (!bLocalLoaded || !Config.isLoaded || !GameConfig.isValid)
+		if (!bLocalLoaded || !GameConfig.isLoaded || !GameConfig.isValid)
 		{
 			return;
 		}
@@ -484,7 +484,7 @@ public class zLocalNotification : MonoBehaviour
 
 		// IDs blocked by config are merged with one-time IDs already used, and both are skipped
 		// before ShouldPost runs.
-		HashSet<string> pInitialBlockedSet = new HashSet<string>( Config.getValue<string>( "NotificationsBlocked", string.Empty ).Split( comma, System.StringSplitOptions.RemoveEmptyEntries ) );
+		HashSet<string> pInitialBlockedSet = new HashSet<string>( GameConfig.getValue<string>( "NotificationsBlocked", string.Empty ).Split( comma, System.StringSplitOptions.RemoveEmptyEntries ) );
 		pInitialBlockedSet.UnionWith( LocalSaveData.getString( "LocalNotificationsUsed", string.Empty ).Split( comma, System.StringSplitOptions.RemoveEmptyEntries ) );
 
 		ProgressTracking.Level pMaxLevel = null;
@@ -525,7 +525,7 @@ public class zLocalNotification : MonoBehaviour
 			PrunePotentialListForPriority();
 			PrunePotentialListForDenials();
 			
-			bool bBadgingEnabled = Config.getValue<bool>( "EnableAppBadgeIcons", true );
+			bool bBadgingEnabled = GameConfig.getValue<bool>( "EnableAppBadgeIcons", true );
 			PostPotentialList( sGroup, bBadgingEnabled );
 
 			m_bPosted = true;
@@ -722,7 +722,7 @@ public class zLocalNotification : MonoBehaviour
 		List<string> sPostData = new List<string>();
 		int nPostCount = 0;
 
-		if (Config.getValue<bool>("StackAndroidLocalNotifications", true))
+		if (GameConfig.getValue<bool>("StackAndroidLocalNotifications", true))
 		{
 			stacked = new List<StackedNotificationItem>();
 		}
@@ -817,7 +817,7 @@ public class zLocalNotification : MonoBehaviour
 	/// </summary>
 	void CreditAndClearAll()
 	{
-		if (!bLocalLoaded || !Config.isLoaded)
+		if (!bLocalLoaded || !GameConfig.isLoaded)
 		{
 			return;
 		}

@@ -209,7 +209,7 @@ public class zNanigansWebClient : MonoBehaviour
 	
 	void LocalLoad()
 	{
-		if (Config.getValue("EnableNanigansClient", true) == true)
+		if (GameConfig.getValue("EnableNanigansClient", true) == true)
 		{
 			m_bLocalLoaded = true;
 			if (m_bHasBuildType == true && IsEnabledForBuildType(zApplication.instance.buildType) == true)

@@ -146,6 +146,9 @@ namespace WelmeRa {
 				// The thread is started before ms_bLoaded is set, but saveNow returns early until
 				// the flag is true, so no save can run on a half-loaded state.
 				ms_pSaveThread = new Thread( SaveThread );
+				// The default domain of .NET never unloads, so the handler above never stops this
+				// thread; as a background thread it ends with the process.
+				ms_pSaveThread.IsBackground = true;
 				ms_pSaveFinishedEvent = new AutoResetEvent( false );
 				ms_pSaveThread.Start();
 

@@ -45,7 +45,7 @@ namespace Wellezo.Dravalin.Services.Email {
 			return request.CallbackAndForwardErrors(task => {
 				ServiceClientResult<Dictionary<string, object>> response = task.Result;
 
-				return ServiceUtils.ExtractResponse(response, addContactErrors, AddContactError.Unknown, AddContactError.ImplementationError, json => {
+				return ServiceUtils.ExtractResponse(response, addContactErrors, AddContactError.Unknown, AddContactError.InternalError, json => {
 				    // A response without "status" throws here. CallbackAndForwardErrors passes
 				    // that on as a failed task.
 				    return json.GetBoolOrThrow("status") ? Result<AddContactError>.Success() : Result<AddContactError>.Error(AddContactError.StatusFalse);

@@ -26,7 +26,7 @@ namespace Wellezo.Dravalin.Services.Log {
 			EntryResults = entryResults;
 		}
 
-		public LogBatchResult(string message, ErrorInfo innerError, System.Exception ex) 
+		public LogBatchResult(string message, ErrorInfo innerError, System.Exception ex = null) 
 			: base(new ErrorInfo(null, message, innerError, ex)) {
 		}
 	}

@@ -1,0 +1,126 @@
+// The Player: does the engine's part and no more. It boots the game's first scene (the boot prefab
+// src/Resources/Boot.json) on the engine stand-in, runs frames, and turns typed lines into a player's input.
+using System;
+using System.IO;
+using System.Linq;
+using StandIn;
+using StandIn.Services;
+using UnityEngine;
+
+static class Program
+{
+	const string Help = "commands: tap <object name or path> | drag <row> <col> <row> <col> | frames <n> | wait <seconds> | "
+		+ "screen [filter] | pause | resume | quit";
+
+	static int Main(string[] args)
+	{
+		string root = FindRoot();
+		string dataDir = Path.Combine(root, "example", "Player", "data");
+		// The stand-in for the maker's servers, at the URL the game's services setting names.
+		string settings = File.ReadAllText(Path.Combine(root, "src", "Resources", "Settings", "Services.json"));
+		ServicesServer server = new ServicesServer(System.Text.Json.JsonDocument.Parse(settings).RootElement.GetProperty("BaseUrl").GetString());
+		// The server checks receipts against the billing stand-in's signing key; nothing here makes a purchase pay.
+		server.Iap.StorePublicKey = StandIn.Billing.GooglePlayBilling.PublicKey;
+		server.Start();
+		EngineHost.Reset(Path.Combine(root, "src", "Resources"), dataDir);
+		UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Boot")).name = "Boot";
+		EngineHost.RunSeconds(3f);
+		Console.WriteLine("[player] booted; " + Help);
+
+		string line;
+		while (!EngineHost.QuitRequested && (line = Console.ReadLine()) != null)
+		{
+			string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+			if (words.Length == 0)
+				continue;
+			try
+			{
+				if (!Run(words))
+					break;
+			}
+			catch (Exception e)
+			{
+				Console.WriteLine("[player] " + e.Message);
+			}
+		}
+		EngineHost.Quit();
+		server.Stop();
+		return 0;
+	}
+
+	static bool Run(string[] words)
+	{
+		switch (words[0])
+		{
+			case "tap":
+				GameObject target = EngineHost.Find(string.Join(" ", words.Skip(1)));
+				if (target == null)
+				{
+					Console.WriteLine("[player] nothing active named " + string.Join(" ", words.Skip(1)));
+					return true;
+				}
+				EngineHost.Tap(target);
+				EngineHost.RunSeconds(1f);
+				return true;
+			case "drag":
+				int[] cells = words.Skip(1).Select(int.Parse).ToArray();
+				EngineHost.Drag(CellOnScreen(cells[0], cells[1]), CellOnScreen(cells[2], cells[3]));
+				EngineHost.RunSeconds(2f);
+				return true;
+			case "frames":
+				EngineHost.Step(int.Parse(words[1]));
+				return true;
+			case "wait":
+				EngineHost.RunSeconds(float.Parse(words[1]));
+				return true;
+			case "screen":
+				string filter = words.Length > 1 ? words[1] : null;
+				foreach (GameObject go in EngineHost.AllObjects(false))
+				{
+					string path = PathOf(go.transform);
+					if (filter == null || path.Contains(filter))
+					{
+						UILabel label = go.GetComponent<UILabel>();
+						Console.WriteLine("  " + path + (label != null ? "  \"" + label.text + "\"" : ""));
+					}
+				}
+				return true;
+			case "pause":
+				EngineHost.Pause(true);
+				return true;
+			case "resume":
+				EngineHost.Pause(false);
+				return true;
+			case "quit":
+				return false;
+			default:
+				Console.WriteLine("[player] " + Help);
+				return true;
+		}
+	}
+
+	// The screen position of a board cell: where the engine's camera draws the piece standing on it.
+	static Vector2 CellOnScreen(int row, int col)
+	{
+		Puzzle puzzle = Puzzle.get;
+		if (puzzle == null)
+			throw new InvalidOperationException("no puzzle is open");
+		Camera cam = puzzle.m_PuzzleCamera != null ? puzzle.m_PuzzleCamera : Camera.main;
+		Vector3 world = puzzle.transform.TransformPoint(puzzle.CalcPos(new CRPair(col, row)));
+		Vector3 screen = cam.WorldToScreenPoint(world);
+		return new Vector2(screen.x, screen.y);
+	}
+
+	static string PathOf(Transform t)
+	{
+		return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+	}
+
+	static string FindRoot()
+	{
+		string dir = AppContext.BaseDirectory;
+		while (dir != null && !File.Exists(Path.Combine(dir, "Game.sln")))
+			dir = Path.GetDirectoryName(dir);
+		return dir ?? Directory.GetCurrentDirectory();
+	}
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Raised once by zApplication when the app has started.
+/// </summary>
+public class ApplicationLaunchedEvent : ZGameEvent
+{
+}

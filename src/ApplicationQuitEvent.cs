@@ -1,0 +1,6 @@
+/// <summary>
+/// Raised by zApplication when the app is quitting.
+/// </summary>
+public class ApplicationQuitEvent : ZGameEvent
+{
+}

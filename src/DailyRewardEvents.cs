@@ -1,0 +1,6 @@
+/// <summary>
+/// Raised on daily reward changes.
+/// </summary>
+public class DailyRewardEvents : ZGameEvent
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Asks the debug menu to refresh its text.
+/// </summary>
+public class DebugMenuRefreshEvent : ZGameEvent
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Raised when the title screen is entered.
+/// </summary>
+public class EnterTitleScreen : ZGameEvent
+{
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// The states of a gift popup.
+/// </summary>
+public enum GiftCollect
+{
+	locked,
+	collectible,
+	collecting
+}

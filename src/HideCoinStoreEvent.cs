@@ -1,0 +1,6 @@
+/// <summary>
+/// Raised when the coin store is closed.
+/// </summary>
+public class HideCoinStoreEvent : ZGameEvent
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Raised when the IP region lookup has finished.
+/// </summary>
+public class IPLookupEvent : ZGameEvent
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Raised when the ice board stops sliding.
+/// </summary>
+public class IcePushStopEvent : ZGameEvent
+{
+}

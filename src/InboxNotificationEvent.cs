@@ -1,0 +1,6 @@
+/// <summary>
+/// Raised when new inbox requests arrive.
+/// </summary>
+public class InboxNotificationEvent : ZGameEvent
+{
+}

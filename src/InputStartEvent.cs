@@ -1,0 +1,6 @@
+/// <summary>
+/// Raised by InputTracker when a touch or drag starts.
+/// </summary>
+public class InputStartEvent : ZGameEvent
+{
+}

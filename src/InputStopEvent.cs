@@ -1,0 +1,6 @@
+/// <summary>
+/// Raised by InputTracker when a touch or drag ends.
+/// </summary>
+public class InputStopEvent : ZGameEvent
+{
+}

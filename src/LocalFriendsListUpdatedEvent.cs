@@ -1,0 +1,6 @@
+/// <summary>
+/// Raised when the local friends list has been rebuilt.
+/// </summary>
+public class LocalFriendsListUpdatedEvent : ZGameEvent
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Raised when the user's level progress has changed.
+/// </summary>
+public class ProgressUpdatedEvent : ZGameEvent
+{
+}

@@ -1,0 +1,3 @@
+public class RateThisLevel_UIStates : UIStates<RateThisLevel>
+{
+}

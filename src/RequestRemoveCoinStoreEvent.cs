@@ -1,0 +1,6 @@
+/// <summary>
+/// Asks for the coin store to be removed.
+/// </summary>
+public class RequestRemoveCoinStoreEvent : ZGameEvent
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Asks for the coin store to be opened.
+/// </summary>
+public class StartCoinStoreEvent : ZGameEvent
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Raised when the starter pack has been bought.
+/// </summary>
+public class StarterPackBoughtEvent : ZGameEvent
+{
+}

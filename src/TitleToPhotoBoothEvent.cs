@@ -1,0 +1,6 @@
+/// <summary>
+/// Raised when the title screen goes to the photo booth.
+/// </summary>
+public class TitleToPhotoBoothEvent : ZGameEvent
+{
+}

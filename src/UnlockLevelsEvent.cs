@@ -1,0 +1,6 @@
+/// <summary>
+/// Raised when levels have been unlocked.
+/// </summary>
+public class UnlockLevelsEvent : ZGameEvent
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Raised when the asset bundle manifest update has finished.
+/// </summary>
+public class ZAssetBundleManifestUpdateComplete : ZGameEvent
+{
+}

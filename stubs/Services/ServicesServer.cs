@@ -1,0 +1,200 @@
+// Stand-in for the maker's service servers (auth, track, log, EOS, email, the game's own server, cloud data, IAP catalog and receipts), answering the SDK's clients in src/Wellezo on loopback.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace StandIn.Services
+{
+    /// <summary>
+    /// An HTTP server on a loopback URL (the URL in src/Resources/Settings/Services.json) that
+    /// answers the SDK's service calls from what it was sent: it keeps the accounts it registered,
+    /// the track calls, log entries, experiment events and email contacts it received, and
+    /// answers experiment assignments from the ones it was given; it holds the game's cloud data
+    /// rows; it serves the IAP catalog and validates purchase receipts (Iap). Received lists every
+    /// request; a request no service answers gets 404.
+    /// More services plug in through AddRoutes.
+    /// </summary>
+    public class ServicesServer : IDisposable
+    {
+        private readonly object sync = new object();
+        private readonly List<IRouteGroup> routes = new List<IRouteGroup>();
+        private readonly List<ServiceRequest> received = new List<ServiceRequest>();
+        private HttpListener listener;
+
+        public ServicesServer(string baseUrl)
+        {
+            BaseUrl = baseUrl.EndsWith("/") ? baseUrl : baseUrl + "/";
+            Auth = new AuthRoutes();
+            Track = new TrackRoutes();
+            Log = new LogRoutes();
+            Eos = new EosRoutes();
+            Email = new EmailRoutes();
+            Renrobex = new RenrobexRoutes(Eos);
+            Parse = new ParseRoutes();
+            Iap = new IapRoutes();
+            AddRoutes(Auth);
+            AddRoutes(Track);
+            AddRoutes(Log);
+            AddRoutes(Eos);
+            AddRoutes(Email);
+            AddRoutes(Renrobex);
+            AddRoutes(Parse);
+            AddRoutes(Iap);
+        }
+
+        public string BaseUrl { get; private set; }
+
+        public AuthRoutes Auth { get; private set; }
+
+        public TrackRoutes Track { get; private set; }
+
+        public LogRoutes Log { get; private set; }
+
+        public EosRoutes Eos { get; private set; }
+
+        public EmailRoutes Email { get; private set; }
+
+        public RenrobexRoutes Renrobex { get; private set; }
+
+        public ParseRoutes Parse { get; private set; }
+
+        /// <summary>
+        /// The IAP catalog and purchase validation.
+        /// </summary>
+        public IapRoutes Iap { get; private set; }
+
+        /// <summary>
+        /// Every request received so far, in order.
+        /// </summary>
+        public List<ServiceRequest> Received
+        {
+            get
+            {
+                lock (sync)
+                {
+                    return new List<ServiceRequest>(received);
+                }
+            }
+        }
+
+        public void AddRoutes(IRouteGroup group)
+        {
+            lock (sync)
+            {
+                routes.Add(group);
+            }
+        }
+
+        /// <summary>
+        /// Requests whose path starts with the given prefix (no leading slash), e.g. "track/".
+        /// </summary>
+        public List<ServiceRequest> ReceivedAt(string pathPrefix)
+        {
+            return Received.FindAll(r => r.Path.StartsWith(pathPrefix, StringComparison.Ordinal));
+        }
+
+        public void Start()
+        {
+            listener = new HttpListener();
+            listener.Prefixes.Add(BaseUrl);
+            listener.Start();
+            Task.Run(() => Listen(listener));
+        }
+
+        public void Stop()
+        {
+            if (listener != null)
+            {
+                listener.Close();
+                listener = null;
+            }
+        }
+
+        public void Dispose()
+        {
+            Stop();
+        }
+
+        /// <summary>
+        /// Answers one request; the HTTP loop calls this, and so can a test without HTTP.
+        /// </summary>
+        public ServiceResponse Handle(ServiceRequest request)
+        {
+            lock (sync)
+            {
+                received.Add(request);
+                foreach (IRouteGroup group in routes)
+                {
+                    ServiceResponse response = group.Handle(request);
+                    if (response != null)
+                    {
+                        return response;
+                    }
+                }
+            }
+            return ServiceResponse.Error(404, "not_found", "No service answers " + request);
+        }
+
+        private async Task Listen(HttpListener httpListener)
+        {
+            while (httpListener.IsListening)
+            {
+                HttpListenerContext context;
+                try
+                {
+                    context = await httpListener.GetContextAsync().ConfigureAwait(false);
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+                try
+                {
+                    Answer(context);
+                }
+                catch (Exception e)
+                {
+                    Console.Error.WriteLine("StandIn.Services: " + e);
+                }
+            }
+        }
+
+        private void Answer(HttpListenerContext context)
+        {
+            HttpListenerRequest httpRequest = context.Request;
+            string body;
+            using (var reader = new StreamReader(httpRequest.InputStream, Encoding.UTF8))
+            {
+                body = reader.ReadToEnd();
+            }
+            var query = new Dictionary<string, string>();
+            foreach (string key in httpRequest.QueryString.AllKeys)
+            {
+                if (key != null)
+                {
+                    query[key] = httpRequest.QueryString[key];
+                }
+            }
+            var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            foreach (string key in httpRequest.Headers.AllKeys)
+            {
+                headers[key] = httpRequest.Headers[key];
+            }
+            string basePath = new Uri(BaseUrl).AbsolutePath;
+            string path = httpRequest.Url.AbsolutePath;
+            path = path.StartsWith(basePath, StringComparison.Ordinal) ? path.Substring(basePath.Length) : path.TrimStart('/');
+
+            ServiceResponse response = Handle(new ServiceRequest(httpRequest.HttpMethod, path, query, headers, body));
+
+            byte[] bytes = Encoding.UTF8.GetBytes(response.Body ?? string.Empty);
+            context.Response.StatusCode = response.Status;
+            context.Response.ContentType = response.ContentType + "; charset=utf-8";
+            context.Response.ContentLength64 = bytes.Length;
+            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+            context.Response.OutputStream.Close();
+        }
+    }
+}
