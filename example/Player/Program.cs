@@ -24,7 +24,7 @@ static class Program
 		server.Start();
 		EngineHost.Reset(Path.Combine(root, "src", "Resources"), dataDir);
 		UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Boot")).name = "Boot";
-		EngineHost.RunSeconds(3f);
+		RunFor(3f);
 		Console.WriteLine("[player] booted; " + Help);
 
 		string line;
@@ -60,18 +60,18 @@ static class Program
 					return true;
 				}
 				EngineHost.Tap(target);
-				EngineHost.RunSeconds(1f);
+				RunFor(1f);
 				return true;
 			case "drag":
 				int[] cells = words.Skip(1).Select(int.Parse).ToArray();
 				EngineHost.Drag(CellOnScreen(cells[0], cells[1]), CellOnScreen(cells[2], cells[3]));
-				EngineHost.RunSeconds(2f);
+				RunFor(2f);
 				return true;
 			case "frames":
-				EngineHost.Step(int.Parse(words[1]));
+				RunFor(int.Parse(words[1]) * EngineHost.FrameStep);
 				return true;
 			case "wait":
-				EngineHost.RunSeconds(float.Parse(words[1]));
+				RunFor(float.Parse(words[1]));
 				return true;
 			case "screen":
 				string filter = words.Length > 1 ? words[1] : null;
@@ -109,6 +109,19 @@ static class Program
 		Vector3 world = puzzle.transform.TransformPoint(puzzle.CalcPos(new CRPair(col, row)));
 		Vector3 screen = cam.WorldToScreenPoint(world);
 		return new Vector2(screen.x, screen.y);
+	}
+
+	// Runs frames at the pace of a real screen, so that the network answers the game waits for can come.
+	static void RunFor(float seconds)
+	{
+		var clock = System.Diagnostics.Stopwatch.StartNew();
+		for (int frame = 1; frame * EngineHost.FrameStep <= seconds + 1e-4f; frame++)
+		{
+			EngineHost.Step();
+			int ahead = (int)(frame * EngineHost.FrameStep * 1000f - clock.ElapsedMilliseconds);
+			if (ahead > 0)
+				System.Threading.Thread.Sleep(ahead);
+		}
 	}
 
 	static string PathOf(Transform t)

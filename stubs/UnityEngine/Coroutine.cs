@@ -94,7 +94,7 @@ namespace UnityEngine
                 }
                 object y = top.Current;
                 if (y is IEnumerator nested) { c.m_Stack.Push(nested); continue; }
-                if (y is Coroutine other && other.m_Done) continue;
+                // anything else, a finished Coroutine too, is waited on at least until the next frame
                 c.m_Wait = y;
                 c.m_WaitFrame = Time.frameCount;
                 if (y is WaitForSeconds ws) c.m_WaitUntil = Time.time + ws.m_Seconds;
