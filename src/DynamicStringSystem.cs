@@ -9,6 +9,9 @@ public class DynamicStringSystem : MonoBehaviour
 
 	private ZEventBank m_EventBank;
 
+	// String tables read from files (by path), added again on every rebuild.
+	private Dictionary<string, Hashtable> m_FileStrings = new Dictionary<string, Hashtable>();
+
 	private const string DEFAULT_LANGUAGE = "English";
 
 	public static DynamicStringSystem instance { get; private set; }
@@ -68,6 +71,10 @@ public class DynamicStringSystem : MonoBehaviour
 			{
 				TryAddString(oHashtable);
 			}
+		}
+		foreach (Hashtable oFileStrings in m_FileStrings.Values)
+		{
+			TryAddString(oFileStrings);
 		}
 
 		Localization.MergeDynamicDictionary(m_oDynamicStrings);
@@ -180,6 +187,7 @@ public class DynamicStringSystem : MonoBehaviour
 		}
 		
 		TryAddString(htData);
+		m_FileStrings[path] = htData;
 
 		//Merge updated StringDictionary with what's currently in use so that UITextures get updated
 		Localization.MergeDynamicDictionary(m_oDynamicStrings);

@@ -24,7 +24,9 @@ public class Game : MonoBehaviour
 		localFriendsFTUE,
 		FacebookFriends,
 		chefshop,
-		friends_stats_screen
+		friends_stats_screen,
+		gameEvent,
+		cutscene
 	}
 
 	/// <summary>
@@ -138,6 +140,9 @@ public class Game : MonoBehaviour
 		if (progressTracking.maxLevel != null)
 			bodyPool.Build(progressTracking.maxLevel.levelInfo.levelIndex);
 		powerupInventory = new PowerupInventoryEvent();
+		// Tracking reads the progress, lives and powerups built above.
+		Analytics.Init();
+		Experiments.SetAttributes(new Dictionary<string, string>());
 		yield return StartCoroutine(crChangeState(m_StartState, eStates.none));
 	}
 
@@ -166,7 +171,8 @@ public class Game : MonoBehaviour
 
 	void OnGameRequestStateEvent(GameRequestStateEvent e)
 	{
-		if (m_bChanging || e.requestState == gameState)
+		// The puzzle asked for again starts anew (a retry).
+		if (m_bChanging || (e.requestState == gameState && gameState != eStates.puzzle))
 			return;
 		StartCoroutine(crChangeState(e.requestState, e.fallback));
 	}
@@ -174,14 +180,38 @@ public class Game : MonoBehaviour
 	public void RequestPuzzleState(PuzzleContext oContext)
 	{
 		puzzleContext = oContext;
-		ZEventSystem.Raise(new GameRequestStateEvent(eStates.puzzle, eStates.map));
+		// A main level goes through the cutscene of the character met before it, which then starts
+		// the puzzle.
+		if (oContext == null && IsCutsceneDue(selected))
+			ZEventSystem.Raise(new GameRequestStateEvent(eStates.cutscene, eStates.puzzle));
+		else
+			ZEventSystem.Raise(new GameRequestStateEvent(eStates.puzzle, eStates.map));
 	}
 
 	/// <summary>
-	/// Where a finished puzzle goes: back to the map.
+	/// True when a character that unlocks by this main level has not been met yet.
+	/// </summary>
+	public static bool IsCutsceneDue(LevelInfo oLevel)
+	{
+		if (oLevel == null || oLevel.isQuest || CharacterRes.Get == null)
+			return false;
+		foreach (CharacterType eType in CharacterRes.Get.CharacterTypes)
+		{
+			CharacterRes.Character oCharacter = CharacterRes.Get.GetCharacter(eType);
+			if (oCharacter != null && oCharacter.m_UnlockByLevel && oCharacter.m_UnlockLevel == oLevel.levelIndex
+				&& !zCurrentUser.instance.getBool(CharacterRes.GetUnlockedSaveDataKeyForType(eType), false, UserDataStore.LocalAndServer))
+				return true;
+		}
+		return false;
+	}
+
+	/// <summary>
+	/// Where a finished puzzle goes: back to its live event's map, else the map.
 	/// </summary>
 	public eStates CalcPostPuzzleState()
 	{
+		if (puzzleContext != null && puzzleContext.activeEvent != null)
+			return eStates.gameEvent;
 		return eStates.map;
 	}
 

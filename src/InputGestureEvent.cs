@@ -9,11 +9,11 @@ public class InputGestureEvent : ZGameEvent
 	{
 		none,
 		Tap,
-		Swipe,
 		SwipeU,
 		SwipeD,
 		SwipeL,
-		SwipeR
+		SwipeR,
+		Swipe
 	}
 
 	public InputGestureEvent(eGesture g, Vector2 vStart, Vector2 vEnd)

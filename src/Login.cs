@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -11,13 +12,20 @@ public class Login : MonoBehaviour
 {
 	public static bool m_DisplayingLoginReward { get; private set; }
 
+	/// <summary>
+	/// The player's controls, hidden until the title animation has played.
+	/// </summary>
+	public GameObject[] m_Controls;
+
 	private ZEventBank m_EventBank;
+	private bool m_bAppUpdateShown;
 
 	void OnEnable()
 	{
 		m_EventBank = new ZEventBank(
 			ZEventBank.Listener<UIMessageEvent>(OnUIMessageEvent),
-			ZEventBank.Listener<DRAVALINUserZidAvailableEvent>(OnUserZidAvailable));
+			ZEventBank.Listener<DRAVALINUserZidAvailableEvent>(OnUserZidAvailable),
+			ZEventBank.Listener<GameConfigUpdatedEvent>(e => CheckForAppUpdate()));
 	}
 
 	void OnDisable()
@@ -25,9 +33,44 @@ public class Login : MonoBehaviour
 		m_EventBank.RemoveAll();
 	}
 
+	void Awake()
+	{
+		foreach (GameObject oControl in m_Controls)
+			UIGlobal.setActiveSafe(oControl, false);
+	}
+
 	void Start()
 	{
 		ZEventSystem.Raise(new EnterTitleScreen());
+		CheckForAppUpdate();
+		StartCoroutine(crTitleAnim());
+	}
+
+	/// <summary>
+	/// Plays the first title animation (in TitleAnims' random order) that the player and their
+	/// local friends can fill: the player is the first actor, friends the next, nobody the rest.
+	/// The controls come back when the animation's finish time has passed.
+	/// </summary>
+	IEnumerator crTitleAnim()
+	{
+		List<zUser> oUsers = new List<zUser> { zCurrentUser.instance };
+		oUsers.AddRange(zCurrentUser.instance.getLocalFriends());
+		foreach (TitleAnims.AnimInfo oInfo in TitleAnims.GetRandomizedAnimInfoList())
+		{
+			if (oInfo.m_MinimumRequiredUsers > oUsers.Count)
+				continue;
+			GameObject oPrefab = Prefabber.LoadGameObject("TitleAnims/" + oInfo.m_PrefabName);
+			if (oPrefab == null)
+				continue;
+			GameObject oAnim = Prefabber.Build(oPrefab, transform, true);
+			TitleAnimActor[] aActors = oAnim.GetComponentsInChildren<TitleAnimActor>(true);
+			for (int i = 0; i < aActors.Length; ++i)
+				aActors[i].SetupForZUser(i < oUsers.Count ? oUsers[i] : null);
+			yield return new WaitForSeconds(oInfo.m_FinishTime);
+			break;
+		}
+		foreach (GameObject oControl in m_Controls)
+			UIGlobal.setActiveSafe(oControl, true);
 	}
 
 	void OnUIMessageEvent(UIMessageEvent e)
@@ -41,7 +84,24 @@ public class Login : MonoBehaviour
 				if (zdkinit.instance != null && !zCurrentUser.instance.isLoggedIn())
 					zdkinit.instance.StartFBLogin();
 				break;
+			case "app_update":
+				Application.OpenURL(zApplication.instance.m_AppStoreLink);
+				break;
 		}
+	}
+
+	/// <summary>
+	/// A version newer than this one named by the config ("AppUpdateVersion") asks the player to
+	/// update, once a title screen; below "AppUpdateRequiredVersion" the popup can't be closed.
+	/// Checked when the title shows and again when the config changes (server values come later).
+	/// </summary>
+	void CheckForAppUpdate()
+	{
+		if (m_bAppUpdateShown || zApplication.ConvertVersionNumber(GameConfig.getValue<string>("AppUpdateVersion", ""), 0) <= zApplication.versionNumber)
+			return;
+		m_bAppUpdateShown = true;
+		UIAppUpdatePopup.m_ForceUpdate = zApplication.ConvertVersionNumber(GameConfig.getValue<string>("AppUpdateRequiredVersion", ""), 0) > zApplication.versionNumber;
+		UIGlobal.instance.showModalDialog(Prefabber.LoadGameObject("UI/AppUpdatePopup"));
 	}
 
 	void OnUserZidAvailable(DRAVALINUserZidAvailableEvent e)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -27,9 +28,17 @@ public class Map : MonoBehaviour
 		public string m_PreGame;
 		public string m_QuestPreGame;
 		public string m_OutOfLives;
+		public string m_InviteFriends;
+		public string m_AppRequests;
+		public string m_PuzzleSharingHome;
 	}
 
 	public static Map Get { get; private set; }
+
+	/// <summary>
+	/// The node the chef last walked to (MapNode reads it too).
+	/// </summary>
+	const string LAST_STOP_KEY = "LastMovedToMapStop";
 
 	/// <summary>
 	/// Path tangent at a node, scaled by the node's scale (MapPath).
@@ -49,6 +58,7 @@ public class Map : MonoBehaviour
 	public float m_fChefPos;
 	public Vector3 m_vChefOffset;
 	public bool m_ChefPositionValid;
+	public float m_fChefWalkTime = 1f;
 
 	public LinkedList<SectionData> m_SectionsLoaded = new LinkedList<SectionData>();
 	public List<MapParallaxObject> m_RegisteredMapParallaxObjects = new List<MapParallaxObject>();
@@ -67,7 +77,8 @@ public class Map : MonoBehaviour
 
 	void OnEnable()
 	{
-		m_EventBank = new ZEventBank(ZEventBank.Listener<UIMessageEvent>(OnUIMessageEvent));
+		m_EventBank = new ZEventBank(ZEventBank.Listener<UIMessageEvent>(OnUIMessageEvent),
+			ZEventBank.Listener<PuzzleSharingLaunchPuzzleEvent>(OnPuzzleSharingLaunchPuzzleEvent));
 		ZEventSystem.Raise(new EnterMapEvent());
 	}
 
@@ -83,25 +94,80 @@ public class Map : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Puts the chef on the furthest level and the camera on the chef.
+	/// Puts the chef on the furthest level and the camera on the chef. When a level opened since
+	/// the map was last shown, the chef walks on to it from the stop it last reached and the node
+	/// unlocks. Then a map reward that is ready is offered, and a puzzle queued after the last
+	/// round (the next quest) opens its pre-game.
 	/// </summary>
-	void Start()
+	IEnumerator Start()
 	{
 		ProgressTracking.Level oMax = Game.Get.progressTracking.maxLevel;
 		int nLevel = oMax != null ? oMax.levelInfo.levelIndex : 0;
 		if (Game.Get.selected == null)
 			Game.Get.selected = new LevelInfo(nLevel, false);
-		m_fChefPos = NodeOfLevel(nLevel);
+		int nNode = NodeOfLevel(nLevel);
+		int nLastStop = Mathf.Clamp(LocalSaveData.getInt(LAST_STOP_KEY, nNode), 0, nNode);
+		m_fChefPos = nLastStop;
 		CalcViewSections(true);
 		CalcViewSections(false);
 		if (m_CameraHandler != null)
-			m_CameraHandler.RestartPosition((int)m_fChefPos);
-		else if (m_PlayerChef != null)
-			m_PlayerChef.transform.position = CalcWorldPos(m_fChefPos, m_vChefOffset, out m_ChefPositionValid);
+			m_CameraHandler.RestartPosition(nNode);
+		PlaceChef();
+		if (nLastStop < nNode)
+			yield return StartCoroutine(crMoveChef(nNode, nLevel));
+		LocalSaveData.setInt(LAST_STOP_KEY, nNode);
+
 		if (bShowOutOfLivesOnLaunch)
 		{
 			bShowOutOfLivesOnLaunch = false;
 			ShowPopup(m_UI.m_OutOfLives);
+			yield break;
+		}
+		GiftParameters oReward = MapRewards.instance != null ? MapRewards.instance.CreateTreasurePopupEventForFirstReady() : null;
+		if (oReward != null)
+		{
+			UIGlobal.instance.EnqueueGift(oReward);
+			yield return StartCoroutine(UIGlobal.instance.ShowQueuedGifts());
+		}
+		QueuedPuzzle oQueued = PuzzleToPuzzleFlowManager.instance != null ? PuzzleToPuzzleFlowManager.instance.PopQueuedPuzzle() : null;
+		if (oQueued != null)
+		{
+			// A queued quest names the level after the gate's.
+			SelectLevel(oQueued.bViralGate ? oQueued.nLevelIndex - 1 : oQueued.nLevelIndex, oQueued.bViralGate);
+		}
+	}
+
+	IEnumerator crMoveChef(int nNode, int nLevel)
+	{
+		// The sections spawn their visible nodes on the next frame.
+		yield return null;
+		SetNodeState(nNode, MapNode.eState.locked);
+		float fFrom = m_fChefPos;
+		for (float t = 0f; t < 1f; t += Time.deltaTime / m_fChefWalkTime)
+		{
+			m_fChefPos = Mathf.Lerp(fFrom, nNode, t);
+			PlaceChef();
+			yield return null;
+		}
+		m_fChefPos = nNode;
+		PlaceChef();
+		SetNodeState(nNode, MapNode.eState.fx);
+		SetNodeState(nNode, MapNode.eState.unlocked);
+		ZEventSystem.Raise(new MapChefArrivesAtNewLevelEvent(nLevel));
+	}
+
+	void PlaceChef()
+	{
+		if (m_PlayerChef != null)
+			m_PlayerChef.transform.position = CalcWorldPos(m_fChefPos, m_vChefOffset, out m_ChefPositionValid);
+	}
+
+	void SetNodeState(int nNode, MapNode.eState eState)
+	{
+		foreach (SectionData oData in m_SectionsLoaded)
+		{
+			if (oData.nChapter == ChapterOfNode(nNode))
+				oData.mapWall.SetNodeState(nNode - oData.nFirstNode, eState);
 		}
 	}
 
@@ -275,25 +341,44 @@ public class Map : MonoBehaviour
 
 	void OnUIMessageEvent(UIMessageEvent e)
 	{
-		if (e.buttonZ == null || (m_Popup != null && UIGlobal.instance.IsActive(m_Popup) && e.buttonZ.m_ClickCommand != "play"))
+		if (e.buttonZ == null)
 			return;
+		if (m_Popup != null && UIGlobal.instance.IsActive(m_Popup))
+		{
+			// While the map's popup is up only its play, close and hand-over commands count.
+			switch (e.buttonZ.m_ClickCommand)
+			{
+				case "cancel":
+				case "backbutton":
+				case "cancel lives":
+					if (UIGlobal.instance.topPopup() == m_Popup)
+					{
+						UIGlobal.instance.popPopup();
+						m_Popup = null;
+					}
+					return;
+				case "play":
+					break;
+				case "ask friends for life":
+					// The out-of-lives popup hands over to the friends picker.
+					if (UIGlobal.instance.topPopup() == m_Popup)
+					{
+						UIGlobal.instance.popPopup();
+						m_Popup = null;
+					}
+					break;
+				default:
+					return;
+			}
+		}
 		switch (e.buttonZ.m_ClickCommand)
 		{
 			case "map point":
 			case "map viral gate":
 			{
 				MapNode oNode = e.buttonZ.GetComponentInParent<MapNode>();
-				if (oNode == null)
-					break;
-				if (Game.Get.progressTracking.life.outOfLives)
-				{
-					ShowPopup(m_UI.m_OutOfLives);
-					break;
-				}
-				bool bQuest = e.buttonZ.m_ClickCommand == "map viral gate";
-				Game.Get.selected = new LevelInfo(oNode.levelIndex, bQuest);
-				zAudioController.Play("SelectLevel");
-				ShowPopup(bQuest ? m_UI.m_QuestPreGame : m_UI.m_PreGame);
+				if (oNode != null)
+					SelectLevel(oNode.levelIndex, e.buttonZ.m_ClickCommand == "map viral gate");
 				break;
 			}
 			case "play":
@@ -304,7 +389,75 @@ public class Map : MonoBehaviour
 				m_Popup = null;
 				Game.Get.RequestPuzzleState(null);
 				break;
+			// The social buttons: friends' stats, inviting or asking friends, and the inboxes; a
+			// player who isn't connected to Facebook is sent to the login screen first.
+			case "friendsstats":
+				ZEventSystem.Raise(new GameRequestStateEvent(Game.eStates.friends_stats_screen, Game.eStates.map));
+				break;
+			case "chefshop":
+				ZEventSystem.Raise(new GameRequestStateEvent(Game.eStates.chefshop, Game.eStates.map));
+				break;
+			case "invitefriends":
+			case "ask friends for life":
+				if (!zCurrentUser.instance.isLoggedIn())
+				{
+					zCurrentUser.StartLoginGameStateFromClick(e.buttonZ.m_ButtonLocation);
+					break;
+				}
+				ShowPopup(m_UI.m_InviteFriends);
+				UIInviteFriends oInvite = m_Popup != null ? m_Popup.GetComponentInChildren<UIInviteFriends>() : null;
+				if (oInvite != null)
+					oInvite.Setup(e.buttonZ.m_ClickCommand == "invitefriends" ? UIInviteFriends.MessageType.Invite : UIInviteFriends.MessageType.RequestLife);
+				break;
+			case "showapprequests":
+				if (!zCurrentUser.instance.isLoggedIn())
+				{
+					zCurrentUser.StartLoginGameStateFromClick(e.buttonZ.m_ButtonLocation);
+					break;
+				}
+				ShowPopup(m_UI.m_AppRequests);
+				UIReceiveAppRequests oInbox = m_Popup != null ? m_Popup.GetComponentInChildren<UIReceiveAppRequests>() : null;
+				if (oInbox != null)
+					oInbox.Setup(UIReceiveAppRequests.State.SendOrCollectGifts);
+				break;
+			case "showpuzzlesharing":
+				ShowPopup(m_UI.m_PuzzleSharingHome);
+				UIPuzzleSharingHome oHome = m_Popup != null ? m_Popup.GetComponent<UIPuzzleSharingHome>() : null;
+				if (oHome != null)
+					oHome.Setup();
+				break;
 		}
+	}
+
+	/// <summary>
+	/// A friend's shared puzzle chosen in the inbox: the puzzle sharing manager sets it up and
+	/// starts it.
+	/// </summary>
+	void OnPuzzleSharingLaunchPuzzleEvent(PuzzleSharingLaunchPuzzleEvent e)
+	{
+		if (PuzzleSharingManager.get == null || e.appRequest == null || Puzzle.get != null)
+			return;
+		UIGlobal.instance.destroyModalsAndPopups();
+		m_Popup = null;
+		PuzzleSharingManager.get.SetupLaunch(e.appRequest);
+		if (PuzzleSharingManager.get.CanLaunch())
+			PuzzleSharingManager.get.Play();
+	}
+
+	/// <summary>
+	/// Chooses the level (or the quest at its gate) and opens its pre-game; with no lives left the
+	/// out-of-lives popup opens instead.
+	/// </summary>
+	void SelectLevel(int nLevelIndex, bool bQuest)
+	{
+		if (Game.Get.progressTracking.life.outOfLives)
+		{
+			ShowPopup(m_UI.m_OutOfLives);
+			return;
+		}
+		Game.Get.selected = new LevelInfo(nLevelIndex, bQuest);
+		zAudioController.Play("SelectLevel");
+		ShowPopup(bQuest ? m_UI.m_QuestPreGame : m_UI.m_PreGame);
 	}
 
 	void ShowPopup(string sPrefab)

@@ -14,6 +14,10 @@ public class MecanimEvent
 	public float floatParam;
 	public string stringParam;
 	public bool boolParam;
+	/// <summary>
+	/// Animator parameters that must hold for the event to be sent.
+	/// </summary>
+	public EventCondition condition = new EventCondition();
 
 	/// <summary>
 	/// The parameter of the kind paramType names; null for None.

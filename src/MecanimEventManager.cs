@@ -2,9 +2,9 @@ using UnityEngine;
 using System.Collections.Generic;
 
 /// <summary>
-/// Finds the MecanimEvents due on an animator this frame. Event tables are keyed by controller
-/// instance id, then layer, then state name hash; LoadData builds one from a MecanimEventData and
-/// also adds it to the shared table that GetEvents without a table reads.
+/// Finds the MecanimEvents due on an animator this frame, those whose condition holds. Event tables
+/// are keyed by controller instance id, then layer, then state name hash; LoadData builds one from a
+/// MecanimEventData and also adds it to the shared table that GetEvents without a table reads.
 /// </summary>
 public static class MecanimEventManager
 {
@@ -78,8 +78,8 @@ public static class MecanimEventManager
 			float fTo = current.normalizedTime;
 			foreach (MecanimEvent evt in events)
 			{
-				// Due when a loop k gives k + t in (from, to].
-				if (Mathf.FloorToInt(fTo - evt.normalizedTime) > Mathf.FloorToInt(fFrom - evt.normalizedTime))
+				// Due when a loop k gives k + t in (from, to], and its condition holds.
+				if (Mathf.FloorToInt(fTo - evt.normalizedTime) > Mathf.FloorToInt(fFrom - evt.normalizedTime) && evt.condition.Test(animator))
 					due.Add(evt);
 			}
 		}

@@ -7,7 +7,8 @@ using UnityEngine;
 /// from the album, their Facebook picture or a premade guest head. Its buttons send click commands
 /// "photobooth_photo", "photobooth_album", "photobooth_facebook", "photobooth_premade" (the
 /// button's name is the guest head), "photobooth_accept", "photobooth_delete" and "backbutton";
-/// the outcome is told with PhotoboothDoneEvent.
+/// the outcome is told with PhotoboothDoneEvent, a premade head with PhotoboothChoseDefaultHeadEvent
+/// (its listener goes on from there).
 /// </summary>
 public class PhotoBooth : MonoBehaviour
 {
@@ -123,7 +124,6 @@ public class PhotoBooth : MonoBehaviour
 				m_User.setBool("HeadTexutreIsCameraPhoto", false);
 				m_eChoice = PhotoChoice.premade;
 				ZEventSystem.Raise(new PhotoboothChoseDefaultHeadEvent(m_User, false));
-				Done(PhotoboothDoneEvent.Result.Accepted);
 				break;
 			case "photobooth_accept":
 				m_User.saveIcon("HeadTexture", false);

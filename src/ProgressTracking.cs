@@ -243,6 +243,12 @@ public class ProgressTracking
 	void OnPuzzleRoundOverEvent(PuzzleRoundOverEvent e)
 	{
 		Game oGame = Game.Get;
+		if (oGame != null && oGame.puzzleContext != null && oGame.puzzleContext.activeEvent != null && e.puzzle != null)
+		{
+			// A live event's level is booked in the event's own progress.
+			oGame.puzzleContext.activeEvent.RoundOver(e, oGame.puzzleContext.activeCustomLevelInfo);
+			return;
+		}
 		if (oGame == null || oGame.puzzleContext != null || oGame.selected == null || e.puzzle == null)
 			return;
 		PuzzleProgressEvent oProgress = e.puzzle.progressEvent;

@@ -36,7 +36,7 @@ public partial class Puzzle : MonoBehaviour
 
 				// The wait lets the popup's choice play out before the round is extended.
 				yield return new WaitForSeconds(ms_fOutOfMovesChoiceWaitTime);
-				yield return StartCoroutine(crExtendGame());
+				yield return StartCoroutine(cr_BuyOutOfMoves());
 				
 				// Each extend adjusts the stored price for the next one. For example, Multiply by
 				// 1.5 turns 40 into 60, and the cast drops any fraction.

@@ -107,6 +107,10 @@ public partial class Puzzle : MonoBehaviour
 		fPuzzleScale = 1f;
 		vPieceSpacingInv = new Vector3(1f / m_PieceSpacing.x, 1f / m_PieceSpacing.y, 1f / m_PieceSpacing.z);
 		HoldInput(m_GameHold);
+		// Effects left off by the last puzzle's return to the map play again.
+		DestroyEffect.m_DisableEffect = false;
+		// The debug menu's switch that forces the starter pack offer (showOutOfMoves turns it off).
+		DebugMenu.AddBool("Puzzle/ShowStarterPackOffer", false, null, true);
 	}
 
 	void OnEnable()
@@ -264,6 +268,22 @@ public partial class Puzzle : MonoBehaviour
 		ZEventSystem.Raise(new PuzzlePresentationEvent(PuzzlePresentationEvent.types.BoardEntryFinish, false));
 		ZEventSystem.Raise(new PuzzlePresentationEvent(PuzzlePresentationEvent.types.IntroComplete, false));
 
+		// A retried puzzle (the puzzle state begun again) shows its pre-game screen first; its
+		// "play" clears isRetry.
+		isRetry = game.prevState == Game.eStates.puzzle;
+		if (isRetry)
+		{
+			GameObject goRetry = Resources.Load(m_UI.m_RetryPregame) as GameObject;
+			if (goRetry != null)
+			{
+				UIGlobal.instance.pushPopup(UIPrefabber.Build(goRetry), false);
+				while (isRetry)
+					yield return null;
+			}
+			else
+				isRetry = false;
+		}
+
 		ZEventSystem.Raise(new PuzzleRoundStartEvent(level));
 		TrackPuzzleStart();
 		ZEventSystem.Raise(progressEvent);
@@ -363,7 +383,7 @@ public partial class Puzzle : MonoBehaviour
 		ZEventSystem.Raise(new PuzzlePresentationEvent(PuzzlePresentationEvent.types.FTUEDialogOn, true));
 		GameObject goText = null;
 		if (Game.Get.levelSetPrefabs.m_FTUEInstructions != null)
-			goText = UIPrefabber.Build(Game.Get.levelSetPrefabs.m_FTUEInstructions);
+			goText = UIPrefabber.Build(Game.Get.levelSetPrefabs.m_FTUEInstructions, string.IsNullOrEmpty(step.m_Text) ? null : Localization.Get(step.m_Text));
 		float fEnd = Time.time + Mathf.Max(0.5f, step.m_Duration);
 		while (Time.time < fEnd && !m_FTUESkipped && !m_skipEntireFTUE)
 			yield return null;

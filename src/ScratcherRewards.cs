@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
-public class ScratcherRewards : MonoBehaviour
+public partial class ScratcherRewards : MonoBehaviour
 {
 //
 // Types

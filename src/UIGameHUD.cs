@@ -14,6 +14,10 @@ public class UIGameHUD : MonoBehaviour
 	public UILabel m_Moves;
 	public UILabel m_Score;
 	/// <summary>
+	/// What is left of the level's goal: the score to reach, or the goal pieces still to collect.
+	/// </summary>
+	public UILabel m_Goal;
+	/// <summary>
 	/// Where the in-game powerup buttons are built.
 	/// </summary>
 	public Transform m_PowerupParent;
@@ -44,7 +48,8 @@ public class UIGameHUD : MonoBehaviour
 		m_EventBank = new ZEventBank(
 			ZEventBank.Listener<PuzzleMovesEvent>(OnPuzzleMovesEvent),
 			ZEventBank.Listener<PuzzleTimerEvent>(OnPuzzleTimerEvent),
-			ZEventBank.Listener<PuzzleProgressEvent>(OnPuzzleProgressEvent)
+			ZEventBank.Listener<PuzzleProgressEvent>(OnPuzzleProgressEvent),
+			ZEventBank.Listener<CollectibleUpdateEvent>(OnCollectibleUpdateEvent)
 		);
 	}
 
@@ -112,5 +117,28 @@ public class UIGameHUD : MonoBehaviour
 	void OnPuzzleProgressEvent(PuzzleProgressEvent e)
 	{
 		UIGlobal.setLabelTextSafe(m_Score, e.score.ToString("N0"));
+		UpdateGoal();
+	}
+
+	void OnCollectibleUpdateEvent(CollectibleUpdateEvent e)
+	{
+		UpdateGoal();
+	}
+
+	void UpdateGoal()
+	{
+		Puzzle puzzle = Puzzle.get;
+		if (puzzle == null || puzzle.puzzleLevelData == null)
+			return;
+		PuzzleLevelData pld = puzzle.puzzleLevelData;
+		int nLeft = 0;
+		if (pld.isCollectibleRound)
+		{
+			foreach (Collectible c in pld.collectibleManager.collectibles)
+				nLeft += c.left;
+		}
+		else
+			nLeft = pld.scoreGoal;
+		UIGlobal.setLabelTextSafe(m_Goal, nLeft.ToString("N0"));
 	}
 }

@@ -6,8 +6,9 @@ using System.Globalization;
 
 /// <summary>
 /// The inbox of requests friends sent through Facebook: gifts to collect, gifts they ask for, and
-/// puzzle-sharing requests (BeatPuzzle). The requests are fetched from "/me/apprequests" and kept
-/// for all (GetNumUnreadAppRequests). Setup lists them, one row each: a gift row's button sends
+/// puzzle-sharing requests (BeatPuzzle). The requests are fetched from "/me/apprequests", with the
+/// unread in-game messages (the cloud's "Messages" rows sent to the player), and kept for all
+/// (GetNumUnreadAppRequests). Setup lists them, one row each: a gift row's button sends
 /// "acceptgift" (or "sendgift" for a friend's ask) with the row as owner; puzzle-sharing rows are
 /// UIPuzzleSharingRequestReceived (help asked) and UIPuzzleSharingHelpReceived (help given).
 /// </summary>
@@ -35,8 +36,10 @@ public class UIReceiveAppRequests : MonoBehaviour
 	private static List<AppRequest> ms_Requests = new List<AppRequest>();
 	private static float ms_fLastFetch = float.MinValue;
 	private static bool ms_bFetching;
+	private static int ms_nFetches;
 
 	private Dictionary<GameObject, AppRequest> m_Rows = new Dictionary<GameObject, AppRequest>();
+	private int m_nBuiltFetch = -1;
 	private ZEventBank m_EventBank;
 
 	public State state { get; private set; }
@@ -69,21 +72,51 @@ public class UIReceiveAppRequests : MonoBehaviour
 
 	static void OnRequestsFetched(Wellezo.Dravalin.Misocial.Facebook.FacebookResult oResult)
 	{
-		ms_bFetching = false;
-		if (oResult == null || oResult.Error != null || oResult.ResultDictionary == null)
-			return;
-		object oData;
-		IList aData = oResult.ResultDictionary.TryGetValue("data", out oData) ? oData as IList : null;
-		if (aData == null)
-			return;
 		List<AppRequest> requests = new List<AppRequest>();
-		foreach (object oEntry in aData)
+		object oData;
+		IList aData = oResult != null && oResult.Error == null && oResult.ResultDictionary != null && oResult.ResultDictionary.TryGetValue("data", out oData) ? oData as IList : null;
+		if (aData != null)
 		{
-			AppRequest request = ToAppRequest(oEntry as IDictionary);
-			if (request != null)
-				requests.Add(request);
+			foreach (object oEntry in aData)
+			{
+				AppRequest request = ToAppRequest(oEntry as IDictionary);
+				if (request != null)
+					requests.Add(request);
+			}
 		}
-		ms_Requests = requests;
+		string sFacebookID = zCurrentUser.instance.getString(zUser.data.FacebookId, string.Empty);
+		new ZParseQuery("Messages").WhereEqualTo("to", sFacebookID).RunAsync().Callback = op =>
+		{
+			if (op.Results != null)
+			{
+				foreach (object oRow in op.Results)
+				{
+					AppRequest request = MessageToAppRequest(oRow as Hashtable);
+					if (request != null)
+						requests.Add(request);
+				}
+			}
+			if (aData != null || op.Results != null)
+				ms_Requests = requests;
+			ms_bFetching = false;
+			ms_nFetches++;
+		};
+	}
+
+	/// <summary>
+	/// An unread "Messages" row (already in the form AppRequest.fromJSON reads), keeping its
+	/// objectId to mark it read.
+	/// </summary>
+	static AppRequest MessageToAppRequest(Hashtable oRow)
+	{
+		if (oRow == null || oRow["objectId"] == null || (oRow["read"] is bool && (bool)oRow["read"]))
+			return null;
+		Hashtable oRequest = new Hashtable(oRow);
+		oRequest.Remove("objectId");
+		oRequest["messageId"] = oRow["objectId"].ToString();
+		AppRequest request = new AppRequest();
+		request.fromJSON(ZMiniJSON.Encode(oRequest));
+		return request;
 	}
 
 	/// <summary>
@@ -139,10 +172,20 @@ public class UIReceiveAppRequests : MonoBehaviour
 		zFriendFlixUser.removeAppRequests(new List<AppRequest> { request });
 	}
 
+	/// <summary>
+	/// Lists the kept requests and fetches them again; the list is built anew when they come.
+	/// </summary>
 	public void Setup(State eState)
 	{
 		state = eState;
 		Build();
+		Refresh();
+	}
+
+	void Update()
+	{
+		if (m_nBuiltFetch >= 0 && m_nBuiltFetch != ms_nFetches)
+			Build();
 	}
 
 	void OnEnable()
@@ -164,6 +207,7 @@ public class UIReceiveAppRequests : MonoBehaviour
 		foreach (GameObject row in m_Rows.Keys)
 			ZDestroy.Destroy(row);
 		m_Rows.Clear();
+		m_nBuiltFetch = ms_nFetches;
 
 		foreach (AppRequest request in ms_Requests)
 		{
@@ -218,7 +262,7 @@ public class UIReceiveAppRequests : MonoBehaviour
 			break;
 		case "sendgift":
 			if (request.m_From != null)
-				zFriendFlixUser.sendAppRequestForGift(new List<zUser> { request.m_From }, request.m_GiftType, Mathf.Max(1, request.m_Quantity), (bSent, nSent, sResponse) => { });
+				zFriendFlixUser.sendAppRequestForGift(new List<zUser> { request.m_From }, request.m_GiftType, Mathf.Max(1, request.m_Quantity), (bSent, nSent, sResponse) => { }, false);
 			RemoveRow(row, request);
 			break;
 		}

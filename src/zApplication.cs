@@ -180,6 +180,8 @@ public class zApplication : MonoBehaviour
 
 		LocalSaveData.addInt("AppLaunchedCount", 1);
 		ZEventSystem.Raise(new ApplicationLaunchedEvent());
+		zHelpshift.Init();
+		zHelpshift.OnAppLaunched();
 
 		DeviceSetup();
 

@@ -45,8 +45,8 @@ public class zCurrentUser : zUser
 	}
 
 	/// <summary>
-	/// A Facebook zid means Facebook login finished: remember who we are, fetch the friends, and
-	/// log in to the cloud save.
+	/// A Facebook zid means Facebook login finished: remember who we are, fetch the friends and
+	/// the inbox, and log in to the cloud save.
 	/// </summary>
 	void OnUserZidAvailable(DRAVALINUserZidAvailableEvent e)
 	{
@@ -68,8 +68,9 @@ public class zCurrentUser : zUser
 		while (!bDone)
 			yield return null;
 		CParseWrapper.Login(this);
-		// The friends' sync is queued after this operation.
+		// The friends' sync is queued after this operation; the inbox is fetched meanwhile.
 		zFriendFlixFriendDataManager.instance.startSync();
+		UIReceiveAppRequests.Refresh();
 	}
 
 	void OnMe(Wellezo.Dravalin.Misocial.Facebook.FacebookResult oResult)
@@ -160,25 +161,19 @@ public class zCurrentUser : zUser
 	}
 
 	/// <summary>
-	/// Drops the app requests this player sent and has not yet seen answered.
+	/// Counts the times the app requests waiting for their answer were given up (the popup that
+	/// sent them closed); an answer that comes after that is dropped.
 	/// </summary>
+	public int appRequestsCancelled { get; private set; }
+
 	public void CancelAppRequests()
 	{
-		foreach (string sRequestID in getListString("SentAppRequestIDs"))
-			ZFacebook.DeleteAppRequestAsync(sRequestID);
-		remove("SentAppRequestIDs", UserDataStore.Local);
+		appRequestsCancelled++;
 	}
 
 	List<string> getListString(string sKey)
 	{
 		return new List<string>(getString(sKey, string.Empty, UserDataStore.Local).Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
-	}
-
-	public void addSentAppRequest(string sRequestID)
-	{
-		List<string> oIDs = getListString("SentAppRequestIDs");
-		oIDs.Add(sRequestID);
-		setString("SentAppRequestIDs", string.Join(",", oIDs.ToArray()), UserDataStore.Local);
 	}
 
 	//// Friends ////

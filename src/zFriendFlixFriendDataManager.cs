@@ -144,7 +144,10 @@ public class zFriendFlixFriendDataManager
 		{
 			if (zdkinit.instance != null)
 				zdkinit.instance.FetchMatchingZids(m_Friends.Select(f => f.FacebookID).ToList());
-			yield return crFetchProgress();
+			// The operation queue steps one enumerator, so the nested one is stepped here.
+			IEnumerator oFetch = crFetchProgress();
+			while (oFetch.MoveNext())
+				yield return oFetch.Current;
 		}
 		m_bSyncing = false;
 		zGameData.lastSyncSucceeded = bSuccess;

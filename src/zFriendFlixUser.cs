@@ -53,6 +53,7 @@ public class zFriendFlixUser
 	private const string GOLDEN_MASK_KEY = "GoldenHeartPropertyMask";
 	private const string UNLOCKED_LEVEL_SETS_KEY = "UnlockedLevelSets";
 	private const string LEVEL_SET_GIFTS_KEY = "UnlockedLevelSetGifts";
+	private const string BUNDLED_GIFT_CLAIMS_KEY = "BundledGiftClaims";
 
 	private static zFriendFlixUser ms_Instance;
 	public static zFriendFlixUser instance
@@ -121,8 +122,13 @@ public class zFriendFlixUser
 				AddGoldenHeartHours(me, nQuantity);
 				break;
 			case GiftTypes.unlocklevelset:
+				// Taken by the request that carries it (acceptUnlockLevelSetGift).
+				break;
 			case GiftTypes.BeatPuzzle:
-				// Taken by the request that carries it (acceptUnlockLevelSetGift, puzzle sharing).
+				// A friend beat the player's puzzle (level nQuantity, counted from 1): when it is
+				// the level the player is on, it counts as passed.
+				if (Game.Get != null && Game.Get.progressTracking != null && nQuantity == lastCompletedLevel + 1)
+					Game.Get.progressTracking.LevelOver(nQuantity - 1, true, 1, 0);
 				break;
 			default:
 				me.addInt(getInventoryKey(eType), nQuantity, 0, UserDataStore.LocalAndServer);
@@ -202,13 +208,32 @@ public class zFriendFlixUser
 	}
 
 	/// <summary>
-	/// Books a store purchase: its coins (plus fCoinBonus as a fraction) go to the bought bucket and
-	/// the purchase counts toward the player's spend.
+	/// Books a store purchase: its coins (plus fCoinBonus as a fraction) go to the bought bucket, its
+	/// bundled gifts are given (those in a box queued as gift popups for UIGlobal.ShowQueuedGifts),
+	/// each at most its m_MaxClaims times, and the purchase counts toward the player's spend.
 	/// </summary>
 	public static void DoIAPPurchase(IAPManager.zIAPProduct oProduct, int nTotalPurchaseCents, float fCoinBonus)
 	{
 		int nCoins = Mathf.RoundToInt(oProduct.quantityTotal * (1f + fCoinBonus));
 		me.addInt(COINS_PAID_KEY, nCoins, 0, UserDataStore.LocalAndServer);
+		if (oProduct.bundledGifts != null)
+		{
+			Dictionary<string, object> oClaims = me.getDictionary(BUNDLED_GIFT_CLAIMS_KEY) ?? new Dictionary<string, object>();
+			foreach (IAPManager.zIAPProduct.BundledGift oGift in oProduct.bundledGifts)
+			{
+				string sSource = oProduct.m_Identifier + "_" + oGift.m_GiftType;
+				object oClaimed;
+				int nClaimed = oClaims.TryGetValue(sSource, out oClaimed) ? zUser.getInt(oClaimed) : 0;
+				if (!oGift.HasInfiniteClaims && nClaimed >= oGift.m_MaxClaims)
+					continue;
+				oClaims[sSource] = nClaimed + 1;
+				if (oGift.m_InBox)
+					UIGlobal.instance.EnqueueGift(new GiftParameters(oGift.m_GiftType, oGift.m_Quantity, "#MapReward_PostCollect_Title") { m_Source = oProduct.m_Identifier });
+				else
+					acceptGift(oGift.m_GiftType, oGift.m_Quantity, false, oProduct.m_Identifier);
+			}
+			me.setDictionary(BUNDLED_GIFT_CLAIMS_KEY, oClaims);
+		}
 		me.addInt(zUser.data.IAPCount.ToString(), 1, 0, UserDataStore.LocalAndServer);
 		me.addInt(zUser.data.IAPCents.ToString(), nTotalPurchaseCents, 0, UserDataStore.LocalAndServer);
 		HashSet<string> oPurchased = GetPurchasedIAPProducts();
@@ -461,13 +486,14 @@ public class zFriendFlixUser
 	}
 
 	/// <summary>
-	/// Asks friends for (or sends them) nQuantity of a gift; no recipients lets the player pick.
+	/// Asks friends for nQuantity of a gift (or, bIsRequest false, sends it to them); no recipients
+	/// lets the player pick.
 	/// </summary>
-	public static void sendAppRequestForGift(List<zUser> oRecipients, GiftTypes eType, int nQuantity, AppRequestCallback callback)
+	public static void sendAppRequestForGift(List<zUser> oRecipients, GiftTypes eType, int nQuantity, AppRequestCallback callback, bool bIsRequest = true)
 	{
 		Hashtable oData = new Hashtable();
 		oData[getKeyForGiftType(eType)] = nQuantity;
-		oData["isrequest"] = true;
+		oData["isrequest"] = bIsRequest;
 		SendAppRequest(Localization.Get("#AppRequest_" + eType + "_Message"), Localization.Get("#AppRequest_" + eType + "_Title"), oRecipients, oData, callback);
 	}
 
@@ -528,8 +554,11 @@ public class zFriendFlixUser
 			if (callback != null) callback(false, 0, "not logged in");
 			return;
 		}
+		int nCancelled = me.appRequestsCancelled;
 		ZFacebook.AppRequest(sMessage, aTo, null, null, null, ZMiniJSON.Encode(oData), sTitle, oResult =>
 		{
+			if (me.appRequestsCancelled != nCancelled)
+				return;
 			if (oResult == null || oResult.Error != null || oResult.Cancelled)
 			{
 				if (callback != null) callback(false, 0, oResult != null ? (oResult.Error ?? "cancelled") : null);
@@ -540,14 +569,13 @@ public class zFriendFlixUser
 			IDictionary<string, object> oAnswer = oResult.ResultDictionary;
 			if (oAnswer != null && oAnswer.TryGetValue("to", out o))
 				nInvited = o is IEnumerable && !(o is string) ? ((IEnumerable)o).Cast<object>().Count() : ((string)o).Split(',').Length;
-			if (oAnswer != null && oAnswer.TryGetValue("request", out o) && o != null)
-				me.addSentAppRequest(o.ToString());
 			if (callback != null) callback(true, nInvited, oResult.Text);
 		});
 	}
 
 	/// <summary>
-	/// Deletes answered requests from the player's Facebook inbox.
+	/// Deletes answered requests from the player's Facebook inbox; an in-game message (see
+	/// sendAppRequestCustomThroughMessages) is marked read instead.
 	/// </summary>
 	public static void removeAppRequests(List<AppRequest> oRequests)
 	{
@@ -555,8 +583,11 @@ public class zFriendFlixUser
 		{
 			Hashtable oRaw = ZMiniJSON.Decode(oRequest.toJSON()) as Hashtable;
 			string sID = oRaw != null ? oRaw["id"] as string : null;
+			string sMessageID = oRaw != null ? oRaw["messageId"] as string : null;
 			if (!string.IsNullOrEmpty(sID))
 				ZFacebook.DeleteAppRequestAsync(sID);
+			else if (!string.IsNullOrEmpty(sMessageID))
+				ZParse.UpdateAsync("Messages", sMessageID, new Hashtable { { "read", true } });
 		}
 	}
 }

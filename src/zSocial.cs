@@ -3,9 +3,10 @@ using System.IO;
 using UnityEngine;
 
 /// <summary>
-/// Sends what the share screens ask for (ShareMessageEvent): a screenshot when wanted, then the
-/// message by e-mail (the device's composer, the shot attached) or as a Facebook feed post; the
-/// event's callback hears how it went. Also shows the "requests sent" banner.
+/// Sends what the share screens ask for (ShareMessageEvent; "choose" first lets the player pick
+/// the way in a chooser, "cancel" closes it): a screenshot when wanted, then the message by e-mail
+/// (the device's composer, the shot attached) or as a Facebook feed post; the event's callback
+/// hears how it went. Also shows the "requests sent" banner.
 /// </summary>
 public class zSocial : MonoBehaviour
 {
@@ -18,7 +19,15 @@ public class zSocial : MonoBehaviour
 	/// </summary>
 	public string m_ShareLink;
 
+	/// <summary>
+	/// The chooser a "choose" share opens: its buttons "share email" and "share facebook" send the
+	/// share that way, "NoThanks" drops it.
+	/// </summary>
+	public GameObject m_ChooserPrefab;
+
 	private ZEventBank m_EventBank;
+	private ShareMessageEvent m_Choosing;
+	private GameObject m_Chooser;
 
 	void Awake()
 	{
@@ -27,7 +36,9 @@ public class zSocial : MonoBehaviour
 
 	void OnEnable()
 	{
-		m_EventBank = new ZEventBank(ZEventBank.Listener<ShareMessageEvent>(OnShareMessageEvent));
+		m_EventBank = new ZEventBank(
+			ZEventBank.Listener<ShareMessageEvent>(OnShareMessageEvent),
+			ZEventBank.Listener<UIMessageEvent>(OnUIMessageEvent));
 	}
 
 	void OnDisable()
@@ -37,9 +48,45 @@ public class zSocial : MonoBehaviour
 
 	void OnShareMessageEvent(ShareMessageEvent e)
 	{
+		CloseChooser();
 		if (e.m_eType == ShareMessageEvent.MsgType.choose)
+		{
+			m_Choosing = e;
+			m_Chooser = UIGlobal.instance.showModalDialog(m_ChooserPrefab);
 			return;
+		}
 		StartCoroutine(crShare(e));
+	}
+
+	void OnUIMessageEvent(UIMessageEvent e)
+	{
+		if (m_Choosing == null || e.buttonZ == null)
+			return;
+		ShareMessageEvent oShare = m_Choosing;
+		switch (e.buttonZ.m_ClickCommand)
+		{
+			case "share email":
+				oShare.m_eType = ShareMessageEvent.MsgType.email;
+				break;
+			case "share facebook":
+				oShare.m_eType = ShareMessageEvent.MsgType.facebook;
+				break;
+			case "NoThanks":
+				CloseChooser();
+				return;
+			default:
+				return;
+		}
+		CloseChooser();
+		StartCoroutine(crShare(oShare));
+	}
+
+	void CloseChooser()
+	{
+		m_Choosing = null;
+		if (m_Chooser != null)
+			UIGlobal.instance.removeModalDialog(m_Chooser);
+		m_Chooser = null;
 	}
 
 	IEnumerator crShare(ShareMessageEvent e)

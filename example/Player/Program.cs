@@ -9,7 +9,7 @@ using UnityEngine;
 
 static class Program
 {
-	const string Help = "commands: tap <object name or path> | drag <row> <col> <row> <col> | frames <n> | wait <seconds> | "
+	const string Help = "commands: tap <object name or path> | drag <row> <col> <row> <col> | drag <from object> <to object> | frames <n> | wait <seconds> | "
 		+ "screen [filter] | pause | resume | quit";
 
 	static int Main(string[] args)
@@ -63,6 +63,13 @@ static class Program
 				RunFor(1f);
 				return true;
 			case "drag":
+				if (words.Length == 3)
+				{
+					// A finger dragged from one object to another, e.g. across a scratcher card.
+					EngineHost.Drag(ObjectOnScreen(words[1]), ObjectOnScreen(words[2]));
+					RunFor(1f);
+					return true;
+				}
 				int[] cells = words.Skip(1).Select(int.Parse).ToArray();
 				EngineHost.Drag(CellOnScreen(cells[0], cells[1]), CellOnScreen(cells[2], cells[3]));
 				RunFor(2f);
@@ -99,6 +106,17 @@ static class Program
 		}
 	}
 
+	// The screen position of an object: where the frontmost camera that draws its layer shows it.
+	static Vector2 ObjectOnScreen(string path)
+	{
+		GameObject go = EngineHost.Find(path);
+		if (go == null)
+			throw new InvalidOperationException("nothing active named " + path);
+		Camera cam = Camera.allCameras.Where(c => (c.cullingMask & (1 << go.layer)) != 0).OrderByDescending(c => c.depth).FirstOrDefault() ?? Camera.main;
+		Vector3 screen = cam.WorldToScreenPoint(go.transform.position);
+		return new Vector2(screen.x, screen.y);
+	}
+
 	// The screen position of a board cell: where the engine's camera draws the piece standing on it.
 	static Vector2 CellOnScreen(int row, int col)
 	{
@@ -129,11 +147,8 @@ static class Program
 		return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
 	}
 
-	static string FindRoot()
+	static string FindRoot([System.Runtime.CompilerServices.CallerFilePath] string sourceFile = null)
 	{
-		string dir = AppContext.BaseDirectory;
-		while (dir != null && !File.Exists(Path.Combine(dir, "Game.sln")))
-			dir = Path.GetDirectoryName(dir);
-		return dir ?? Directory.GetCurrentDirectory();
+		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(sourceFile), "..", ".."));
 	}
 }

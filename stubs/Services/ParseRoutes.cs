@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 
 namespace StandIn.Services
 {
@@ -16,6 +17,27 @@ namespace StandIn.Services
         private const string Prefix = "parse/classes/";
         private readonly Dictionary<string, List<Dictionary<string, object>>> classes = new Dictionary<string, List<Dictionary<string, object>>>();
         private int nextId = 1;
+
+        /// <summary>
+        /// Starts with the rows of the ParseSeed.json shipped with the server ({"Class": [rows]}).
+        /// </summary>
+        public ParseRoutes()
+        {
+            using (Stream stream = typeof(ParseRoutes).Assembly.GetManifestResourceStream("StandIn.Services.ParseSeed.json"))
+            {
+                var seed = stream == null ? null : JsonText.Parse(new StreamReader(stream).ReadToEnd()) as Dictionary<string, object>;
+                if (seed != null)
+                {
+                    foreach (var rows in seed)
+                    {
+                        foreach (object row in (List<object>)rows.Value)
+                        {
+                            Add(rows.Key, (Dictionary<string, object>)row);
+                        }
+                    }
+                }
+            }
+        }
 
         /// <summary>
         /// The rows of a class (empty when none).

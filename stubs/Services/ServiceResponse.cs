@@ -16,6 +16,16 @@ namespace StandIn.Services
 
         public string Body { get; private set; }
 
+        /// <summary>
+        /// The body as bytes when it is no text (e.g. an image), else null.
+        /// </summary>
+        public byte[] Bytes { get; private set; }
+
+        public static ServiceResponse Data(string contentType, byte[] bytes)
+        {
+            return new ServiceResponse(200, contentType, null) { Bytes = bytes };
+        }
+
         public static ServiceResponse Json(object value)
         {
             return new ServiceResponse(200, "application/json", JsonText.Write(value));

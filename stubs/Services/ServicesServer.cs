@@ -1,4 +1,4 @@
-// Stand-in for the maker's service servers (auth, track, log, EOS, email, the game's own server, cloud data, IAP catalog and receipts), answering the SDK's clients in src/Wellezo on loopback.
+// Stand-in for the maker's service servers (auth, track, log, EOS, email, the game's own server, cloud data, IAP catalog and receipts, the CDN), answering the SDK's clients in src/Wellezo on loopback.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,8 +13,8 @@ namespace StandIn.Services
     /// answers the SDK's service calls from what it was sent: it keeps the accounts it registered,
     /// the track calls, log entries, experiment events and email contacts it received, and
     /// answers experiment assignments from the ones it was given; it holds the game's cloud data
-    /// rows; it serves the IAP catalog and validates purchase receipts (Iap). Received lists every
-    /// request; a request no service answers gets 404.
+    /// rows; it serves the IAP catalog and validates purchase receipts (Iap); it serves the CDN's
+    /// files it was given (Cdn). Received lists every request; a request no service answers gets 404.
     /// More services plug in through AddRoutes.
     /// </summary>
     public class ServicesServer : IDisposable
@@ -35,6 +35,7 @@ namespace StandIn.Services
             Renrobex = new RenrobexRoutes(Eos);
             Parse = new ParseRoutes();
             Iap = new IapRoutes();
+            Cdn = new CdnRoutes();
             AddRoutes(Auth);
             AddRoutes(Track);
             AddRoutes(Log);
@@ -43,6 +44,7 @@ namespace StandIn.Services
             AddRoutes(Renrobex);
             AddRoutes(Parse);
             AddRoutes(Iap);
+            AddRoutes(Cdn);
         }
 
         public string BaseUrl { get; private set; }
@@ -65,6 +67,11 @@ namespace StandIn.Services
         /// The IAP catalog and purchase validation.
         /// </summary>
         public IapRoutes Iap { get; private set; }
+
+        /// <summary>
+        /// The content delivery network: asset bundles and images.
+        /// </summary>
+        public CdnRoutes Cdn { get; private set; }
 
         /// <summary>
         /// Every request received so far, in order.
@@ -189,9 +196,9 @@ namespace StandIn.Services
 
             ServiceResponse response = Handle(new ServiceRequest(httpRequest.HttpMethod, path, query, headers, body));
 
-            byte[] bytes = Encoding.UTF8.GetBytes(response.Body ?? string.Empty);
+            byte[] bytes = response.Bytes ?? Encoding.UTF8.GetBytes(response.Body ?? string.Empty);
             context.Response.StatusCode = response.Status;
-            context.Response.ContentType = response.ContentType + "; charset=utf-8";
+            context.Response.ContentType = response.ContentType + (response.Bytes == null ? "; charset=utf-8" : "");
             context.Response.ContentLength64 = bytes.Length;
             context.Response.OutputStream.Write(bytes, 0, bytes.Length);
             context.Response.OutputStream.Close();

@@ -52,9 +52,9 @@ namespace UnityEngine
             if (!s_PluginsLoaded)
             {
                 s_PluginsLoaded = true;
-                try { Assembly.Load("Plugins"); } catch (Exception) { }
+                try { EnginePrefabLoader.World.LoadFromAssemblyName(new AssemblyName("Plugins")); } catch (Exception) { }
             }
-            foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+            foreach (Assembly a in EnginePrefabLoader.World.Assemblies.ToArray())
             {
                 if (a.IsDynamic) continue;
                 Type[] types;

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Loader;
 using System.Text.Json;
 
 namespace UnityEngine
@@ -215,18 +216,18 @@ namespace UnityEngine
                 t = Search(name);
                 if (t == null)
                 {
-                    // assemblies not loaded yet: those the program refers to, then those beside it
-                    var entry = Assembly.GetEntryAssembly();
-                    if (entry != null)
-                        foreach (AssemblyName an in entry.GetReferencedAssemblies())
-                            try { Assembly.Load(an); } catch (Exception) { }
+                    // assemblies not loaded yet: those the loaded ones refer to, then those beside the program
+                    AssemblyLoadContext world = World;
+                    foreach (Assembly a in world.Assemblies.ToArray())
+                        foreach (AssemblyName an in a.GetReferencedAssemblies())
+                            try { world.LoadFromAssemblyName(an); } catch (Exception) { }
                     t = Search(name);
                     if (t == null)
                     {
-                        var loaded = new HashSet<string>(AppDomain.CurrentDomain.GetAssemblies().Select(x => x.GetName().Name));
+                        var loaded = new HashSet<string>(world.Assemblies.Select(x => x.GetName().Name));
                         foreach (string dll in System.IO.Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
                             if (!loaded.Contains(System.IO.Path.GetFileNameWithoutExtension(dll)))
-                                try { Assembly.LoadFrom(dll); } catch (Exception) { }
+                                try { world.LoadFromAssemblyName(new AssemblyName(System.IO.Path.GetFileNameWithoutExtension(dll))); } catch (Exception) { }
                         t = Search(name);
                     }
                 }
@@ -235,9 +236,12 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>The load context the engine runs in: the game's scripts are looked up there.</summary>
+        internal static AssemblyLoadContext World { get { return AssemblyLoadContext.GetLoadContext(typeof(Object).Assembly); } }
+
         static Type Search(string name)
         {
-            Assembly[] all = AppDomain.CurrentDomain.GetAssemblies();
+            Assembly[] all = World.Assemblies.ToArray();
             foreach (Assembly a in all)
             {
                 Type t = a.GetType(name, false);

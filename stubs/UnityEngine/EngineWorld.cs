@@ -13,6 +13,9 @@ namespace UnityEngine
 
         internal static void Clear()
         {
+            // As the engine unloads a scene: its objects get OnDisable and OnDestroy first.
+            foreach (GameObject go in s_Objects.ToArray())
+                if (go.transform.m_Parent == null) DestroyTree(go, false);
             foreach (GameObject go in s_Objects) MarkDestroyed(go);
             s_Objects.Clear(); s_PendingStart.Clear(); s_PendingDestroy.Clear();
         }

@@ -5,7 +5,7 @@ using Xunit;
 public class BootTests
 {
 	[Fact]
-	public void BootReachesTheTitleScreenInTheSystemLanguage()
+	public void BootReachesTheTitleScreenInTheSystemLanguage() => TestGame.InNewWorld(() =>
 	{
 		EngineHost.SystemLanguage = SystemLanguage.French;
 		TestGame.Boot();
@@ -14,5 +14,5 @@ public class BootTests
 		Assert.Equal("fr", zApplication.instance.languageCode);
 		Assert.Equal("French", Localization.language);
 		Assert.Empty(EngineHost.Exceptions);
-	}
+	});
 }

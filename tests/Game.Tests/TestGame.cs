@@ -1,13 +1,15 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
+using System.Runtime.Loader;
 using System.Threading;
 using StandIn;
 using StandIn.Services;
 using UnityEngine;
 using Xunit;
 
-// The game, the engine stand-in and the services stand-in are one world per process.
+// The services stand-in is one per process and the engine runs one world at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
@@ -17,28 +19,86 @@ using Xunit;
 static class TestGame
 {
 	public static readonly string Root = FindRoot();
-	static ServicesServer ms_Server;
 
+	/// <summary>The services stand-in, shared by every world of the process.</summary>
 	public static ServicesServer Server
 	{
 		get
 		{
-			if (ms_Server == null)
+			lock (typeof(AppDomain))
 			{
-				string settings = File.ReadAllText(Path.Combine(Root, "src", "Resources", "Settings", "Services.json"));
-				ms_Server = new ServicesServer(System.Text.Json.JsonDocument.Parse(settings).RootElement.GetProperty("BaseUrl").GetString());
-				ms_Server.Iap.StorePublicKey = StandIn.Billing.GooglePlayBilling.PublicKey;
-				ms_Server.Start();
+				ServicesServer server = (ServicesServer)AppDomain.CurrentDomain.GetData("services-stand-in");
+				if (server == null)
+				{
+					string settings = File.ReadAllText(Path.Combine(Root, "src", "Resources", "Settings", "Services.json"));
+					server = new ServicesServer(System.Text.Json.JsonDocument.Parse(settings).RootElement.GetProperty("BaseUrl").GetString());
+					server.Start();
+					AppDomain.CurrentDomain.SetData("services-stand-in", server);
+				}
+				// The billing stand-in of this world signs with its own key.
+				server.Iap.StorePublicKey = StandIn.Billing.GooglePlayBilling.PublicKey;
+				return server;
 			}
-			return ms_Server;
 		}
 	}
 
-	/// <summary>A new world on a new data folder, with the boot prefab instantiated and run until the title screen.</summary>
-	public static void Boot()
+	/// <summary>
+	/// Runs a test's body in a world of its own: the game, the engine stand-in and the vendor stand-ins are loaded
+	/// afresh, so no static of an earlier test's game is left, as when the engine starts the game anew. The body
+	/// may capture the test's parameters (numbers, strings, enums) and the test object, nothing else.
+	/// </summary>
+	public static void InNewWorld(Action body)
+	{
+		WorldContext world = new WorldContext();
+		Assembly tests = world.LoadFromAssemblyPath(typeof(TestGame).Assembly.Location);
+		MethodInfo method = (MethodInfo)tests.ManifestModule.ResolveMethod(body.Method.MetadataToken);
+		object target = null;
+		if (body.Target != null)
+		{
+			Type type = method.DeclaringType;
+			FieldInfo singleton = type.GetField("<>9", BindingFlags.Static | BindingFlags.Public);
+			target = singleton != null ? singleton.GetValue(null) : Activator.CreateInstance(type);
+			foreach (FieldInfo field in body.Target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+			{
+				object value = field.GetValue(body.Target);
+				FieldInfo copy = type.GetField(field.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+				if (value != null && copy.FieldType.IsEnum)
+					value = Enum.ToObject(copy.FieldType, Convert.ToInt64(value));
+				else if (value != null && field.FieldType == typeof(TestGame).Assembly.GetType(field.FieldType.FullName))
+					value = Activator.CreateInstance(copy.FieldType);
+				copy.SetValue(target, value);
+			}
+		}
+		try
+		{
+			method.Invoke(target, null);
+		}
+		catch (TargetInvocationException e)
+		{
+			System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+		}
+	}
+
+	/// <summary>Loads the tests, the game and the stand-ins of the engine and vendors anew; the rest is shared.</summary>
+	class WorldContext : AssemblyLoadContext
+	{
+		static readonly string[] ms_Fresh = { "Game", "Game.Tests", "UnityEngine", "Plugins" };
+
+		protected override Assembly Load(AssemblyName name)
+		{
+			string path = Path.Combine(Path.GetDirectoryName(typeof(TestGame).Assembly.Location), name.Name + ".dll");
+			return Array.IndexOf(ms_Fresh, name.Name) >= 0 ? LoadFromAssemblyPath(path) : null;
+		}
+	}
+
+	/// <summary>
+	/// A new world on a new data folder (or on the given one, to start the same device again), with the boot prefab
+	/// instantiated and run until the title screen.
+	/// </summary>
+	public static void Boot(string dataFolder = null)
 	{
 		ServicesServer server = Server;
-		string data = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+		string data = dataFolder ?? Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 		EngineHost.Reset(Path.Combine(Root, "src", "Resources"), data);
 		UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Boot")).name = "Boot";
 		Assert.True(RunUntil(() => EngineHost.Find("PlayButton") != null, 20f), "the title screen did not come");
@@ -74,11 +134,8 @@ static class TestGame
 		Run(1f);
 	}
 
-	static string FindRoot()
+	static string FindRoot([System.Runtime.CompilerServices.CallerFilePath] string sourceFile = null)
 	{
-		string dir = AppContext.BaseDirectory;
-		while (dir != null && !File.Exists(Path.Combine(dir, "Game.sln")))
-			dir = Path.GetDirectoryName(dir);
-		return dir;
+		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(sourceFile), "..", ".."));
 	}
 }

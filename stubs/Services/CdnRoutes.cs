@@ -1,0 +1,76 @@
+// Stand-in for the game's content delivery network: its asset bundles, their manifest and the images it hosts.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Text.Json;
+
+namespace StandIn.Services
+{
+    /// <summary>
+    /// Routes "cdn/": the server holds files by path (Put), laid out as the game's Resources are; each
+    /// top-level folder is an asset bundle. "cdn/manifest" answers {"bundles": [folder names]};
+    /// "cdn/&lt;bundle&gt;" answers the bundle as one JSON object from asset name (the file's path in the
+    /// folder without its extension) to the asset: a .json file's JSON, any other file's text;
+    /// "cdn/&lt;file path&gt;" answers that file as it is (e.g. an image). Anything else is 404.
+    /// </summary>
+    public class CdnRoutes : IRouteGroup
+    {
+        private const string Prefix = "cdn/";
+        private readonly Dictionary<string, byte[]> files = new Dictionary<string, byte[]>();
+
+        public void Put(string path, byte[] content)
+        {
+            files[path.Trim('/')] = content;
+        }
+
+        public void Put(string path, string text)
+        {
+            Put(path, Encoding.UTF8.GetBytes(text));
+        }
+
+        public void Remove(string path)
+        {
+            files.Remove(path.Trim('/'));
+        }
+
+        public ServiceResponse Handle(ServiceRequest request)
+        {
+            if (!request.Path.StartsWith(Prefix, StringComparison.Ordinal))
+            {
+                return null;
+            }
+            string path = request.Path.Substring(Prefix.Length).Trim('/');
+            byte[] content;
+            if (files.TryGetValue(path, out content))
+            {
+                return ServiceResponse.Data(path.EndsWith(".png", StringComparison.OrdinalIgnoreCase) ? "image/png" : "application/octet-stream", content);
+            }
+            List<string> bundles = files.Keys.Where(f => f.Contains('/')).Select(f => f.Substring(0, f.IndexOf('/'))).Distinct().ToList();
+            if (path == "manifest")
+            {
+                return ServiceResponse.Json(new Dictionary<string, object> { { "bundles", bundles } });
+            }
+            if (bundles.Contains(path))
+            {
+                return Bundle(path);
+            }
+            return ServiceResponse.Error(404, "not_found", "The CDN holds no " + path);
+        }
+
+        private ServiceResponse Bundle(string bundle)
+        {
+            var json = new StringBuilder("{");
+            foreach (KeyValuePair<string, byte[]> file in files.Where(f => f.Key.StartsWith(bundle + "/", StringComparison.Ordinal)))
+            {
+                string name = file.Key.Substring(bundle.Length + 1);
+                int dot = name.LastIndexOf('.');
+                string extension = dot > name.LastIndexOf('/') && dot >= 0 ? name.Substring(dot) : "";
+                string text = Encoding.UTF8.GetString(file.Value);
+                json.Append(json.Length > 1 ? "," : "").Append(JsonSerializer.Serialize(name.Substring(0, name.Length - extension.Length))).Append(':');
+                json.Append(extension == ".json" ? text : JsonSerializer.Serialize(text));
+            }
+            return new ServiceResponse(200, "application/json", json.Append('}').ToString());
+        }
+    }
+}

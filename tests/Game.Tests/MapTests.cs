@@ -1,0 +1,196 @@
+using System;
+using System.Collections.Generic;
+using StandIn;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Jobs 6-8: the map (levels, unlocks, map rewards, event maps), the screens before and after a level,
+/// and lives.
+/// </summary>
+public class MapTests
+{
+	const string Node1 = "Node00/1/Button";
+
+	/// <summary>
+	/// A new player on the map.
+	/// </summary>
+	static void EnterMap()
+	{
+		TestGame.Boot();
+		TestGame.Tap("PlayButton");
+		Assert.True(TestGame.RunUntil(() => EngineHost.Find(Node1) != null, 10f), "the map did not come");
+	}
+
+	static ProgressTracking.Life life { get { return Game.Get.progressTracking.life; } }
+
+	//// Job 6: the map ////
+
+	[Fact]
+	public void ALevelChosenOnTheMapOpensItsPreGameAndPlayStartsIt()
+	{
+		TestGame.InNewWorld(() =>
+		{
+			EnterMap();
+			// Only the first level is open: the second node shows its lock and no button.
+			Assert.NotNull(EngineHost.Find("Node01/2/Lock"));
+			Assert.Null(EngineHost.Find("Node01/2/Button"));
+
+			TestGame.Tap(Node1);
+			Assert.NotNull(EngineHost.Find("PreGame(Clone)/PreGame/PlayButton"));
+			Assert.Equal(0, Game.Get.selectedLevelIndex);
+			Assert.Null(EngineHost.Find("PreGame(Clone)/Stars/Star1/StarEarned(Clone)"));
+
+			TestGame.Tap("PreGame(Clone)/PreGame/PlayButton");
+			Assert.True(TestGame.RunUntil(() => Puzzle.get != null && Puzzle.get.PuzzleInitialized, 20f), "the level did not start");
+			Assert.Null(EngineHost.Find("PreGame(Clone)"));
+			Assert.Empty(EngineHost.Exceptions);
+		});
+	}
+
+	/// <summary>
+	/// Level rewards come first (level 3's needs level 3 passed), then the chapter's (10 stars); a collected
+	/// reward is not offered again.
+	/// </summary>
+	[Theory]
+	[InlineData(new[] { 3, 3 }, new int[0], 0)]
+	[InlineData(new[] { 1, 1, 1 }, new int[0], 3)]
+	[InlineData(new[] { 3, 3, 3 }, new[] { 2 }, 0)]
+	[InlineData(new[] { 2, 2, 2, 2, 2 }, new[] { 2 }, 5)]
+	public void AMapRewardIsReadyWhenItsRequirementsAreMet(int[] aStars, int[] aCollected, int nRewardLevel)
+	{
+		TestGame.InNewWorld(() =>
+		{
+			EnterMap();
+			zCurrentUser.instance.setListInt("StarCountPerLevel", new List<int>(aStars));
+			zCurrentUser.instance.setListInt("CollectedMapRewards", new List<int>(aCollected));
+			Game.Get.progressTracking.Load();
+
+			MapReward oReward;
+			int nLevel;
+			bool bReady = MapRewards.instance.FindFirstReadyMapReward(out oReward, out nLevel);
+
+			Assert.Equal(nRewardLevel != 0, bReady);
+			if (bReady)
+				Assert.Equal(nRewardLevel, nLevel);
+		});
+	}
+
+	[Fact]
+	public void TheEventMapOpensTheLevelsItsProgressionAllowsAndPlaysThem()
+	{
+		TestGame.InNewWorld(() =>
+		{
+			EnterMap();
+			Assert.True(TestGame.RunUntil(() => EngineHost.Find("EventLaunchPopup(Clone)/EventPlayButton") != null, 10f), "no event");
+			// The event's first level was won before.
+			List<LevelProgress> aLevels = GameEventManager.get.availableEvent.m_Progress.levels;
+			while (aLevels.Count < 1)
+				aLevels.Add(new LevelProgress());
+			aLevels[0].stars = 2;
+
+			TestGame.Tap("EventLaunchPopup(Clone)/EventPlayButton");
+			Assert.True(TestGame.RunUntil(() => EngineHost.Find("EventPoints/Node01/2/Button") != null, 5f), "level 2 did not open");
+			Assert.NotNull(EngineHost.Find("EventPoints/Node00/1/Stars/Star2"));
+			Assert.NotNull(EngineHost.Find("EventPoints/Node02/3/Lock"));
+			// The chef walks on from the last level won to the one it opened.
+			CustomLevelMap oMap = EngineHost.Find("LevelMap").GetComponent<CustomLevelMap>();
+			Assert.Equal(1, oMap.m_NextChefNode);
+			Assert.True(TestGame.RunUntil(() => oMap.m_CurrChefPos >= 1f, 4f), "the chef did not walk");
+
+			TestGame.Tap("EventPoints/Node01/2/Button");
+			Assert.True(TestGame.RunUntil(() => Puzzle.get != null && Puzzle.get.PuzzleInitialized, 20f), "the event level did not start");
+			Assert.Equal(1, Game.Get.puzzleContext.activeCustomLevelInfo.levelIndex);
+		});
+	}
+
+	/// <summary>
+	/// An event level opens when its required levels (1-based, from the event's data) have stars: all of them,
+	/// or any one with requireAny.
+	/// </summary>
+	[Theory]
+	[InlineData("", false, new[] { 0, 0 }, true)]
+	[InlineData("1,2", false, new[] { 2, 0 }, false)]
+	[InlineData("1,2", false, new[] { 2, 1 }, true)]
+	[InlineData("1,2", true, new[] { 0, 3 }, true)]
+	[InlineData("1,2", true, new[] { 0, 0 }, false)]
+	public void AnEventLevelOpensWhenItsRequiredLevelsAreWon(string sRequired, bool bAny, int[] aStars, bool bUnlocked)
+	{
+		TestGame.InNewWorld(() =>
+		{
+			GameObject go = new GameObject("Progression");
+			go.SetActive(false);
+			CustomLevelProgression oProgression = go.AddComponent<CustomLevelProgression>();
+			oProgression.levelList = new List<CustomLevelInfo>();
+			string sJson = "{\"levelList\": [{\"levelIndex\": 3, \"requiredLevels\": \"" + sRequired + "\", \"requireAny\": " + (bAny ? "true" : "false") + "}]}";
+			oProgression.FromJSON((System.Collections.Hashtable)ZMiniJSON.Decode(sJson));
+			List<LevelProgress> aProgress = new List<LevelProgress>();
+			foreach (int nStars in aStars)
+				aProgress.Add(new LevelProgress { stars = nStars });
+
+			Assert.Equal(bUnlocked, oProgression.CalcIsUnlocked(2, aProgress));
+		});
+	}
+
+	//// Job 8: lives ////
+
+	[Fact]
+	public void WithNoLivesALevelOffersARefillThatCoinsBuy()
+	{
+		TestGame.InNewWorld(() =>
+		{
+			EnterMap();
+			for (int i = 0; i < life.maxLives; i++)
+				life.LostLife("test");
+			zFriendFlixUser.acceptGift(zFriendFlixUser.GiftTypes.Coins, 20, true, "test");
+
+			TestGame.Tap(Node1);
+			Assert.Null(EngineHost.Find("PreGame(Clone)"));
+			Assert.Equal("0", EngineHost.Find("OutOfLives(Clone)/MainBoard/Heart/Lives").GetComponent<UILabel>().text);
+
+			TestGame.Tap("OutOfLives(Clone)/MainBoard/NotFullLives/BuyLivesButton");
+			Assert.Equal(life.maxLives, life.lives);
+			Assert.Equal(20 - CoinPurchaseProducts.instance.getProduct("refilllives").Cost, zFriendFlixUser.coins());
+			Assert.True(TestGame.RunUntil(() => EngineHost.Find("OutOfLives(Clone)") == null, 2f), "the popup stayed");
+		});
+	}
+
+	[Fact]
+	public void ARefillWithoutEnoughCoinsOpensTheCoinStoreAndGivesNothing()
+	{
+		TestGame.InNewWorld(() =>
+		{
+			EnterMap();
+			for (int i = 0; i < life.maxLives; i++)
+				life.LostLife("test");
+
+			TestGame.Tap(Node1);
+			TestGame.Tap("OutOfLives(Clone)/MainBoard/NotFullLives/BuyLivesButton");
+
+			Assert.NotNull(EngineHost.Find("CoinStore(Clone)"));
+			Assert.Equal(0, life.lives);
+			Assert.Equal(0, zFriendFlixUser.coins());
+		});
+	}
+
+	/// <summary>
+	/// One life comes back every LifeRegenMinutes (30) up to MaxLives (5), counted from when the refill began.
+	/// </summary>
+	[Theory]
+	[InlineData(4, 29, 4)]
+	[InlineData(3, 65, 5)]
+	[InlineData(0, 61, 2)]
+	[InlineData(0, 600, 5)]
+	public void LivesRefillOverTime(int nLives, int nMinutesAgo, int nExpected)
+	{
+		TestGame.InNewWorld(() =>
+		{
+			EnterMap();
+			zCurrentUser.instance.setInt("Lives", nLives);
+			zCurrentUser.instance.setString("LivesRegenStartUTC", NetworkTime.DateTimeToString(NetworkTime.nowFallbackPV.AddMinutes(-nMinutesAgo)));
+
+			Assert.Equal(nExpected, life.lives);
+			Assert.Equal(nExpected == 0, life.outOfLives);
+		});
+	}
+}
