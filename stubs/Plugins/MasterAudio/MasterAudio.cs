@@ -1,4 +1,4 @@
-// Stand-in for DarkTonic's MasterAudio: keeps which sound groups and playlist play, their volumes and the mute state (no sound is made).
+// Stand-in for DarkTonic's MasterAudio: keeps which sound groups play, their volumes and the mute state (no sound is made).
 using System.Collections.Generic;
 
 namespace DarkTonic.MasterAudio
@@ -11,7 +11,6 @@ namespace DarkTonic.MasterAudio
         public static float MasterVolumeLevel = 1f;
         public static float PlaylistMasterVolume = 1f;
         public static bool MixerMuted { get; private set; }
-        public static string CurrentPlaylist { get; private set; }
 
         // Returns whether the sound is heard: a muted mixer plays it silently.
         public static bool PlaySound(string sType, float volumePercentage = 1f)
@@ -29,16 +28,6 @@ namespace DarkTonic.MasterAudio
         public static bool IsSoundGroupPlaying(string sType)
         {
             return PlayingSounds.ContainsKey(sType);
-        }
-
-        public static void StartPlaylist(string playlistName)
-        {
-            CurrentPlaylist = playlistName;
-        }
-
-        public static void StopPlaylist()
-        {
-            CurrentPlaylist = null;
         }
 
         public static void MuteEverything()
