@@ -351,7 +351,8 @@ public class Map : MonoBehaviour
 				case "cancel":
 				case "backbutton":
 				case "cancel lives":
-					if (UIGlobal.instance.topPopup() == m_Popup)
+					// A screen opened over the popup (e.g. the coin store) closes only itself.
+					if (UIGlobal.instance.topPopup() == m_Popup && e.buttonZ.transform.IsChildOf(m_Popup.transform))
 					{
 						UIGlobal.instance.popPopup();
 						m_Popup = null;
@@ -360,7 +361,8 @@ public class Map : MonoBehaviour
 				case "play":
 					break;
 				case "ask friends for life":
-					// The out-of-lives popup hands over to the friends picker.
+				case "photoLife":
+					// The out-of-lives popup hands over to the friends picker or the photo booth.
 					if (UIGlobal.instance.topPopup() == m_Popup)
 					{
 						UIGlobal.instance.popPopup();
@@ -396,6 +398,9 @@ public class Map : MonoBehaviour
 				break;
 			case "chefshop":
 				ZEventSystem.Raise(new GameRequestStateEvent(Game.eStates.chefshop, Game.eStates.map));
+				break;
+			case "showlocalfriendslist":
+				ZEventSystem.Raise(new GameRequestStateEvent(Game.eStates.photobooth, Game.eStates.map));
 				break;
 			case "invitefriends":
 			case "ask friends for life":

@@ -136,10 +136,9 @@ public class PhotoBooth : MonoBehaviour
 			case "backbutton":
 				if (m_BackButtonFunctions.Count > 0)
 					m_BackButtonFunctions.Pop()();
+				// A friend's booth at its start leaves the back to the friends list around it.
 				else if (m_eUserType == UserType.newuser)
 					Done(PhotoboothDoneEvent.Result.ReturnToTitle);
-				else
-					Done(PhotoboothDoneEvent.Result.None);
 				break;
 		}
 	}

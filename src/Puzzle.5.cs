@@ -481,7 +481,7 @@ public partial class Puzzle : MonoBehaviour
                     UIPowerup powerup = go.transform.parent.gameObject.GetComponent<UIPowerup>();
                     if (powerup != null)
                     {
-                        base.StartCoroutine(crInGamePowerup(powerup.inventory));
+                        base.StartCoroutine(crIPowerUp(powerup.inventory, true));
                     }
                 }
                 break;

@@ -69,6 +69,7 @@ public partial class Puzzle : MonoBehaviour
 	public bool m_skipEntireFTUE { get; private set; }
 	public bool m_bExtendAssistApplied { get; private set; }
 
+	static PuzzleAssistance ms_PuzzleAssistance;
 	GameObject m_goHUD;
 	float m_fTimerTick;
 	GameObjectPools m_PrevObjectPools;
@@ -240,7 +241,11 @@ public partial class Puzzle : MonoBehaviour
 		CalcDepths();
 		CalcLayout();
 
-		puzzleAssistance = new PuzzleAssistance();
+		// One assistance for the app's life: its debug-menu overrides are registered once, in a
+		// static map; each puzzle sets itself on it.
+		if (ms_PuzzleAssistance == null)
+			ms_PuzzleAssistance = new PuzzleAssistance();
+		puzzleAssistance = ms_PuzzleAssistance;
 		puzzleAssistance.SetPuzzle(this);
 
 		movesEvent = new PuzzleMovesEvent(level);
@@ -283,6 +288,8 @@ public partial class Puzzle : MonoBehaviour
 			else
 				isRetry = false;
 		}
+
+		yield return StartCoroutine(crApplyPreGamePowerups());
 
 		ZEventSystem.Raise(new PuzzleRoundStartEvent(level));
 		TrackPuzzleStart();
@@ -420,6 +427,32 @@ public partial class Puzzle : MonoBehaviour
 	{
 		inv.expendIfPowerup();
 		movesEvent.AddPowerupUse(inv);
+	}
+
+	/// <summary>
+	/// The pregame powerups chosen for this puzzle are used as it starts: each puts its piece mod
+	/// (Powerup.m_Prefab) on a random plain piece, shown by its pregame presentation.
+	/// </summary>
+	IEnumerator crApplyPreGamePowerups()
+	{
+		foreach (PowerupInventoryEvent.Inventory inv in Game.Get.powerupInventory.invList)
+		{
+			if (!inv.getPowerup.m_PreGame || !inv.enabled)
+				continue;
+			inv.toggleEnabled();
+			List<PuzzlePiece> candidates = inViewPieces.Where(pp => pp.IsSelectable && !pp.HasSPL && !pp.IsDropper && pp.boardSpot != null).ToList();
+			if (!inv.canUse || candidates.Count == 0)
+				continue;
+			PuzzlePiece ppTarget = candidates[UnityEngine.Random.Range(0, candidates.Count)];
+			Transform tParent = Environment.get != null ? Environment.get.m_CenterAnchor : transform;
+			PowerupPresentation pres = new PowerupPresentation(inv, true, tParent, true, null, null);
+			pres.animCon.SetTarget("PuzzlePiece", gameObject.layer, ppTarget.transform.position);
+			pres.Play();
+			yield return StartCoroutine(pres.crWaitForPowerupHit());
+			if (ppTarget != null)
+				ppTarget.AttachSpecialPiece(inv.getPowerup.m_Prefab);
+			UsePowerup(inv);
+		}
 	}
 
 	/// <summary>A basic powerup hits the piece it was dropped on.</summary>

@@ -24,6 +24,43 @@ public class MapTests
 
 	static ProgressTracking.Life life { get { return Game.Get.progressTracking.life; } }
 
+	/// <summary>
+	/// From the map: level 1's pre-game, play, until the round runs.
+	/// </summary>
+	static void StartLevel1()
+	{
+		TestGame.Tap(Node1);
+		TestGame.Tap("PreGame(Clone)/PreGame/PlayButton");
+		Assert.True(TestGame.RunUntil(() => Puzzle.get != null && Puzzle.get.PuzzleInitialized && EngineHost.Find("GameHUD(Clone)/PauseButton") != null, 20f), "the level did not start");
+		Assert.True(TestGame.RunUntil(() => Puzzle.get.MatchThree_GetBoardAnalyzer().ArePotentialMatchesReady(), 5f));
+	}
+
+	/// <summary>
+	/// A swap the board offers, dragged as a player does.
+	/// </summary>
+	static void PlayMove()
+	{
+		MatchThree.CBoardAnalyzer oAnalyzer = Puzzle.get.MatchThree_GetBoardAnalyzer();
+		Assert.True(TestGame.RunUntil(() => Puzzle.get.moveCompleteEvent == null && oAnalyzer.ArePotentialMatchesReady() && oAnalyzer.GetPotentialMatches().Count > 0, 10f), "no move to play");
+		MatchThree.CBoardAnalyzer.CPotentialMatch oMove = oAnalyzer.GetPotentialMatches()[0];
+		EngineHost.Drag(CellOnScreen(oMove.m_crFrom), CellOnScreen(oMove.m_crTo));
+	}
+
+	static Vector2 CellOnScreen(CRPair cr)
+	{
+		Puzzle puzzle = Puzzle.get;
+		Camera cam = puzzle.m_PuzzleCamera != null ? puzzle.m_PuzzleCamera : Camera.main;
+		Vector3 screen = cam.WorldToScreenPoint(puzzle.transform.TransformPoint(puzzle.CalcPos(cr)));
+		return new Vector2(screen.x, screen.y);
+	}
+
+	static void Quit(string sChoice)
+	{
+		TestGame.Tap("GameHUD(Clone)/PauseButton");
+		TestGame.Tap("PauseScreen(Clone)/" + sChoice + "Button");
+		TestGame.Tap("QuitConfirm(Clone)/" + sChoice + "/ConfirmButton");
+	}
+
 	//// Job 6: the map ////
 
 	[Fact]
@@ -104,6 +141,25 @@ public class MapTests
 		});
 	}
 
+	[Fact]
+	public void AMapChestOpensOnTheMapAndGivesItsReward()
+	{
+		TestGame.InNewWorld(() =>
+		{
+			TestGame.Boot();
+			zCurrentUser.instance.setListInt("StarCountPerLevel", new List<int> { 3, 3, 3 });
+			Game.Get.progressTracking.Load();
+			TestGame.Tap("PlayButton");
+			Assert.True(TestGame.RunUntil(() => EngineHost.Find("GiftCollect(Clone)/Collect/DoneButton") != null, 10f), "no chest");
+			Assert.Equal("x100", EngineHost.Find("GiftCollect(Clone)/Collect/Display/GiftItem(Clone)/Quantity").GetComponent<UILabel>().text);
+
+			TestGame.Tap("GiftCollect(Clone)/Collect/DoneButton");
+			Assert.Equal(100, zFriendFlixUser.coins());
+			Assert.Equal(new List<int> { 2 }, zCurrentUser.instance.getListInt("CollectedMapRewards"));
+			Assert.True(TestGame.RunUntil(() => EngineHost.Find("GiftCollect(Clone)") == null, 3f), "the chest stayed");
+		});
+	}
+
 	/// <summary>
 	/// An event level opens when its required levels (1-based, from the event's data) have stars: all of them,
 	/// or any one with requireAny.
@@ -132,7 +188,132 @@ public class MapTests
 		});
 	}
 
+	//// Job 7: before and after a level ////
+
+	[Fact]
+	public void AWonLevelShowsItsStarsAndScoreAndTheMapOpensTheNext()
+	{
+		TestGame.InNewWorld(() =>
+		{
+			EnterMap();
+			StartLevel1();
+			// The level's last move, with two stars' score made before it (moves left at the end add score).
+			Puzzle.get.movesEvent.AddMoves(1 - Puzzle.get.movesEvent.movesLeft);
+			Puzzle.get.progressEvent.AdjustScoreToHitStarLevel(2);
+			PlayMove();
+
+			Assert.True(TestGame.RunUntil(() => EngineHost.Find("RoundOver(Clone)/Success/NextButton") != null, 20f), "no post-game screen");
+			Assert.True(TestGame.RunUntil(() => EngineHost.Find("RoundOver(Clone)/Stars/Star2/StarEarned(Clone)") != null, 5f), "the stars were not shown");
+			Assert.Null(EngineHost.Find("RoundOver(Clone)/Stars/Star3/StarEarned(Clone)"));
+			int nScore = Puzzle.get.progressEvent.score;
+			Assert.True(TestGame.RunUntil(() => EngineHost.Find("RoundOver(Clone)/Score").GetComponent<UILabel>().text == nScore.ToString("N0"), 3f), "the score was not counted up");
+			Assert.Equal(new List<int> { 2 }, zCurrentUser.instance.getListInt("StarCountPerLevel"));
+
+			TestGame.Tap("RoundOver(Clone)/Success/RateThisLevel/Ask/YesButton");
+			Assert.NotNull(EngineHost.Find("RoundOver(Clone)/Success/RateThisLevel/Thanks"));
+			TestGame.Tap("RoundOver(Clone)/Success/NextButton");
+			// Back on the map, the chef walks on to level 2, which is open now.
+			Assert.True(TestGame.RunUntil(() => EngineHost.Find("Node01/2/Button") != null && Map.Get.m_fChefPos == 1f, 15f), "level 2 did not open");
+			Assert.NotNull(EngineHost.Find("Node00/1/Stars/Star2"));
+		});
+	}
+
+	/// <summary>
+	/// The level set's last quest won opens the next level set.
+	/// </summary>
+	[Fact]
+	public void WinningTheGatesQuestOpensTheNextLevelSet()
+	{
+		TestGame.InNewWorld(() =>
+		{
+			TestGame.Boot();
+			zCurrentUser.instance.setListInt("StarCountPerLevel", new List<int> { 3, 3, 3, 3, 3 });
+			zCurrentUser.instance.setListInt("CollectedMapRewards", new List<int> { 3, 5 });
+			Game.Get.progressTracking.Load();
+			TestGame.Tap("PlayButton");
+			Assert.True(TestGame.RunUntil(() => EngineHost.Find("Node05/MapNode/Button") != null, 10f), "no quest on the map");
+			Assert.False(zFriendFlixUser.isLevelSetUnlocked(1));
+			TestGame.Tap("Node05/MapNode/Button");
+			TestGame.Tap("QuestPreGame(Clone)/PreGame/PlayButton");
+			Assert.True(TestGame.RunUntil(() => Puzzle.get != null && Puzzle.get.PuzzleInitialized && EngineHost.Find("GameHUD(Clone)/PauseButton") != null, 20f), "the quest did not start");
+			Assert.True(Game.Get.selected.isQuest);
+			// The quest's goal met on its last move.
+			Puzzle.get.movesEvent.AddMoves(1 - Puzzle.get.movesEvent.movesLeft);
+			Puzzle.get.progressEvent.forceSuccess = true;
+			PlayMove();
+
+			Assert.True(TestGame.RunUntil(() => EngineHost.Find("QuestsCompleted(Clone)/Success/MapButton") != null, 20f), "no quests-completed screen");
+			Assert.True(zFriendFlixUser.isLevelSetUnlocked(1));
+			TestGame.Tap("QuestsCompleted(Clone)/Success/MapButton");
+			Assert.True(TestGame.RunUntil(() => Game.Get.gameState == Game.eStates.map, 10f), "the map did not come back");
+		});
+	}
+
+	[Fact]
+	public void ARetryCostsALifeAndShowsThePreGameBeforeTheRoundStartsAgain()
+	{
+		TestGame.InNewWorld(() =>
+		{
+			EnterMap();
+			StartLevel1();
+			Puzzle oFirst = Puzzle.get;
+			Quit("Retry");
+
+			Assert.True(TestGame.RunUntil(() => EngineHost.Find("RetryPregame(Clone)/PreGame/PlayButton") != null, 20f), "no retry pre-game");
+			Assert.NotSame(oFirst, Puzzle.get);
+			Assert.Equal(life.maxLives - 1, life.lives);
+			TestGame.Tap("RetryPregame(Clone)/PreGame/PlayButton");
+			Assert.Null(EngineHost.Find("RetryPregame(Clone)"));
+			Assert.False(Puzzle.get.isRetry);
+			PlayMove();
+			Assert.True(TestGame.RunUntil(() => Puzzle.get.movesEvent.moveCount == 1, 5f), "the round did not start again");
+		});
+	}
+
 	//// Job 8: lives ////
+
+	[Fact]
+	public void QuittingALevelCostsALife()
+	{
+		TestGame.InNewWorld(() =>
+		{
+			EnterMap();
+			StartLevel1();
+			Quit("Quit");
+
+			Assert.True(TestGame.RunUntil(() => EngineHost.Find(Node1) != null, 10f), "the map did not come back");
+			Assert.Equal(life.maxLives - 1, life.lives);
+			Assert.Empty(zCurrentUser.instance.getListInt("StarCountPerLevel"));
+		});
+	}
+
+	[Fact]
+	public void LosingTheLastLifeLeadsToTheRefillAndTheUpsellThatBuysLivesAndRetries()
+	{
+		TestGame.InNewWorld(() =>
+		{
+			EnterMap();
+			while (life.lives > 1)
+				life.LostLife("test");
+			zFriendFlixUser.acceptGift(zFriendFlixUser.GiftTypes.Coins, 20, true, "test");
+			StartLevel1();
+			// The level's last move.
+			Puzzle.get.movesEvent.AddMoves(1 - Puzzle.get.movesEvent.movesLeft);
+			PlayMove();
+			Assert.True(TestGame.RunUntil(() => EngineHost.Find("OutOfMoves(Clone)/QuitButton") != null, 20f), "no out-of-moves offer");
+			TestGame.Tap("OutOfMoves(Clone)/QuitButton");
+			Assert.True(TestGame.RunUntil(() => EngineHost.Find("Fail(Clone)/Fail/RetryButton") != null, 10f), "no fail screen");
+			Assert.Equal(0, life.lives);
+
+			TestGame.Tap("Fail(Clone)/Fail/RetryButton");
+			TestGame.Tap("OutOfLives(Clone)/MainBoard/CloseButton");
+			TestGame.Tap("OutOfLivesUpsell(Clone)/HasCoins/BuyButton");
+			Assert.True(TestGame.RunUntil(() => EngineHost.Find("RetryPregame(Clone)/PreGame/PlayButton") != null, 20f), "no retry after the upsell");
+			Assert.Equal(life.maxLives, life.lives);
+			Assert.Equal(20 - CoinPurchaseProducts.instance.getProduct("livesupsell").Cost, zFriendFlixUser.coins());
+		});
+	}
+
 
 	[Fact]
 	public void WithNoLivesALevelOffersARefillThatCoinsBuy()
@@ -170,6 +351,9 @@ public class MapTests
 			Assert.NotNull(EngineHost.Find("CoinStore(Clone)"));
 			Assert.Equal(0, life.lives);
 			Assert.Equal(0, zFriendFlixUser.coins());
+			// Closing the store comes back to the popup.
+			TestGame.Tap("CoinStore(Clone)/CancelButton");
+			Assert.NotNull(EngineHost.Find("OutOfLives(Clone)/MainBoard/NotFullLives/BuyLivesButton"));
 		});
 	}
 

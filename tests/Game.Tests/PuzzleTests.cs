@@ -1,0 +1,236 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using StandIn;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Jobs 2-5: a puzzle level played through the game's own Puzzle (swaps, matches, refills, moves, score),
+/// buying extra moves with coins when out of moves, boosters, and the level goals.
+/// </summary>
+public class PuzzleTests
+{
+	/// <summary>
+	/// A new player on the map with the first levels won, then the level's pre-game and play, until the round runs.
+	/// </summary>
+	static Puzzle StartLevel(int nLevel, bool bBoot = true)
+	{
+		if (bBoot)
+			TestGame.Boot();
+		zCurrentUser.instance.setListInt("StarCountPerLevel", Enumerable.Repeat(1, nLevel - 1).ToList());
+		Game.Get.progressTracking.Load();
+		TestGame.Tap("PlayButton");
+		string sNode = "Node" + (nLevel - 1).ToString("00") + "/" + nLevel + "/Button";
+		Assert.True(TestGame.RunUntil(() => EngineHost.Find(sNode) != null, 10f), "the map did not come");
+		TestGame.Tap(sNode);
+		TestGame.Tap("PreGame(Clone)/PreGame/PlayButton");
+		Assert.True(TestGame.RunUntil(() => Puzzle.get != null && Puzzle.get.PuzzleInitialized && EngineHost.Find("GameHUD(Clone)/PauseButton") != null
+			&& Puzzle.get.MatchThree_GetBoardAnalyzer().ArePotentialMatchesReady(), 20f), "the level did not start");
+		return Puzzle.get;
+	}
+
+	static void Drag(CRPair crFrom, CRPair crTo)
+	{
+		EngineHost.Drag(CellOnScreen(crFrom), CellOnScreen(crTo));
+	}
+
+	static Vector2 CellOnScreen(CRPair cr)
+	{
+		Puzzle puzzle = Puzzle.get;
+		Camera cam = puzzle.m_PuzzleCamera != null ? puzzle.m_PuzzleCamera : Camera.main;
+		Vector3 screen = cam.WorldToScreenPoint(puzzle.transform.TransformPoint(puzzle.CalcPos(cr)));
+		return new Vector2(screen.x, screen.y);
+	}
+
+	/// <summary>A swap the board offers, dragged as a player does; true when the move was played out.</summary>
+	static bool PlayMove(Puzzle p)
+	{
+		MatchThree.CBoardAnalyzer oAnalyzer = p.MatchThree_GetBoardAnalyzer();
+		Assert.True(TestGame.RunUntil(() => p.moveCompleteEvent == null && oAnalyzer.ArePotentialMatchesReady() && oAnalyzer.GetPotentialMatches().Count > 0, 10f), "no move to play");
+		int nMoves = p.movesEvent.moveCountRaw;
+		MatchThree.CBoardAnalyzer.CPotentialMatch oMove = oAnalyzer.GetPotentialMatches()[0];
+		Drag(oMove.m_crFrom, oMove.m_crTo);
+		return TestGame.RunUntil(() => p.movesEvent.moveCountRaw > nMoves && p.moveCompleteEvent == null && oAnalyzer.ArePotentialMatchesReady(), 10f);
+	}
+
+	static string Label(string sPath)
+	{
+		GameObject go = EngineHost.Find(sPath);
+		return go != null ? go.GetComponent<UILabel>().text : null;
+	}
+
+	//// Job 2 (issue 8): a level played through the game's own Puzzle ////
+
+	[Fact]
+	public void ALegalSwapMatchesClearsRefillsAndCostsAMoveAnIllegalSwapIsRefused() => TestGame.InNewWorld(() =>
+	{
+		Puzzle p = StartLevel(1);
+		MatchThree.CBoardAnalyzer oAnalyzer = p.MatchThree_GetBoardAnalyzer();
+		Assert.Equal("20", Label("GameHUD(Clone)/Moves"));
+
+		// Two neighbours whose swap makes no match: refused, the pieces stay, no move is spent.
+		BoardSpot bsFrom = p.board.First(bs => bs.puzzlePiece != null && p.GetBoardSpot(bs.coordinates.col + 1, bs.coordinates.row) is BoardSpot right
+			&& right.puzzlePiece != null && !oAnalyzer.HasMove(bs.coordinates, right.coordinates, null));
+		BoardSpot bsTo = p.GetBoardSpot(bsFrom.coordinates.col + 1, bsFrom.coordinates.row);
+		PuzzlePiece ppFrom = bsFrom.puzzlePiece, ppTo = bsTo.puzzlePiece;
+		Drag(bsFrom.coordinates, bsTo.coordinates);
+		TestGame.Run(1.5f);
+		Assert.Same(ppFrom, bsFrom.puzzlePiece);
+		Assert.Same(ppTo, bsTo.puzzlePiece);
+		Assert.Equal(0, p.movesEvent.moveCountRaw);
+		Assert.Equal(0, p.progressEvent.score);
+
+		// A legal swap: its match clears, the board refills, a move is spent and the score rises.
+		List<PuzzlePiece> aBefore = p.board.Select(bs => bs.puzzlePiece).ToList();
+		Assert.True(PlayMove(p), "the move was not played out");
+		List<PuzzlePiece> aAfter = p.board.Select(bs => bs.puzzlePiece).ToList();
+		Assert.True(aBefore.Count(pp => !aAfter.Contains(pp)) >= 3, "no match cleared");
+		Assert.All(p.board, bs => Assert.NotNull(bs.puzzlePiece));
+		Assert.Equal(19, p.movesEvent.movesLeft);
+		Assert.True(p.progressEvent.score > 0);
+		Assert.Equal("19", Label("GameHUD(Clone)/Moves"));
+		Assert.Equal(p.progressEvent.score.ToString("N0"), Label("GameHUD(Clone)/Score"));
+	});
+
+	//// Job 5: out of moves, extra moves for coins ////
+
+	/// <summary>
+	/// The last move spent opens the out-of-moves offer: the intro product (5 coins) to a player who never bought it
+	/// and can pay for it, else the regular one (9). Bought, the round goes on with the product's extra moves;
+	/// without the coins the coin store opens and nothing is given.
+	/// </summary>
+	[Theory]
+	[InlineData(0, 20, 5)]
+	[InlineData(1, 20, 9)]
+	[InlineData(0, 3, 9)]
+	public void OutOfMovesCoinsBuyExtraMovesAtTheOffersPrice(int nBoughtBefore, int nCoins, int nPrice) => TestGame.InNewWorld(() =>
+	{
+		Puzzle p = StartLevel(1);
+		zCurrentUser.instance.setInt("HasPurchasedMoreMovesIntro", nBoughtBefore);
+		zFriendFlixUser.acceptGift(zFriendFlixUser.GiftTypes.Coins, nCoins, true, "test");
+		p.movesEvent.AddMoves(1 - p.movesEvent.movesLeft);
+		PlayMove(p);
+		Assert.True(TestGame.RunUntil(() => Label("OutOfMoves(Clone)/Buy/BuyButton/Cost") == nPrice.ToString(), 10f), "no out-of-moves offer at " + nPrice);
+
+		TestGame.Tap("OutOfMoves(Clone)/Buy/BuyButton");
+		if (nCoins >= nPrice)
+		{
+			Assert.True(TestGame.RunUntil(() => EngineHost.Find("OutOfMoves(Clone)") == null && p.movesEvent.movesLeft == 5, 5f), "no moves were added");
+			Assert.Equal(nCoins - nPrice, zFriendFlixUser.coins());
+			Assert.Equal(1, zCurrentUser.instance.getInt("HasPurchasedMoreMovesIntro", 0));
+			Assert.True(PlayMove(p), "the round did not go on");
+			Assert.Equal(4, p.movesEvent.movesLeft);
+		}
+		else
+		{
+			Assert.True(TestGame.RunUntil(() => EngineHost.Find("CoinStore(Clone)") != null, 5f), "no coin store");
+			Assert.Equal(nCoins, zFriendFlixUser.coins());
+			Assert.Equal(0, p.movesEvent.movesLeft);
+		}
+	});
+
+	//// Job 4: boosters ////
+
+	/// <summary>
+	/// An in-game hammer from the HUD: an unlocked one the player has none of is bought first (its product's
+	/// coins for 3), then the piece tapped is hit: it clears, the score rises, no move is spent and one hammer is.
+	/// Without the coins the purchase fails and nothing is given.
+	/// </summary>
+	[Theory]
+	[InlineData(1, 0, 1, 0)]
+	[InlineData(0, 20, 3, 6)]
+	[InlineData(0, 3, 0, 0)]
+	public void AHammerFromTheHudIsBoughtIfNeededAndHitsTheTappedPiece(int nOwned, int nCoins, int nAfterBuy, int nPrice) => TestGame.InNewWorld(() =>
+	{
+		TestGame.Boot();
+		zCurrentUser.instance.setBool("PowerupUnlocked_#Powerup_Friend_Title", true);
+		zFriendFlixUser.acceptGift(zFriendFlixUser.GiftTypes.PowerupFriend, nOwned, true, "test");
+		zFriendFlixUser.acceptGift(zFriendFlixUser.GiftTypes.Coins, nCoins, true, "test");
+		Puzzle p = StartLevel(2, false);
+		PowerupInventoryEvent.Inventory inv = Game.Get.powerupInventory.getInv("#Powerup_Friend_Title");
+
+		TestGame.Tap("Powerups/PowerupButton(Clone)/Button");
+		if (nOwned == 0)
+		{
+			TestGame.Tap("PowerupConfirm(Clone)/BuyButton");
+			Assert.Equal(nAfterBuy, inv.available);
+			Assert.Equal(nCoins - nPrice, zFriendFlixUser.coins());
+			if (nAfterBuy == 0)
+				return;
+		}
+		Assert.True(TestGame.RunUntil(() => EngineHost.Find("PowerupActivation(Clone)") != null, 3f), "no target to choose");
+		CRPair crTarget = new CRPair(3, 3);
+		PuzzlePiece ppTarget = p.GetBoardSpot(crTarget).puzzlePiece;
+		Drag(crTarget, crTarget);
+		Assert.True(TestGame.RunUntil(() => inv.available == nAfterBuy - 1 && p.moveCompleteEvent == null, 8f), "the hammer was not used");
+		Assert.NotSame(ppTarget, p.GetBoardSpot(crTarget).puzzlePiece);
+		Assert.True(p.progressEvent.score > 0);
+		Assert.Equal(0, p.movesEvent.moveCountRaw);
+		Assert.Single(p.movesEvent.powerupsUsed);
+	});
+
+	/// <summary>
+	/// An unlocked start bomb bought on the pre-game screen (its product's coins for 3) and chosen there is put on a piece of
+	/// the board as the round starts, and one is spent.
+	/// </summary>
+	[Fact]
+	public void AStartBombBoughtAndChosenBeforeALevelIsOnTheBoardWhenItStarts() => TestGame.InNewWorld(() =>
+	{
+		TestGame.Boot();
+		zFriendFlixUser.acceptGift(zFriendFlixUser.GiftTypes.Coins, 20, true, "test");
+		zCurrentUser.instance.setBool("PowerupUnlocked_#Powerup_Start_Bomb", true);
+		zCurrentUser.instance.setListInt("StarCountPerLevel", new List<int> { 1 });
+		Game.Get.progressTracking.Load();
+		TestGame.Tap("PlayButton");
+		Assert.True(TestGame.RunUntil(() => EngineHost.Find("Node01/2/Button") != null, 10f), "the map did not come");
+		TestGame.Tap("Node01/2/Button");
+		PowerupInventoryEvent.Inventory inv = Game.Get.powerupInventory.getInv("#Powerup_Start_Bomb");
+
+		TestGame.Tap("PreGame(Clone)/PreGame/StartBomb");
+		TestGame.Tap("PowerupConfirm(Clone)/BuyButton");
+		Assert.Equal(3, inv.available);
+		Assert.Equal(20 - CoinPurchaseProducts.instance.getProduct("poweruphammer").Cost, zFriendFlixUser.coins());
+		Assert.Null(EngineHost.Find("PowerupConfirm(Clone)"));
+		TestGame.Tap("PreGame(Clone)/PreGame/StartBomb");
+		Assert.NotNull(EngineHost.Find("PreGame(Clone)/PreGame/StartBomb/Selected"));
+
+		TestGame.Tap("PreGame(Clone)/PreGame/PlayButton");
+		Assert.True(TestGame.RunUntil(() => inv.available == 2, 20f), "the bomb was not used");
+		Assert.Single(Puzzle.get.board, bs => bs.puzzlePiece != null && bs.puzzlePiece.HasSPL);
+		Assert.False(inv.enabled);
+	});
+
+	//// Job 3: level goals ////
+
+	/// <summary>
+	/// A goal level counts what its moves collect, on the HUD too: the jelly under a match (level 2), the pieces a
+	/// customer ordered (level 3).
+	/// </summary>
+	[Theory]
+	[InlineData(2)]
+	[InlineData(3)]
+	public void AGoalLevelCountsWhatItsMovesCollect(int nLevel) => TestGame.InNewWorld(() =>
+	{
+		Puzzle p = StartLevel(nLevel);
+		MatchThree.CBoardAnalyzer oAnalyzer = p.MatchThree_GetBoardAnalyzer();
+		Collectible oGoal = p.puzzleLevelData.collectibleManager.collectibles[0];
+		int nRequired = oGoal.left;
+		Assert.Equal(nRequired.ToString(), Label("GameHUD(Clone)/Goal"));
+		Func<MatchThree.CBoardAnalyzer.CPotentialMatch, bool> collects = m => nLevel == 2
+			? m.m_pBlock.ToList(p).Any(bs => bs.hasJelly)
+			: oGoal.activeSubs.Any(s => s.subRequirement.prefabList.Any(go => go.GetComponent<PuzzlePiece>().m_MatchingPieceType == m.m_pBlock.m_ePieceType));
+		Assert.True(TestGame.RunUntil(() => oGoal.activeSubs != null && oGoal.activeSubs.Count > 0, 5f), "no order came");
+		for (int i = 0; i < 4 && oGoal.collected == 0; i++)
+		{
+			Assert.True(TestGame.RunUntil(() => p.moveCompleteEvent == null && oAnalyzer.ArePotentialMatchesReady() && oAnalyzer.GetPotentialMatches().Count > 0, 10f), "no move to play");
+			MatchThree.CBoardAnalyzer.CPotentialMatch oMove = oAnalyzer.GetPotentialMatches().FirstOrDefault(collects) ?? oAnalyzer.GetPotentialMatches()[0];
+			int nMoves = p.movesEvent.moveCountRaw;
+			Drag(oMove.m_crFrom, oMove.m_crTo);
+			TestGame.RunUntil(() => p.movesEvent.moveCountRaw > nMoves && p.moveCompleteEvent == null, 10f);
+		}
+		Assert.True(oGoal.collected > 0, "nothing was collected");
+		Assert.Equal(nRequired - oGoal.collected, oGoal.left);
+		Assert.True(TestGame.RunUntil(() => Label("GameHUD(Clone)/Goal") == oGoal.left.ToString(), 2f), "the HUD did not count");
+	});
+}
