@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -6,8 +7,10 @@ using UnityEngine;
 
 /// <summary>
 /// Downloaded content files (compressed, see ZCompression), kept under
-/// persistentDataPath/AssetHandler/&lt;group&gt;/&lt;file&gt; and named by the key "group|file". Refresh looks
-/// for files that came or went and raises AssetHandlerEvent; a FileTracker tells its owner which
+/// persistentDataPath/AssetHandler/&lt;group&gt;/&lt;file&gt; and named by the key "group|file". Refresh asks
+/// the CDN (ZAssetBundleSystem's CdnUrl) for its manifest, whose "files" lists "group/file", and
+/// downloads each file not yet kept from CdnUrl + "content/group/file", one at a time; it looks for
+/// files that came or went and raises AssetHandlerEvent; a FileTracker tells its owner which
 /// keys of a group are new or gone since it last asked.
 /// </summary>
 public static class AssetHandler
@@ -41,6 +44,11 @@ public static class AssetHandler
 	public static bool SplunkEventReporting { get; set; }
 
 	private static HashSet<string> ms_LastScan = new HashSet<string>();
+	private static WWW ms_ManifestRequest;
+	private static List<string> ms_Wanted = new List<string>();
+	private static string ms_DownloadKey;
+	private static WWW ms_Download;
+	private static bool ms_bRegistered;
 
 	static string Root { get { return Path.Combine(Application.persistentDataPath, "AssetHandler"); } }
 
@@ -79,7 +87,7 @@ public static class AssetHandler
 		if (sPath == null || ZFileUtils.CreatePath(Path.GetDirectoryName(sPath)) != null)
 			return false;
 		bool bOk = ZFileUtils.SaveFile(sPath, aData) == null;
-		Refresh();
+		Scan();
 		return bOk;
 	}
 
@@ -89,15 +97,77 @@ public static class AssetHandler
 		if (sPath == null)
 			return;
 		string sError = ZFileUtils.DeleteFile(sPath);
-		if (sError != null && SplunkEventReporting)
-			ZSplunk.Error(sError, new System.Collections.Hashtable { { "class", "AssetHandler" }, { "file", sKey } });
-		Refresh();
+		if (sError != null)
+			Report(sError, sKey);
+		Scan();
+	}
+
+	/// <summary>
+	/// Looks at the stored files and asks the CDN for new ones.
+	/// </summary>
+	public static void Refresh()
+	{
+		Scan();
+		string sCdnUrl = ZAssetBundleSystem.CdnUrl();
+		if (ms_ManifestRequest != null || string.IsNullOrEmpty(sCdnUrl))
+			return;
+		if (!ms_bRegistered)
+		{
+			ms_bRegistered = true;
+			ZProcessor.Register(Process);
+		}
+		ms_ManifestRequest = new WWW(sCdnUrl + "manifest");
+	}
+
+	/// <summary>
+	/// Takes in the CDN's answers and starts the next download.
+	/// </summary>
+	static void Process()
+	{
+		if (ms_ManifestRequest != null && ms_ManifestRequest.isDone)
+		{
+			Hashtable oManifest = ms_ManifestRequest.error == null ? ZMiniJSON.Decode(ms_ManifestRequest.text) as Hashtable : null;
+			ArrayList aFiles = oManifest != null ? oManifest["files"] as ArrayList : null;
+			if (aFiles != null)
+			{
+				foreach (object o in aFiles)
+				{
+					string sKey = o.ToString().Replace('/', '|');
+					if (GetFile(sKey) == null && sKey != ms_DownloadKey && !ms_Wanted.Contains(sKey))
+						ms_Wanted.Add(sKey);
+				}
+			}
+			else
+				Report(ms_ManifestRequest.error ?? "bad_manifest", "manifest");
+			ms_ManifestRequest = null;
+		}
+		if (ms_Download != null && ms_Download.isDone)
+		{
+			if (ms_Download.error == null)
+				SaveFile(ms_DownloadKey, ms_Download.bytes);
+			else
+				Report(ms_Download.error, ms_DownloadKey);
+			ms_Download = null;
+			ms_DownloadKey = null;
+		}
+		if (ms_Download == null && ms_Wanted.Count > 0)
+		{
+			ms_DownloadKey = ms_Wanted[0];
+			ms_Wanted.RemoveAt(0);
+			ms_Download = new WWW(ZAssetBundleSystem.CdnUrl() + "content/" + ms_DownloadKey.Replace('|', '/'));
+		}
+	}
+
+	static void Report(string sError, string sFile)
+	{
+		if (SplunkEventReporting)
+			ZSplunk.Error(sError, new Hashtable { { "class", "AssetHandler" }, { "file", sFile } });
 	}
 
 	/// <summary>
 	/// Raises AssetHandlerEvent when the stored files differ from the last look.
 	/// </summary>
-	public static void Refresh()
+	static void Scan()
 	{
 		HashSet<string> oNow = new HashSet<string>();
 		if (Directory.Exists(Root))

@@ -45,7 +45,7 @@ public static class ZAssetBundleSystem
 		return n < 0 ? sPath : sPath.Substring(0, n);
 	}
 
-	static string CdnUrl()
+	internal static string CdnUrl()
 	{
 		TextAsset oSettings = Resources.Load<TextAsset>("Settings/Services");
 		Hashtable oTable = oSettings != null ? ZMiniJSON.Decode(oSettings.text) as Hashtable : null;

@@ -12,11 +12,14 @@ namespace StandIn.Services
     /// top-level folder is an asset bundle. "cdn/manifest" answers {"bundles": [folder names]};
     /// "cdn/&lt;bundle&gt;" answers the bundle as one JSON object from asset name (the file's path in the
     /// folder without its extension) to the asset: a .json file's JSON, any other file's text;
-    /// "cdn/&lt;file path&gt;" answers that file as it is (e.g. an image). Anything else is 404.
+    /// "cdn/&lt;file path&gt;" answers that file as it is (e.g. an image). Files under "content/" are the
+    /// game's content files ("content/&lt;group&gt;/&lt;file&gt;", not a bundle): the manifest lists them
+    /// too, as "files": ["&lt;group&gt;/&lt;file&gt;"]. Anything else is 404.
     /// </summary>
     public class CdnRoutes : IRouteGroup
     {
         private const string Prefix = "cdn/";
+        private const string Content = "content";
         private readonly Dictionary<string, byte[]> files = new Dictionary<string, byte[]>();
 
         public void Put(string path, byte[] content)
@@ -46,10 +49,11 @@ namespace StandIn.Services
             {
                 return ServiceResponse.Data(path.EndsWith(".png", StringComparison.OrdinalIgnoreCase) ? "image/png" : "application/octet-stream", content);
             }
-            List<string> bundles = files.Keys.Where(f => f.Contains('/')).Select(f => f.Substring(0, f.IndexOf('/'))).Distinct().ToList();
+            List<string> bundles = files.Keys.Where(f => f.Contains('/')).Select(f => f.Substring(0, f.IndexOf('/'))).Where(b => b != Content).Distinct().ToList();
             if (path == "manifest")
             {
-                return ServiceResponse.Json(new Dictionary<string, object> { { "bundles", bundles } });
+                List<string> contentFiles = files.Keys.Where(f => f.StartsWith(Content + "/", StringComparison.Ordinal)).Select(f => f.Substring(Content.Length + 1)).ToList();
+                return ServiceResponse.Json(new Dictionary<string, object> { { "bundles", bundles }, { "files", contentFiles } });
             }
             if (bundles.Contains(path))
             {

@@ -25,13 +25,9 @@ namespace UnityEngine
         internal bool m_Enabled;
         internal WrapMode m_WrapMode;
 
-        public string name { get { return m_Name; } }
-        public AnimationClip clip { get { return m_Clip; } }
         public float time { get; set; }
         public float speed { get; set; } = 1f;
         public float length { get { return m_Clip != null ? m_Clip.length : 0f; } }
-        public float normalizedTime { get { return length > 0f ? time / length : 0f; } set { time = value * length; } }
-        public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
     }
 
     // Plays clips by name: each playing state's time runs with the frame and a clip that is not looped
@@ -74,7 +70,6 @@ namespace UnityEngine
         public void AddClip(AnimationClip clip, string newName) { if (clip != null) Add(clip, newName); }
 
         public bool isPlaying { get { return States.Exists(s => s.m_Enabled); } }
-        public bool IsPlaying(string name) { AnimationState s = this[name]; return s != null && s.m_Enabled; }
 
         public bool Play() { return m_Animation != null && Play(m_Animation.name); }
         public bool Play(string animation)
@@ -87,7 +82,6 @@ namespace UnityEngine
         }
 
         public void Stop() { foreach (AnimationState s in States) { s.m_Enabled = false; s.time = 0f; } }
-        public void Stop(string name) { AnimationState s = this[name]; if (s != null) { s.m_Enabled = false; s.time = 0f; } }
         public void Rewind(string name) { AnimationState s = this[name]; if (s != null) s.time = 0f; }
 
         // Applies the states' poses at their current times; clips carry no curves here, so there is no pose to set.
@@ -114,7 +108,6 @@ namespace UnityEngine
     {
         [SerializeField] internal float m_Time, m_Value, m_InTangent, m_OutTangent;
 
-        public Keyframe(float time, float value) { m_Time = time; m_Value = value; m_InTangent = m_OutTangent = 0f; }
         public float time { get { return m_Time; } set { m_Time = value; } }
         public float value { get { return m_Value; } set { m_Value = value; } }
     }
@@ -124,12 +117,6 @@ namespace UnityEngine
     public sealed class AnimationCurve
     {
         [SerializeField] Keyframe[] m_Curve = new Keyframe[0];
-
-        public Keyframe[] keys
-        {
-            get { return (Keyframe[])m_Curve.Clone(); }
-            set { m_Curve = (Keyframe[])value.Clone(); Array.Sort(m_Curve, (a, b) => a.time.CompareTo(b.time)); }
-        }
 
         // Hermite between the keys around t, clamped to the end keys outside them.
         public float Evaluate(float t)

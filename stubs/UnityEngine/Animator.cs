@@ -24,7 +24,6 @@ namespace UnityEngine
 
         public int nameHash { get { return m_Hash; } }
         public float normalizedTime { get { return m_NormalizedTime; } }
-        public float length { get { return m_Length; } }
     }
 
     // Keeps its parameters (a trigger stays set: there are no transitions to use it up) and the state

@@ -32,10 +32,6 @@ namespace UnityEngine
             }
         }
 
-        public bool Contains(string name) { return m_Assets.ContainsKey(name); }
-
-        public string[] GetAllAssetNames() { return m_Assets.Keys.ToArray(); }
-
         // Each asset is made once; null when the bundle has no asset of that name.
         public Object LoadAsset(string name)
         {
@@ -48,8 +44,6 @@ namespace UnityEngine
             m_Loaded[name] = o;
             return o;
         }
-
-        public T LoadAsset<T>(string name) where T : Object { return LoadAsset(name) as T; }
 
         public void Unload(bool unloadAllLoadedObjects)
         {

@@ -26,8 +26,6 @@ namespace UnityEngine
             }
         }
 
-        internal static bool Has(Object target, string name) { return Find(target.GetType(), name, 0) != null || Find(target.GetType(), name, 1) != null; }
-
         // Calls a message if the script has it; exceptions are logged and recorded, as the engine does.
         // A message written as an IEnumerator (e.g. Start) runs as a coroutine.
         internal static bool Call(Object target, string name, object arg = null, bool hasArg = false)
@@ -46,7 +44,6 @@ namespace UnityEngine
             if (result is IEnumerator e && target is MonoBehaviour mb) mb.StartCoroutine(e);
             return true;
         }
-        internal static bool Call(Object target, string name, object arg) { return Call(target, name, arg, true); }
 
         internal static object Invoke(Object target, MethodInfo mi, object[] args)
         {

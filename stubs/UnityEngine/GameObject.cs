@@ -14,10 +14,6 @@ namespace UnityEngine
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, false) { }
-        public GameObject(string name, params Type[] components) : this(name, false)
-        {
-            foreach (Type t in components) AddComponent(t);
-        }
         internal GameObject(string name, bool asset)
         {
             m_Name = name;
@@ -51,7 +47,6 @@ namespace UnityEngine
             else if (was && !now) EngineWorld.Deactivate(this);
         }
 
-        public Component AddComponent(Type type) { return EngineWorld.AddComponent(this, type); }
         public T AddComponent<T>() where T : Component { return (T)EngineWorld.AddComponent(this, typeof(T)); }
 
         public Component GetComponent(Type type)
@@ -60,7 +55,6 @@ namespace UnityEngine
             return null;
         }
         public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
-        public Component[] GetComponents(Type type) { return Collect(type, false, false).ToArray(); }
         public T[] GetComponents<T>() { return Cast<T>(Collect(typeof(T), false, false)); }
 
         public Component GetComponentInChildren(Type type, bool includeInactive)
@@ -106,7 +100,6 @@ namespace UnityEngine
         static T[] Cast<T>(List<Component> l) { T[] a = new T[l.Count]; for (int i = 0; i < a.Length; i++) a[i] = (T)(object)l[i]; return a; }
 
         public void SendMessage(string methodName) { EngineMessages.Send(this, methodName, null, false, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, object value) { EngineMessages.Send(this, methodName, value, true, SendMessageOptions.RequireReceiver); }
         public void SendMessage(string methodName, SendMessageOptions options) { EngineMessages.Send(this, methodName, null, false, options); }
         public void SendMessage(string methodName, object value, SendMessageOptions options) { EngineMessages.Send(this, methodName, value, true, options); }
         public void SendMessageUpwards(string methodName, SendMessageOptions options) { EngineMessages.Upwards(this, methodName, null, false, options); }

@@ -42,9 +42,7 @@ namespace UnityEngine
         public static Vector3 mousePosition { get { return s_MousePosition; } }
         public static bool GetMouseButton(int button) { return button == 0 && s_MouseHeld; }
 
-        public static bool GetKey(KeyCode key) { return s_KeysHeld.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return s_KeysDown.Contains(key); }
-        public static bool GetKeyUp(KeyCode key) { return s_KeysUp.Contains(key); }
 
         // No axes are fed by the host (no wheel, no stick): every axis rests at 0.
         public static float GetAxisRaw(string axisName) { return 0f; }

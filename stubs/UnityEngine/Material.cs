@@ -37,7 +37,6 @@ namespace UnityEngine
         public void SetColor(string name, Color value) { m_Colors[name] = value; }
         Color GetColor(string name) { return m_Colors.TryGetValue(name, out Color c) ? c : new Color(0f, 0f, 0f, 0f); }
         public void SetFloat(string name, float value) { m_Floats[name] = value; }
-        public float GetFloat(string name) { return m_Floats.TryGetValue(name, out float f) ? f : 0f; }
         void SetTexture(string name, Texture value) { m_Textures[name] = value; }
         Texture GetTexture(string name) { return m_Textures.TryGetValue(name, out Texture t) ? t : null; }
     }
@@ -47,10 +46,7 @@ namespace UnityEngine
     {
         internal readonly Dictionary<string, object> m_Values = new Dictionary<string, object>();
 
-        public void SetColor(string name, Color value) { m_Values[name] = value; }
         public void AddColor(string name, Color value) { m_Values[name] = value; }
-        public void SetFloat(string name, float value) { m_Values[name] = value; }
-        public void SetTexture(string name, Texture value) { m_Values[name] = value; }
         public void Clear() { m_Values.Clear(); }
     }
 }

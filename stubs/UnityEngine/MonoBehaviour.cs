@@ -13,12 +13,7 @@ namespace UnityEngine
             return e != null ? EngineCoroutines.Start(this, e, methodName) : null;
         }
         public void StopCoroutine(Coroutine routine) { EngineCoroutines.Stop(this, c => c == routine); }
-        public void StopCoroutine(IEnumerator routine) { EngineCoroutines.Stop(this, c => c.m_Root == routine); }
-        public void StopCoroutine(string methodName) { EngineCoroutines.Stop(this, c => c.m_MethodName == methodName); }
 
-        public void Invoke(string methodName, float time) { EngineInvokes.Add(this, methodName, time, -1f); }
         public void InvokeRepeating(string methodName, float time, float repeatRate) { EngineInvokes.Add(this, methodName, time, repeatRate); }
-
-        public static void print(object message) { Debug.Log(message); }
     }
 }

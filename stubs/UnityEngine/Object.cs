@@ -33,7 +33,6 @@ namespace UnityEngine
         public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 
         public static void Destroy(Object obj) { EngineWorld.Destroy(obj, 0f); }
-        public static void Destroy(Object obj, float t) { EngineWorld.Destroy(obj, t); }
 
         // There is one scene and it is never unloaded; the engine only accepts root objects here.
         public static void DontDestroyOnLoad(Object target)
@@ -43,11 +42,6 @@ namespace UnityEngine
                 Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects.");
         }
 
-        public static Object Instantiate(Object original) { return EngineCloner.Instantiate(original, null, false, null); }
-        public static Object Instantiate(Object original, Transform parent) { return EngineCloner.Instantiate(original, parent, false, null); }
-        public static Object Instantiate(Object original, Transform parent, bool worldPositionStays) { return EngineCloner.Instantiate(original, parent, worldPositionStays, null); }
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return EngineCloner.Instantiate(original, null, false, Tuple.Create(position, rotation)); }
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) { return EngineCloner.Instantiate(original, parent, false, Tuple.Create(position, rotation)); }
         public static T Instantiate<T>(T original) where T : Object { return (T)EngineCloner.Instantiate(original, null, false, null); }
         public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)EngineCloner.Instantiate(original, parent, false, null); }
     }

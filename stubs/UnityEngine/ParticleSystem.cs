@@ -42,7 +42,6 @@ namespace UnityEngine
         public ParticleSystemSimulationSpace simulationSpace { get { return m_SimulationSpace; } set { m_SimulationSpace = value; } }
         public float playbackSpeed { get { return m_PlaybackSpeed; } set { m_PlaybackSpeed = value; } }
         public int particleCount { get { return m_Particles.Count; } }
-        public bool isPlaying { get { return m_Playing; } }
 
         IEnumerable<ParticleSystem> Systems(bool withChildren)
         {

@@ -42,7 +42,6 @@ namespace UnityEngine
         public static void SetInt(string key, int value) { Put(key, "i:", value.ToString(CultureInfo.InvariantCulture)); }
         public static float GetFloat(string key, float defaultValue) { return TryGet(key, "f:", out string v) ? float.Parse(v, CultureInfo.InvariantCulture) : defaultValue; }
         public static void SetFloat(string key, float value) { Put(key, "f:", value.ToString("R", CultureInfo.InvariantCulture)); }
-        public static string GetString(string key) { return GetString(key, ""); }
         public static string GetString(string key, string defaultValue) { return TryGet(key, "s:", out string v) ? v : defaultValue; }
         public static void SetString(string key, string value) { Put(key, "s:", value ?? ""); }
         public static bool HasKey(string key) { return Values.ContainsKey(key); }

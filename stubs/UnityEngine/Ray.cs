@@ -19,8 +19,5 @@ namespace UnityEngine
         internal Vector3 m_Point;
 
         public Collider collider { get { return m_Collider; } }
-        public float distance { get { return m_Distance; } }
-        public Vector3 point { get { return m_Point; } }
-        public Transform transform { get { return m_Collider != null ? m_Collider.transform : null; } }
     }
 }

@@ -9,14 +9,13 @@ namespace UnityEngine
     {
         [SerializeField] bool m_Enabled = true;
         [SerializeField] Material[] m_Materials = new Material[0];
-        [SerializeField] int m_SortingOrder, m_SortingLayerID;
+        [SerializeField] int m_SortingOrder;
         [SerializeField] string m_SortingLayerName = "Default";
         [NonSerialized] bool m_Instanced;     // material has been copied for this renderer
         [NonSerialized] MaterialPropertyBlock m_Block;
 
         public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
         public int sortingOrder { get { return m_SortingOrder; } set { m_SortingOrder = value; } }
-        public int sortingLayerID { get { return m_SortingLayerID; } set { m_SortingLayerID = value; } }
         public string sortingLayerName { get { return m_SortingLayerName; } set { m_SortingLayerName = value; } }
 
         public Material sharedMaterial

@@ -11,7 +11,6 @@ namespace UnityEngine
         internal byte[] m_Bytes = new byte[0];
 
         public string text { get { return Encoding.UTF8.GetString(m_Bytes); } }
-        public byte[] bytes { get { return m_Bytes; } }
         public override string ToString() { return text; }
     }
 
@@ -19,7 +18,6 @@ namespace UnityEngine
     {
         internal bool m_Done;
         public bool isDone { get { return m_Done; } }
-        public float progress { get { return m_Done ? 1f : 0f; } }
         public int priority { get; set; }
     }
 

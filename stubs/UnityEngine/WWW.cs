@@ -38,7 +38,6 @@ namespace UnityEngine
             finally { m_Done = true; }
         }
 
-        public string url { get { return m_Url; } }
         public bool isDone { get { return m_Done; } }
         public override bool keepWaiting { get { return !m_Done; } }
         public string error { get { return m_Done ? m_Error : null; } }

@@ -4,8 +4,8 @@ using StandIn;
 using UnityEngine;
 using Xunit;
 
-// Job 11: the rewarded video the out-of-lives popup offers, through AdSystemGame and the AppLovin
-// stand-in.
+// Job 11: the rewarded video the out-of-lives popup offers and the interstitial after a lost
+// level's last life, through AdSystemGame and the AppLovin stand-in.
 public class AdsTests
 {
 	static int ExperimentFetches
@@ -13,12 +13,10 @@ public class AdsTests
 		get { return TestGame.Server.Renrobex.Reports.Count(r => r.Path.EndsWith("Experiments")); }
 	}
 
-	// A player who never bought (the player's data outlives a re-boot in one process) on the map
-	// with no lives, having watched nWatched videos in a session that began nHoursAgo.
+	// A new player on the map with no lives, having watched nWatched videos in a session that
+	// began nHoursAgo.
 	static void OutOfLivesOnTheMap(int nWatched, int nHoursAgo)
 	{
-		if (zCurrentUser.instance != null)
-			zCurrentUser.instance.setInt("IAPCount", 0);
 		int nFetches = ExperimentFetches;
 		TestGame.Boot();
 		// The ads are set up at the first change of screen after the game config's sync.
@@ -38,36 +36,81 @@ public class AdsTests
 	[Theory]
 	[InlineData(true, 1)]
 	[InlineData(false, 0)]
-	public void TheOutOfLivesVideoGivesALifeWhenWatchedToTheEnd(bool bWatchToEnd, int nLives)
+	public void TheOutOfLivesVideoGivesALifeWhenWatchedToTheEnd(bool bWatchToEnd, int nLives) => TestGame.InNewWorld(() =>
 	{
 		OutOfLivesOnTheMap(0, 0);
 		AppLovin.WatchRewardedToEnd = bWatchToEnd;
-		try
-		{
-			TestGame.Tap("WatchVideo/VideoButton");
+		TestGame.Tap("WatchVideo/VideoButton");
 
-			Assert.Equal(nLives, Game.Get.progressTracking.life.lives);
-			Assert.Equal(nLives, LocalSaveData.getInt("VideoForLifeVideosThisSession", 0));
-			Assert.Equal(bWatchToEnd, EngineHost.Find("HeartConfirm/OkButton") != null);
-			// The game runs on after the ad, whatever its end.
-			Assert.Equal(1f, Time.timeScale);
-			Assert.True(UIGlobal.instance.inputEnabled);
-		}
-		finally
-		{
-			AppLovin.WatchRewardedToEnd = true;
-		}
-	}
+		Assert.Equal(nLives, Game.Get.progressTracking.life.lives);
+		Assert.Equal(nLives, LocalSaveData.getInt("VideoForLifeVideosThisSession", 0));
+		Assert.Equal(bWatchToEnd, EngineHost.Find("HeartConfirm/OkButton") != null);
+		// The game runs on after the ad, whatever its end.
+		Assert.Equal(1f, Time.timeScale);
+		Assert.True(UIGlobal.instance.inputEnabled);
+	});
 
 	[Theory]
 	[InlineData(1, 1, true)]
 	[InlineData(2, 1, false)] // the session's two videos are watched
 	[InlineData(2, 7, true)] // that session (3 h and 3 h of cooldown) is over
-	public void TheVideoIsOfferedWhileTheSessionHasVideosLeft(int nWatched, int nHoursAgo, bool bOffered)
+	public void TheVideoIsOfferedWhileTheSessionHasVideosLeft(int nWatched, int nHoursAgo, bool bOffered) => TestGame.InNewWorld(() =>
 	{
 		OutOfLivesOnTheMap(nWatched, nHoursAgo);
 
 		Assert.Equal(bOffered, EngineHost.Find("WatchVideo/VideoButton") != null);
 		Assert.Equal(!bOffered, EngineHost.Find("Default/AskFriendsButton") != null);
+	});
+
+	// A level lost with the last life, its out-of-lives popup and lives upsell closed: a player who
+	// never bought sees an interstitial, unless one was seen nSecondsSinceAd ago (180 s cooldown).
+	[Theory]
+	[InlineData(false, 3600, true)]
+	[InlineData(true, 3600, false)]
+	[InlineData(false, 60, false)]
+	public void ClosingTheLastLifesOffersShowsAnInterstitialToNonSpenders(bool bSpender, int nSecondsSinceAd, bool bAd) => TestGame.InNewWorld(() =>
+	{
+		TestGame.Boot();
+		TestGame.Tap("PlayButton");
+		Assert.True(TestGame.RunUntil(() => EngineHost.Find("Node00/1/Button") != null, 10f), "the map did not come");
+		while (Game.Get.progressTracking.life.lives > 1)
+			Game.Get.progressTracking.life.LostLife("FailLevel");
+		PlayLevel1sLastMove();
+		Assert.True(TestGame.RunUntil(() => EngineHost.Find("OutOfMoves(Clone)/QuitButton") != null, 20f), "no out-of-moves offer");
+		TestGame.Tap("OutOfMoves(Clone)/QuitButton");
+		Assert.True(TestGame.RunUntil(() => EngineHost.Find("Fail(Clone)/Fail/RetryButton") != null, 10f), "no fail screen");
+		TestGame.Tap("Fail(Clone)/Fail/RetryButton");
+		TestGame.Tap("OutOfLives(Clone)/MainBoard/CloseButton");
+
+		zCurrentUser.instance.setInt("IAPCount", bSpender ? 1 : 0);
+		LocalSaveData.setDate("LastSeenOutOfLivesAdDateTime", DateTime.Now.AddSeconds(-nSecondsSinceAd), FBUtil.GetDateFormat());
+		Assert.True(TestGame.RunUntil(() => AdSystemGame.IsAvailable(ZAdProvider.EAdTypes.Standard), 10f), "no interstitial");
+		int nShown = LocalSaveData.getInt("AdsShownCounter", 0);
+		TestGame.Tap("OutOfLivesUpsell(Clone)/CloseButton");
+
+		Assert.Equal(bAd ? nShown + 1 : nShown, LocalSaveData.getInt("AdsShownCounter", 0));
+		Assert.False(AdSystemGame.IsPlaying());
+		Assert.Equal(1f, Time.timeScale);
+		Assert.True(UIGlobal.instance.inputEnabled);
+	});
+
+	/// <summary>From the map: level 1 started, its moves cut to one and that move played.</summary>
+	internal static void PlayLevel1sLastMove()
+	{
+		TestGame.Tap("Node00/1/Button");
+		TestGame.Tap("PreGame(Clone)/PreGame/PlayButton");
+		Assert.True(TestGame.RunUntil(() => Puzzle.get != null && Puzzle.get.PuzzleInitialized && EngineHost.Find("GameHUD(Clone)/PauseButton") != null, 20f), "the level did not start");
+		Puzzle.get.movesEvent.AddMoves(1 - Puzzle.get.movesEvent.movesLeft);
+		MatchThree.CBoardAnalyzer oBoard = Puzzle.get.MatchThree_GetBoardAnalyzer();
+		Assert.True(TestGame.RunUntil(() => oBoard.ArePotentialMatchesReady() && oBoard.GetPotentialMatches().Count > 0, 10f), "no move to play");
+		EngineHost.Drag(CellOnScreen(oBoard.GetPotentialMatches()[0].m_crFrom), CellOnScreen(oBoard.GetPotentialMatches()[0].m_crTo));
+	}
+
+	static Vector2 CellOnScreen(CRPair cr)
+	{
+		Puzzle puzzle = Puzzle.get;
+		Camera cam = puzzle.m_PuzzleCamera != null ? puzzle.m_PuzzleCamera : Camera.main;
+		Vector3 screen = cam.WorldToScreenPoint(puzzle.transform.TransformPoint(puzzle.CalcPos(cr)));
+		return new Vector2(screen.x, screen.y);
 	}
 }

@@ -169,6 +169,7 @@ public class EventsTests
 		foreach (var item in cards.SelectMany(c => c.m_pRewardSet.m_RewardItemList))
 			before[item.m_GiftType] = Count(item.m_GiftType);
 
+		int nCollected = ScratcherRewards.instance.GetDailyRewardsCollected();
 		ScratcherRewards.RewardSet won = null;
 		foreach (UIScratcherNode card in cards)
 		{
@@ -182,7 +183,7 @@ public class EventsTests
 		Assert.True(TestGame.RunUntil(() => popup == null, 5f), "the scratcher did not close");
 		foreach (ScratcherRewards.RewardItem item in won.m_RewardItemList)
 			Assert.Equal(before[item.m_GiftType] + item.m_Quantity, Count(item.m_GiftType));
-		Assert.Equal(1, ScratcherRewards.instance.GetDailyRewardsCollected());
+		Assert.Equal(nCollected + 1, ScratcherRewards.instance.GetDailyRewardsCollected());
 		TestGame.Run(0.5f);
 		Assert.Null(EngineHost.Find("DailyScratcherButton"));
 	});

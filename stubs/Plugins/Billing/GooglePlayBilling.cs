@@ -39,11 +39,6 @@ namespace StandIn.Billing
                 ms_bPaying = bPaying;
         }
 
-        public static bool Paying
-        {
-            get { lock (ms_oLock) return ms_bPaying; }
-        }
-
         /// <summary>
         /// The public half of the signing key, base64 (X.509 SubjectPublicKeyInfo, the form of a
         /// Play licence key).

@@ -98,13 +98,6 @@ namespace Facebook.Unity
             FacebookStandIn.AppEvents.Add(new FacebookStandIn.AppEvent(AppEventName.Purchased, logPurchase, oParams));
         }
 
-        internal static void Reset()
-        {
-            IsInitialized = false;
-            AppId = null;
-            AccessToken.CurrentAccessToken = null;
-        }
-
         // The stand-in user accepts at once; the permissions asked are added to those already granted.
         private static void LogIn(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)
         {

@@ -37,13 +37,6 @@ namespace Facebook.Unity
             ClearGraph();
         }
 
-        // Back to a logged-out, uninitialized start with only the stand-in user in the graph.
-        public static void Reset()
-        {
-            FB.Reset();
-            ClearGraph();
-        }
-
         private static void ClearGraph()
         {
             Nodes.Clear();

@@ -40,24 +40,8 @@ public class UILabel : UIWidget
         set { if (mFont != value) { mFont = value; mShouldBeProcessed = true; } }
     }
 
-    public int fontSize
-    {
-        get { return mFontSize; }
-        set { if (mFontSize != value) { mFontSize = Mathf.Max(value, 1); mShouldBeProcessed = true; } }
-    }
-
     /// <summary>True from a change of text or font until the label has measured its text again.</summary>
     public bool shouldBeProcessed { get { return mShouldBeProcessed; } }
-
-    /// <summary>Width and height of the text as printed.</summary>
-    public Vector2 printedSize
-    {
-        get
-        {
-            if (mShouldBeProcessed) ProcessText();
-            return mPrintedSize;
-        }
-    }
 
     public override int width
     {

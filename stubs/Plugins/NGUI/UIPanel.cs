@@ -2,7 +2,7 @@
 using UnityEngine;
 
 /// <summary>
-/// The root of a group of widgets: alpha, depth, sorting layer and an optional clip region
+/// The root of a group of widgets: alpha, sorting layer and an optional clip region
 /// (centre x, y and size z, w in the panel's space) that scrolling moves by its clip offset.
 /// </summary>
 public class UIPanel : MonoBehaviour
@@ -15,15 +15,10 @@ public class UIPanel : MonoBehaviour
     public OnClippingMoved onClipMove;
 
     [SerializeField] float mAlpha = 1f;
-    [SerializeField] int mDepth = 0;
     [SerializeField] Clipping mClipping = Clipping.None;
     [SerializeField] Vector4 mClipRange = new Vector4(0f, 0f, 300f, 200f);
     [SerializeField] Vector2 mClipOffset = Vector2.zero;
     [SerializeField] string mSortingLayerName;
-
-    public float alpha { get { return mAlpha; } set { mAlpha = Mathf.Clamp01(value); } }
-    public int depth { get { return mDepth; } set { mDepth = value; } }
-    public Clipping clipping { get { return mClipping; } set { mClipping = value; } }
 
     /// <summary>Name of the sorting layer the panel draws in.</summary>
     public string sortingLayerID { get { return mSortingLayerName; } set { mSortingLayerName = value; } }
@@ -34,7 +29,6 @@ public class UIPanel : MonoBehaviour
     }
 
     public GameObject cachedGameObject { get { return gameObject; } }
-    public Transform cachedTransform { get { return transform; } }
 
     /// <summary>The clip region as set, before the clip offset.</summary>
     public Vector4 baseClipRegion { get { return mClipRange; } set { mClipRange = value; } }

@@ -28,9 +28,6 @@ public abstract class UITweener : MonoBehaviour
     bool mStarted = false;
     float mDelayLeft = 0f;
 
-    /// <summary>How far along the tween is, 0..1.</summary>
-    public float tweenFactor { get { return mFactor; } set { mFactor = Mathf.Clamp01(value); } }
-
     float amountPerDelta { get { return (duration > 0f ? 1f / duration : 1000f) * mDirection; } }
 
     protected virtual void Update()
@@ -93,7 +90,6 @@ public abstract class UITweener : MonoBehaviour
     }
 
     public void PlayForward() { Play(true); }
-    public void PlayReverse() { Play(false); }
 
     /// <summary>Goes back to the start of the current direction, delay included.</summary>
     public void ResetToBeginning()

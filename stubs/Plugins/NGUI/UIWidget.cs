@@ -25,7 +25,6 @@ public class UIWidget : MonoBehaviour
     public virtual int width { get { return mWidth; } set { mWidth = Mathf.Max(value, 2); } }
     public virtual int height { get { return mHeight; } set { mHeight = Mathf.Max(value, 2); } }
     public int depth { get { return mDepth; } set { mDepth = value; } }
-    public Pivot pivot { get { return mPivot; } set { mPivot = value; } }
 
     /// <summary>The panel that holds this widget: the nearest one up the hierarchy.</summary>
     public UIPanel panel { get { return NGUITools.FindInParents<UIPanel>(gameObject); } }

@@ -4,11 +4,5 @@ namespace OpenCVForUnity
     public class Range
     {
         public int start, end;
-
-        public Range(int s, int e)
-        {
-            start = s;
-            end = e;
-        }
     }
 }
