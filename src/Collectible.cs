@@ -74,7 +74,8 @@ public class Collectible
 			}
 			m_EventBank = new ZEventBank(
 				ZEventBank.Listener<PuzzleMoveCompleteEvent>(OnPuzzleMoveCompleteEvent),
-				ZEventBank.Listener<CakeEvent>(OnCakeEvent)
+				ZEventBank.Listener<CakeEvent>(OnCakeEvent),
+				ZEventBank.Listener<PathFollowerEvent>(OnPathFollowerEvent)
 			);
 		}
 
@@ -184,6 +185,13 @@ public class Collectible
 		{
 			if (e.action == CakeEvent.eActions.finish)
 				Collect(PuzzleLevel.CollectibleRequirement.CTypes.Decorate);
+		}
+
+		/// <summary>A follower that walked its path to an exit counts for the path goal.</summary>
+		void OnPathFollowerEvent(PathFollowerEvent e)
+		{
+			if (e.action == PathFollowerEvent.eActions.endWalk)
+				Collect(PuzzleLevel.CollectibleRequirement.CTypes.BuildPath);
 		}
 	}
 

@@ -176,11 +176,7 @@ public class UIChefShop : MonoBehaviour
 		{
 			return;
 		}
-		if ( UIGlobal.instance.topPopup() == m_HelpPopup )
-		{
-			UIGlobal.instance.popPopup( false );
-		}
-		UIGlobal.instance.removeModalDialog( m_HelpPopup );
+		UIGlobal.instance.closeModalPopup( m_HelpPopup );
 		m_HelpPopup = null;
 	}
 }

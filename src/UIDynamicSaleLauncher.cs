@@ -103,11 +103,7 @@ public class UIDynamicSaleLauncher : MonoBehaviour
 		{
 			return;
 		}
-		if ( UIGlobal.instance.topPopup() == m_Popup )
-		{
-			UIGlobal.instance.popPopup( false );
-		}
-		UIGlobal.instance.removeModalDialog( m_Popup );
+		UIGlobal.instance.closeModalPopup( m_Popup );
 		m_Popup = null;
 	}
 }

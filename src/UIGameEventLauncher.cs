@@ -131,11 +131,7 @@ public class UIGameEventLauncher : MonoBehaviour
 		{
 			return;
 		}
-		if ( UIGlobal.instance.topPopup() == m_Popup )
-		{
-			UIGlobal.instance.popPopup( false );
-		}
-		UIGlobal.instance.removeModalDialog( m_Popup );
+		UIGlobal.instance.closeModalPopup( m_Popup );
 		m_Popup = null;
 	}
 }

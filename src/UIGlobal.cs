@@ -306,6 +306,16 @@ public class UIGlobal : MonoBehaviour
 	}
 
 	/// <summary>
+	/// Closes a modal popup that was also pushed on the popup stack, whether or not it is on top.
+	/// </summary>
+	public void closeModalPopup(GameObject go)
+	{
+		if (topPopup() == go)
+			popPopup(false);
+		removeModalDialog(go);
+	}
+
+	/// <summary>
 	/// Whether a modal dialog or a system dialog is showing.
 	/// </summary>
 	public bool isModalDialogActive()

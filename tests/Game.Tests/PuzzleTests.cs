@@ -233,4 +233,39 @@ public class PuzzleTests
 		Assert.Equal(nRequired - oGoal.collected, oGoal.left);
 		Assert.True(TestGame.RunUntil(() => Label("GameHUD(Clone)/Goal") == oGoal.left.ToString(), 2f), "the HUD did not count");
 	});
+	/// <summary>
+	/// A path level (the second set, past the first quest): moves lay path under the pieces they clear until the
+	/// follower has a way to its exit; it walks there and the path goal counts it.
+	/// </summary>
+	[Fact]
+	public void APathLevelCountsTheFollowerThatWalksToItsExit() => TestGame.InNewWorld(() =>
+	{
+		TestGame.Boot();
+		zCurrentUser.instance.setListInt("StarCountPerLevel", Enumerable.Repeat(1, 5).ToList());
+		zFriendFlixUser.unlockLevelSet(1);
+		Game.Get.progressTracking.Load();
+		TestGame.Tap("PlayButton");
+		Assert.True(TestGame.RunUntil(() => EngineHost.Find("Node06/6/Button") != null, 10f), "the map did not come");
+		TestGame.Tap("Node06/6/Button");
+		TestGame.Tap("PreGame(Clone)/PreGame/PlayButton");
+		Assert.True(TestGame.RunUntil(() => Puzzle.get != null && Puzzle.get.PuzzleInitialized && Puzzle.get.followers != null
+			&& Puzzle.get.followers.Count == 1 && Puzzle.get.MatchThree_GetBoardAnalyzer().ArePotentialMatchesReady(), 20f), "the level did not start");
+		Puzzle p = Puzzle.get;
+		MatchThree.CBoardAnalyzer oAnalyzer = p.MatchThree_GetBoardAnalyzer();
+		Collectible oGoal = p.puzzleLevelData.collectibleManager.collectibles[0];
+		Assert.Equal(1, oGoal.left);
+		BoardSpot bsGap = p.GetBoardSpot(new CRPair(2, 3));
+		for (int i = 0; i < 8 && !p.followers[0].hasPathToExit; i++)
+		{
+			Assert.True(TestGame.RunUntil(() => p.moveCompleteEvent == null && oAnalyzer.ArePotentialMatchesReady() && oAnalyzer.GetPotentialMatches().Count > 0, 10f), "no move to play");
+			MatchThree.CBoardAnalyzer.CPotentialMatch oMove = oAnalyzer.GetPotentialMatches().FirstOrDefault(m => m.m_pBlock.ToList(p).Contains(bsGap)) ?? oAnalyzer.GetPotentialMatches()[0];
+			int nMoves = p.movesEvent.moveCountRaw;
+			Drag(oMove.m_crFrom, oMove.m_crTo);
+			TestGame.RunUntil(() => p.movesEvent.moveCountRaw > nMoves && p.moveCompleteEvent == null, 10f);
+		}
+		Assert.True(p.followers[0].hasPathToExit, "no path was laid to the exit");
+		Assert.True(TestGame.RunUntil(() => p.followers[0].arrivedAtExit, 8f), "the follower did not walk to its exit");
+		Assert.Equal(1, oGoal.collected);
+		Assert.Equal(0, oGoal.left);
+	});
 }
