@@ -103,14 +103,6 @@ public class AdsTests
 		Puzzle.get.movesEvent.AddMoves(1 - Puzzle.get.movesEvent.movesLeft);
 		MatchThree.CBoardAnalyzer oBoard = Puzzle.get.MatchThree_GetBoardAnalyzer();
 		Assert.True(TestGame.RunUntil(() => oBoard.ArePotentialMatchesReady() && oBoard.GetPotentialMatches().Count > 0, 10f), "no move to play");
-		EngineHost.Drag(CellOnScreen(oBoard.GetPotentialMatches()[0].m_crFrom), CellOnScreen(oBoard.GetPotentialMatches()[0].m_crTo));
-	}
-
-	static Vector2 CellOnScreen(CRPair cr)
-	{
-		Puzzle puzzle = Puzzle.get;
-		Camera cam = puzzle.m_PuzzleCamera != null ? puzzle.m_PuzzleCamera : Camera.main;
-		Vector3 screen = cam.WorldToScreenPoint(puzzle.transform.TransformPoint(puzzle.CalcPos(cr)));
-		return new Vector2(screen.x, screen.y);
+		TestGame.DragCells(oBoard.GetPotentialMatches()[0].m_crFrom, oBoard.GetPotentialMatches()[0].m_crTo);
 	}
 }

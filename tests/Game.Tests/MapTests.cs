@@ -43,15 +43,7 @@ public class MapTests
 		MatchThree.CBoardAnalyzer oAnalyzer = Puzzle.get.MatchThree_GetBoardAnalyzer();
 		Assert.True(TestGame.RunUntil(() => Puzzle.get.moveCompleteEvent == null && oAnalyzer.ArePotentialMatchesReady() && oAnalyzer.GetPotentialMatches().Count > 0, 10f), "no move to play");
 		MatchThree.CBoardAnalyzer.CPotentialMatch oMove = oAnalyzer.GetPotentialMatches()[0];
-		EngineHost.Drag(CellOnScreen(oMove.m_crFrom), CellOnScreen(oMove.m_crTo));
-	}
-
-	static Vector2 CellOnScreen(CRPair cr)
-	{
-		Puzzle puzzle = Puzzle.get;
-		Camera cam = puzzle.m_PuzzleCamera != null ? puzzle.m_PuzzleCamera : Camera.main;
-		Vector3 screen = cam.WorldToScreenPoint(puzzle.transform.TransformPoint(puzzle.CalcPos(cr)));
-		return new Vector2(screen.x, screen.y);
+		TestGame.DragCells(oMove.m_crFrom, oMove.m_crTo);
 	}
 
 	static void Quit(string sChoice)

@@ -271,19 +271,6 @@ public class MiscTests
 
 	// ---- 35: the first level's tutorial
 
-	static Vector2 CellOnScreen(CRPair cr)
-	{
-		Puzzle puzzle = Puzzle.get;
-		Camera cam = puzzle.m_PuzzleCamera != null ? puzzle.m_PuzzleCamera : Camera.main;
-		Vector3 screen = cam.WorldToScreenPoint(puzzle.transform.TransformPoint(puzzle.CalcPos(cr)));
-		return new Vector2(screen.x, screen.y);
-	}
-
-	static void Drag(CRPair a, CRPair b)
-	{
-		EngineHost.Drag(CellOnScreen(a), CellOnScreen(b));
-	}
-
 	[Fact]
 	public void RefusedSwapsOnTheFirstLevelStartTheTutorialWhichWaitsForTheShownSwap() => TestGame.InNewWorld(() =>
 	{
@@ -304,7 +291,7 @@ public class MiscTests
 		for (int i = 0; i < 3; i++)
 		{
 			Assert.False(puzzle.activeFTUE);
-			Drag(from, to);
+			TestGame.DragCells(from, to);
 			TestGame.Run(1.5f);
 		}
 
@@ -318,7 +305,7 @@ public class MiscTests
 		Assert.Equal(2, shown.Count);
 
 		int nMoves = puzzle.movesEvent.moveCountRaw;
-		Drag(shown[0].coordinates, shown[1].coordinates);
+		TestGame.DragCells(shown[0].coordinates, shown[1].coordinates);
 		Assert.True(TestGame.RunUntil(() => !puzzle.activeFTUE, 5f));
 		Assert.Equal(nMoves + 1, puzzle.movesEvent.moveCountRaw);
 		Assert.DoesNotContain(puzzle.board, bs => bs.puzzlePiece != null && bs.puzzlePiece.selectionDisabled);

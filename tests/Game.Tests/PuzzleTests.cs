@@ -30,19 +30,6 @@ public class PuzzleTests
 		return Puzzle.get;
 	}
 
-	static void Drag(CRPair crFrom, CRPair crTo)
-	{
-		EngineHost.Drag(CellOnScreen(crFrom), CellOnScreen(crTo));
-	}
-
-	static Vector2 CellOnScreen(CRPair cr)
-	{
-		Puzzle puzzle = Puzzle.get;
-		Camera cam = puzzle.m_PuzzleCamera != null ? puzzle.m_PuzzleCamera : Camera.main;
-		Vector3 screen = cam.WorldToScreenPoint(puzzle.transform.TransformPoint(puzzle.CalcPos(cr)));
-		return new Vector2(screen.x, screen.y);
-	}
-
 	/// <summary>A swap the board offers, dragged as a player does; true when the move was played out.</summary>
 	static bool PlayMove(Puzzle p)
 	{
@@ -50,7 +37,7 @@ public class PuzzleTests
 		Assert.True(TestGame.RunUntil(() => p.moveCompleteEvent == null && oAnalyzer.ArePotentialMatchesReady() && oAnalyzer.GetPotentialMatches().Count > 0, 10f), "no move to play");
 		int nMoves = p.movesEvent.moveCountRaw;
 		MatchThree.CBoardAnalyzer.CPotentialMatch oMove = oAnalyzer.GetPotentialMatches()[0];
-		Drag(oMove.m_crFrom, oMove.m_crTo);
+		TestGame.DragCells(oMove.m_crFrom, oMove.m_crTo);
 		return TestGame.RunUntil(() => p.movesEvent.moveCountRaw > nMoves && p.moveCompleteEvent == null && oAnalyzer.ArePotentialMatchesReady(), 10f);
 	}
 
@@ -74,7 +61,7 @@ public class PuzzleTests
 			&& right.puzzlePiece != null && !oAnalyzer.HasMove(bs.coordinates, right.coordinates, null));
 		BoardSpot bsTo = p.GetBoardSpot(bsFrom.coordinates.col + 1, bsFrom.coordinates.row);
 		PuzzlePiece ppFrom = bsFrom.puzzlePiece, ppTo = bsTo.puzzlePiece;
-		Drag(bsFrom.coordinates, bsTo.coordinates);
+		TestGame.DragCells(bsFrom.coordinates, bsTo.coordinates);
 		TestGame.Run(1.5f);
 		Assert.Same(ppFrom, bsFrom.puzzlePiece);
 		Assert.Same(ppTo, bsTo.puzzlePiece);
@@ -162,7 +149,7 @@ public class PuzzleTests
 		Assert.True(TestGame.RunUntil(() => EngineHost.Find("PowerupActivation(Clone)") != null, 3f), "no target to choose");
 		CRPair crTarget = new CRPair(3, 3);
 		PuzzlePiece ppTarget = p.GetBoardSpot(crTarget).puzzlePiece;
-		Drag(crTarget, crTarget);
+		TestGame.DragCells(crTarget, crTarget);
 		Assert.True(TestGame.RunUntil(() => inv.available == nAfterBuy - 1 && p.moveCompleteEvent == null, 8f), "the hammer was not used");
 		Assert.NotSame(ppTarget, p.GetBoardSpot(crTarget).puzzlePiece);
 		Assert.True(p.progressEvent.score > 0);
@@ -226,7 +213,7 @@ public class PuzzleTests
 			Assert.True(TestGame.RunUntil(() => p.moveCompleteEvent == null && oAnalyzer.ArePotentialMatchesReady() && oAnalyzer.GetPotentialMatches().Count > 0, 10f), "no move to play");
 			MatchThree.CBoardAnalyzer.CPotentialMatch oMove = oAnalyzer.GetPotentialMatches().FirstOrDefault(collects) ?? oAnalyzer.GetPotentialMatches()[0];
 			int nMoves = p.movesEvent.moveCountRaw;
-			Drag(oMove.m_crFrom, oMove.m_crTo);
+			TestGame.DragCells(oMove.m_crFrom, oMove.m_crTo);
 			TestGame.RunUntil(() => p.movesEvent.moveCountRaw > nMoves && p.moveCompleteEvent == null, 10f);
 		}
 		Assert.True(oGoal.collected > 0, "nothing was collected");
@@ -260,7 +247,7 @@ public class PuzzleTests
 			Assert.True(TestGame.RunUntil(() => p.moveCompleteEvent == null && oAnalyzer.ArePotentialMatchesReady() && oAnalyzer.GetPotentialMatches().Count > 0, 10f), "no move to play");
 			MatchThree.CBoardAnalyzer.CPotentialMatch oMove = oAnalyzer.GetPotentialMatches().FirstOrDefault(m => m.m_pBlock.ToList(p).Contains(bsGap)) ?? oAnalyzer.GetPotentialMatches()[0];
 			int nMoves = p.movesEvent.moveCountRaw;
-			Drag(oMove.m_crFrom, oMove.m_crTo);
+			TestGame.DragCells(oMove.m_crFrom, oMove.m_crTo);
 			TestGame.RunUntil(() => p.movesEvent.moveCountRaw > nMoves && p.moveCompleteEvent == null, 10f);
 		}
 		Assert.True(p.followers[0].hasPathToExit, "no path was laid to the exit");

@@ -321,14 +321,7 @@ public class SocialTests
 		MatchThree.CBoardAnalyzer oAnalyzer = oPuzzle.MatchThree_GetBoardAnalyzer();
 		BoardSpot oSpot = oPuzzle.board.First(bs => bs.puzzlePiece != null && oPuzzle.GetBoardSpot(bs.coordinates.col + 1, bs.coordinates.row) is BoardSpot r
 			&& r.puzzlePiece != null && oAnalyzer.HasMove(bs.coordinates, r.coordinates, null));
-		EngineHost.Drag(CellOnScreen(oPuzzle, oSpot.coordinates), CellOnScreen(oPuzzle, new CRPair(oSpot.coordinates.col + 1, oSpot.coordinates.row)));
-	}
-
-	static Vector2 CellOnScreen(Puzzle oPuzzle, CRPair cr)
-	{
-		Camera oCamera = oPuzzle.m_PuzzleCamera != null ? oPuzzle.m_PuzzleCamera : Camera.main;
-		Vector3 v = oCamera.WorldToScreenPoint(oPuzzle.transform.TransformPoint(oPuzzle.CalcPos(cr)));
-		return new Vector2(v.x, v.y);
+		TestGame.DragCells(oSpot.coordinates, new CRPair(oSpot.coordinates.col + 1, oSpot.coordinates.row));
 	}
 
 	[Fact]

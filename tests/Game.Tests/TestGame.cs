@@ -134,6 +134,20 @@ static class TestGame
 		Run(1f);
 	}
 
+	/// <summary>A finger dragged from one cell of the open puzzle's board to another.</summary>
+	public static void DragCells(CRPair from, CRPair to)
+	{
+		EngineHost.Drag(CellOnScreen(from), CellOnScreen(to));
+	}
+
+	static Vector2 CellOnScreen(CRPair cr)
+	{
+		Puzzle puzzle = Puzzle.get;
+		Camera cam = puzzle.m_PuzzleCamera != null ? puzzle.m_PuzzleCamera : Camera.main;
+		Vector3 screen = cam.WorldToScreenPoint(puzzle.transform.TransformPoint(puzzle.CalcPos(cr)));
+		return new Vector2(screen.x, screen.y);
+	}
+
 	static string FindRoot([System.Runtime.CompilerServices.CallerFilePath] string sourceFile = null)
 	{
 		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(sourceFile), "..", ".."));
