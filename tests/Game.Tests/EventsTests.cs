@@ -181,7 +181,7 @@ public class EventsTests
 		}
 		Assert.NotNull(won);
 		Assert.True(TestGame.RunUntil(() => popup == null, 5f), "the scratcher did not close");
-		foreach (ScratcherRewards.RewardItem item in won.m_RewardItemList)
+		foreach (ScratcherRewards.RewardItem item in won.allowedItems)
 			Assert.Equal(before[item.m_GiftType] + item.m_Quantity, Count(item.m_GiftType));
 		Assert.Equal(nCollected + 1, ScratcherRewards.instance.GetDailyRewardsCollected());
 		TestGame.Run(0.5f);
