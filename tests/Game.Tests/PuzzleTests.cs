@@ -120,7 +120,7 @@ public class PuzzleTests
 	//// Job 4: boosters ////
 
 	/// <summary>
-	/// An in-game hammer from the HUD: an unlocked one the player has none of is bought first (its product's
+	/// An in-game hammer from the HUD (unlocked by level 1, which introduces it): one the player has none of is bought first (its product's
 	/// coins for 3), then the piece tapped is hit: it clears, the score rises, no move is spent and one hammer is.
 	/// Without the coins the purchase fails and nothing is given.
 	/// </summary>
@@ -131,7 +131,6 @@ public class PuzzleTests
 	public void AHammerFromTheHudIsBoughtIfNeededAndHitsTheTappedPiece(int nOwned, int nCoins, int nAfterBuy, int nPrice) => TestGame.InNewWorld(() =>
 	{
 		TestGame.Boot();
-		zCurrentUser.instance.setBool("PowerupUnlocked_#Powerup_Friend_Title", true);
 		zFriendFlixUser.acceptGift(zFriendFlixUser.GiftTypes.PowerupFriend, nOwned, true, "test");
 		zFriendFlixUser.acceptGift(zFriendFlixUser.GiftTypes.Coins, nCoins, true, "test");
 		Puzzle p = StartLevel(2, false);
@@ -188,6 +187,24 @@ public class PuzzleTests
 		Assert.False(inv.enabled);
 	});
 
+	/// <summary>
+	/// The start bomb comes with level 4, the level that introduces it: that level's pre-game unlocks it with its
+	/// free ones.
+	/// </summary>
+	[Fact]
+	public void TheStartBombIsUnlockedWithItsFreeOnesOnThePreGameOfTheLevelThatIntroducesIt() => TestGame.InNewWorld(() =>
+	{
+		TestGame.Boot();
+		zCurrentUser.instance.setListInt("StarCountPerLevel", new List<int> { 1, 1, 1 });
+		Game.Get.progressTracking.Load();
+		PowerupInventoryEvent.Inventory inv = Game.Get.powerupInventory.getInv("#Powerup_Start_Bomb");
+		Assert.False(inv.unlocked);
+		TestGame.Tap("PlayButton");
+		Assert.True(TestGame.RunUntil(() => EngineHost.Find("Node03/4/Button") != null, 10f), "the map did not come");
+		TestGame.Tap("Node03/4/Button");
+		Assert.True(TestGame.RunUntil(() => inv.unlocked && inv.available == 3, 5f), "the start bomb was not unlocked");
+	});
+
 	//// Job 3: level goals ////
 
 	/// <summary>
@@ -234,6 +251,7 @@ public class PuzzleTests
 		TestGame.Tap("PlayButton");
 		Assert.True(TestGame.RunUntil(() => EngineHost.Find("Node06/6/Button") != null, 10f), "the map did not come");
 		TestGame.Tap("Node06/6/Button");
+		Assert.True(TestGame.RunUntil(() => !UIGlobal.instance.isInFTUE(), 5f), "the pre-game's booster unlock did not end");
 		TestGame.Tap("PreGame(Clone)/PreGame/PlayButton");
 		Assert.True(TestGame.RunUntil(() => Puzzle.get != null && Puzzle.get.PuzzleInitialized && Puzzle.get.followers != null
 			&& Puzzle.get.followers.Count == 1 && Puzzle.get.MatchThree_GetBoardAnalyzer().ArePotentialMatchesReady(), 20f), "the level did not start");

@@ -133,8 +133,8 @@ public class StoreTests
 	});
 
 	// Job 10: the starter pack, offered at a level's end of moves from the level the game config
-	// names (StarterPackMinLevel, default 6; the shipped levels are 1-5, so a server experiment
-	// sets it), once in StarterPackTimeHours (48).
+	// names (StarterPackMinLevel, default 6; a server experiment lowers it so that a short test
+	// reaches it), once in StarterPackTimeHours (48).
 	static void OutOfMovesWithStarterPackFrom(int nMinLevel, int nHoursSinceShown, System.Action then)
 	{
 		TestGame.Server.Eos.SetAssignment("StoreTests", "A", new Dictionary<string, string> { { "StarterPackMinLevel", nMinLevel.ToString() } });
