@@ -18,16 +18,22 @@ public class PuzzleTests
 	{
 		if (bBoot)
 			TestGame.Boot();
+		OpenPreGame(nLevel);
+		TestGame.Tap("PreGame(Clone)/PreGame/PlayButton");
+		Assert.True(TestGame.RunUntil(() => Puzzle.get != null && Puzzle.get.PuzzleInitialized && EngineHost.Find("GameHUD(Clone)/PauseButton") != null
+			&& Puzzle.get.MatchThree_GetBoardAnalyzer().ArePotentialMatchesReady(), 20f), "the level did not start");
+		return Puzzle.get;
+	}
+
+	/// <summary>The map with the levels before nLevel won, and nLevel's pre-game opened from its node.</summary>
+	static void OpenPreGame(int nLevel)
+	{
 		zCurrentUser.instance.setListInt("StarCountPerLevel", Enumerable.Repeat(1, nLevel - 1).ToList());
 		Game.Get.progressTracking.Load();
 		TestGame.Tap("PlayButton");
 		string sNode = "Node" + (nLevel - 1).ToString("00") + "/" + nLevel + "/Button";
 		Assert.True(TestGame.RunUntil(() => EngineHost.Find(sNode) != null, 10f), "the map did not come");
 		TestGame.Tap(sNode);
-		TestGame.Tap("PreGame(Clone)/PreGame/PlayButton");
-		Assert.True(TestGame.RunUntil(() => Puzzle.get != null && Puzzle.get.PuzzleInitialized && EngineHost.Find("GameHUD(Clone)/PauseButton") != null
-			&& Puzzle.get.MatchThree_GetBoardAnalyzer().ArePotentialMatchesReady(), 20f), "the level did not start");
-		return Puzzle.get;
 	}
 
 	/// <summary>A swap the board offers, dragged as a player does; true when the move was played out.</summary>
@@ -166,11 +172,7 @@ public class PuzzleTests
 		TestGame.Boot();
 		zFriendFlixUser.acceptGift(zFriendFlixUser.GiftTypes.Coins, 20, true, "test");
 		zCurrentUser.instance.setBool("PowerupUnlocked_#Powerup_Start_Bomb", true);
-		zCurrentUser.instance.setListInt("StarCountPerLevel", new List<int> { 1 });
-		Game.Get.progressTracking.Load();
-		TestGame.Tap("PlayButton");
-		Assert.True(TestGame.RunUntil(() => EngineHost.Find("Node01/2/Button") != null, 10f), "the map did not come");
-		TestGame.Tap("Node01/2/Button");
+		OpenPreGame(2);
 		PowerupInventoryEvent.Inventory inv = Game.Get.powerupInventory.getInv("#Powerup_Start_Bomb");
 
 		TestGame.Tap("PreGame(Clone)/PreGame/StartBomb");
@@ -195,13 +197,9 @@ public class PuzzleTests
 	public void TheStartBombIsUnlockedWithItsFreeOnesOnThePreGameOfTheLevelThatIntroducesIt() => TestGame.InNewWorld(() =>
 	{
 		TestGame.Boot();
-		zCurrentUser.instance.setListInt("StarCountPerLevel", new List<int> { 1, 1, 1 });
-		Game.Get.progressTracking.Load();
 		PowerupInventoryEvent.Inventory inv = Game.Get.powerupInventory.getInv("#Powerup_Start_Bomb");
 		Assert.False(inv.unlocked);
-		TestGame.Tap("PlayButton");
-		Assert.True(TestGame.RunUntil(() => EngineHost.Find("Node03/4/Button") != null, 10f), "the map did not come");
-		TestGame.Tap("Node03/4/Button");
+		OpenPreGame(4);
 		Assert.True(TestGame.RunUntil(() => inv.unlocked && inv.available == 3, 5f), "the start bomb was not unlocked");
 	});
 

@@ -97,18 +97,27 @@ public class SocialTests
 		Assert.Empty(EngineHost.Exceptions);
 	});
 
-	/// <summary>Opens the local friends screen from the out-of-lives popup's photo-for-a-life offer.</summary>
-	static void OpenLocalFriendsForALife()
+	/// <summary>
+	/// Loses every life and opens level 1's out-of-lives popup; this session's videos for a life are used up, so the
+	/// popup offers asking friends and the photo for a life instead.
+	/// </summary>
+	static void OpenOutOfLivesWithTheVideosUsedUp()
 	{
-		TestGame.Boot();
-		TestGame.Tap("PlayButton");
-		Assert.True(TestGame.RunUntil(() => EngineHost.Find("Map/Hud") != null, 10f), "the map did not come");
 		ProgressTracking.Life oLife = Game.Get.progressTracking.life;
 		while (!oLife.outOfLives)
 			oLife.LostLife("test");
 		LocalSaveData.setDate("VideoForLifeLastSessionStart", System.DateTime.Now);
 		LocalSaveData.setInt("VideoForLifeVideosThisSession", 99);
 		TestGame.Tap("Node00/1/Button");
+	}
+
+	/// <summary>Opens the local friends screen from the out-of-lives popup's photo-for-a-life offer.</summary>
+	static void OpenLocalFriendsForALife()
+	{
+		TestGame.Boot();
+		TestGame.Tap("PlayButton");
+		Assert.True(TestGame.RunUntil(() => EngineHost.Find("Map/Hud") != null, 10f), "the map did not come");
+		OpenOutOfLivesWithTheVideosUsedUp();
 		TestGame.Tap("OutOfLives(Clone)/MainBoard/NotFullLives/Default/PhotoLifeButton");
 		Assert.Null(EngineHost.Find("OutOfLives(Clone)"));
 		AwaitLocalFriends();
@@ -199,13 +208,7 @@ public class SocialTests
 		FacebookStandIn.AddFriend("300000000000003", "Fay Gold");
 		ForgetCloudSave(Me);
 		ConnectAndOpenMap();
-		ProgressTracking.Life oLife = Game.Get.progressTracking.life;
-		while (!oLife.outOfLives)
-			oLife.LostLife("test");
-		// This session's videos for a life are used up, so the popup offers asking friends.
-		LocalSaveData.setDate("VideoForLifeLastSessionStart", System.DateTime.Now);
-		LocalSaveData.setInt("VideoForLifeVideosThisSession", 99);
-		TestGame.Tap("Node00/1/Button");
+		OpenOutOfLivesWithTheVideosUsedUp();
 		TestGame.Tap("OutOfLives(Clone)/MainBoard/NotFullLives/Default/AskFriendsButton");
 		Assert.True(TestGame.RunUntil(() => EngineHost.Find("InviteFriends(Clone)/SendAllButton") != null, 5f), "no friends to ask");
 		Assert.Null(EngineHost.Find("OutOfLives(Clone)"));
