@@ -258,10 +258,12 @@ public class PuzzleTests
 		Collectible oGoal = p.puzzleLevelData.collectibleManager.collectibles[0];
 		Assert.Equal(1, oGoal.left);
 		BoardSpot bsGap = p.GetBoardSpot(new CRPair(2, 3));
-		for (int i = 0; i < 8 && !p.followers[0].hasPathToExit; i++)
+		while (p.movesEvent.movesLeft > 1 && !p.followers[0].hasPathToExit)
 		{
 			Assert.True(TestGame.RunUntil(() => p.moveCompleteEvent == null && oAnalyzer.ArePotentialMatchesReady() && oAnalyzer.GetPotentialMatches().Count > 0, 10f), "no move to play");
-			MatchThree.CBoardAnalyzer.CPotentialMatch oMove = oAnalyzer.GetPotentialMatches().FirstOrDefault(m => m.m_pBlock.ToList(p).Contains(bsGap)) ?? oAnalyzer.GetPotentialMatches()[0];
+			// The swap that clears nearest the gap: on it, or close enough that the gap's piece changes.
+			MatchThree.CBoardAnalyzer.CPotentialMatch oMove = oAnalyzer.GetPotentialMatches().OrderBy(m => m.m_pBlock.ToList(p)
+				.Min(bs => Math.Abs(bs.coordinates.col - bsGap.coordinates.col) + Math.Abs(bs.coordinates.row - bsGap.coordinates.row))).First();
 			int nMoves = p.movesEvent.moveCountRaw;
 			TestGame.DragCells(oMove.m_crFrom, oMove.m_crTo);
 			TestGame.RunUntil(() => p.movesEvent.moveCountRaw > nMoves && p.moveCompleteEvent == null, 10f);
