@@ -3,19 +3,48 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
     public enum WrapMode { Default = 0, Once = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
 
-    // A clip holds no curves here, only its length and wrap mode (prefab/asset fields m_Length, m_WrapMode).
+    // A clip holds no curves here, only its length, wrap mode and events (asset fields m_Length, m_WrapMode, m_Events),
+    // written in a Resources .json file as {"type": "AnimationClip", "fields": {...}}.
     public sealed class AnimationClip : Object
     {
         [SerializeField] float m_Length;
         [SerializeField] WrapMode m_WrapMode;
+        [SerializeField] AnimationEvent[] m_Events = new AnimationEvent[0];
 
         public float length { get { return m_Length; } }
         internal WrapMode Wrap { get { return m_WrapMode; } }
+
+        // Raises, on the animated object, the events whose time the playing passed: after from (at it too when the
+        // playing just began) up to to; a looped clip's events come again each loop. Stops once playing() fails.
+        internal void RaiseEvents(GameObject go, float from, float to, bool begun, bool loop, Func<bool> playing)
+        {
+            if (m_Events.Length == 0) return;
+            if (begun) from -= 1e-4f;
+            foreach (AnimationEvent e in m_Events.OrderBy(x => x.m_Time).ToArray())
+            {
+                bool due = loop && m_Length > 0f
+                    ? Mathf.FloorToInt((to - e.m_Time) / m_Length) > Mathf.FloorToInt((from - e.m_Time) / m_Length)
+                    : from < e.m_Time && e.m_Time <= to;
+                if (due && playing()) EngineMessages.AnimationEvent(go, e, name);
+            }
+        }
+    }
+
+    // A clip's event: the function called by name on the animated object's scripts at the time (seconds) into the
+    // clip, with the parameter of the type it takes.
+    public sealed class AnimationEvent
+    {
+        [SerializeField] internal float m_Time;
+        [SerializeField] internal string m_FunctionName = "";
+        [SerializeField] internal string m_StringParameter = "";
+        [SerializeField] internal float m_FloatParameter;
+        [SerializeField] internal int m_IntParameter;
     }
 
     public sealed class AnimationState
@@ -30,8 +59,8 @@ namespace UnityEngine
         public float length { get { return m_Clip != null ? m_Clip.length : 0f; } }
     }
 
-    // Plays clips by name: each playing state's time runs with the frame and a clip that is not looped
-    // stops (and rewinds) at its end.
+    // Plays clips by name: each playing state's time runs with the frame, raising its clip's events, and a clip that is
+    // not looped stops (and rewinds) at its end.
     public sealed class Animation : Behaviour, IEnumerable
     {
         [SerializeField] AnimationClip m_Animation;
@@ -91,10 +120,12 @@ namespace UnityEngine
 
         internal override void Tick()
         {
-            foreach (AnimationState s in States)
+            foreach (AnimationState s in States.ToArray())
             {
                 if (!s.m_Enabled) continue;
+                float from = s.time;
                 s.time += Time.deltaTime * s.speed;
+                if (s.speed > 0f) s.m_Clip.RaiseEvents(gameObject, from, s.time, from == 0f, s.m_WrapMode == WrapMode.Loop, () => s.m_Enabled && isActiveAndEnabled);
                 bool ended = s.speed >= 0f ? s.time >= s.length : s.time <= 0f;
                 if (!ended) continue;
                 if (s.m_WrapMode == WrapMode.Loop || s.m_WrapMode == WrapMode.PingPong) { if (s.length > 0f) s.time = ((s.time % s.length) + s.length) % s.length; }

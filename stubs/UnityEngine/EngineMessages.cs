@@ -84,6 +84,22 @@ namespace UnityEngine
             Require(BroadcastTo(go, name, arg, hasArg), name, options);
         }
 
+        // An animation clip's event: its function on each script of the animated object, given the event's parameter
+        // of the type the function takes (string, float, int or the event itself), or none.
+        internal static void AnimationEvent(GameObject go, AnimationEvent e, string clip)
+        {
+            bool received = false;
+            foreach (Component c in go.m_Components.ToArray())
+            {
+                if (!(c is MonoBehaviour) || c.m_Destroyed) continue;
+                Type pt = Find(c.GetType(), e.m_FunctionName, 1)?.GetParameters()[0].ParameterType;
+                object arg = pt == typeof(string) ? e.m_StringParameter : pt == typeof(float) ? e.m_FloatParameter
+                    : pt == typeof(int) ? e.m_IntParameter : pt == typeof(AnimationEvent) ? e : (object)null;
+                received |= Call(c, e.m_FunctionName, arg, arg != null);
+            }
+            if (!received) Debug.LogError("AnimationEvent '" + e.m_FunctionName + "' on animation '" + clip + "' has no receiver! Are you missing a component?");
+        }
+
         static bool SendTo(GameObject go, string name, object arg, bool hasArg)
         {
             bool received = false;

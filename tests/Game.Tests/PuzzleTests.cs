@@ -214,7 +214,10 @@ public class PuzzleTests
 	[InlineData(3)]
 	public void AGoalLevelCountsWhatItsMovesCollect(int nLevel) => TestGame.InNewWorld(() =>
 	{
-		Puzzle p = StartLevel(nLevel);
+		TestGame.Boot();
+		// The character met before level 3 is met already: its cutscene (a test of its own) does not come between.
+		zCurrentUser.instance.setBool(CharacterRes.GetUnlockedSaveDataKeyForType(CharacterType.SousChef), true);
+		Puzzle p = StartLevel(nLevel, false);
 		MatchThree.CBoardAnalyzer oAnalyzer = p.MatchThree_GetBoardAnalyzer();
 		Collectible oGoal = p.puzzleLevelData.collectibleManager.collectibles[0];
 		int nRequired = oGoal.left;

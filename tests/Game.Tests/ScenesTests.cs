@@ -37,10 +37,18 @@ public class ScenesTests
 			EnterCutscene();
 			Assert.NotNull(EngineHost.Find("Cutscene/Stage/SousChef").GetComponent<FriendBuilder>().body);
 			Assert.False(MasterAudio.IsSoundGroupPlaying("MapMusic"));
-			Assert.True(TestGame.RunUntil(() => EngineHost.Find("CutsceneSkip(Clone)") != null, 5f), "no skip button");
-			TestGame.Tap("CutsceneSkip(Clone)");
-			Assert.True(TestGame.RunUntil(() => Game.Get.gameState == Game.eStates.puzzle, 5f));
+			// The cutscene's clip opens the booth; a premade head is chosen there, then the clip plays to its end.
+			Assert.True(TestGame.RunUntil(() => EngineHost.Find("PhotoBooth(Clone)/StartGroup/GuestFemale01") != null, 5f), "no booth");
+			Assert.NotEqual(Game.eStates.puzzle, Game.Get.gameState);
+			TestGame.Tap("PhotoBooth(Clone)/StartGroup/GuestFemale01");
+			TestGame.Tap("GuestSelection(Clone)/GuestMale01");
+			Assert.Null(EngineHost.Find("PhotoBooth(Clone)"));
+			Assert.Equal(Game.eStates.cutscene, Game.Get.gameState);
+			Assert.True(TestGame.RunUntil(() => Game.Get.gameState == Game.eStates.puzzle, 8f), "the cutscene did not end");
+			Assert.Equal("GuestMale01", zCurrentUser.instance.getLocalFriends().Last().getString("GuestHeadName"));
+			Assert.True(zCurrentUser.instance.getBool(CharacterRes.GetUnlockedSaveDataKeyForType(CharacterType.SousChef)));
 			Assert.Equal(1f, Time.timeScale);
+			Assert.Empty(EngineHost.Exceptions);
 		});
 	}
 
@@ -92,16 +100,14 @@ public class ScenesTests
 
 	//// The photo booth and sharing (job 18) ////
 
-	// The booth opens on the cutscene's animation event, which the engine's clip raises; the stand-in
-	// animator raises none, so the test raises it.
+	// The booth opens on the cutscene clip's event.
 	[Fact]
 	public void ThePhotoTakenInTheCutscenesBoothBecomesTheCharactersFace()
 	{
 		TestGame.InNewWorld(() =>
 		{
 			EnterCutscene();
-			ZEventSystem.Raise(new AnimatorEvent(EngineHost.Find("Cutscene"), "CutsceneToPhotoBooth"));
-			TestGame.Run(0.2f);
+			Assert.True(TestGame.RunUntil(() => EngineHost.Find("PhotoBooth(Clone)/StartGroup/PhotoButton") != null, 5f), "no booth");
 			EtceteraAndroid.ChosenImagePath = WritePicture();
 			TestGame.Tap("PhotoBooth(Clone)/StartGroup/PhotoButton");
 			Assert.True(TestGame.RunUntil(() => EngineHost.Find("EditGroup/AcceptButton") != null, 3f), "no photo to accept");

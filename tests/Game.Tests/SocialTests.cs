@@ -159,8 +159,8 @@ public class SocialTests
 		Assert.Empty(EngineHost.Exceptions);
 	});
 
-	[Fact]
-	public void TheMapsBlankFriendHeadsOpenTheListAndABoothLeftWithoutAPhotoAddsNoFriend() => TestGame.InNewWorld(() =>
+	/// <summary>Opens the local friends screen from the blank heads by the chef on the map.</summary>
+	static void OpenLocalFriendsFromTheMap()
 	{
 		TestGame.Boot();
 		TestGame.Tap("PlayButton");
@@ -171,9 +171,34 @@ public class SocialTests
 		Vector3 v = Camera.main.WorldToScreenPoint(EngineHost.Find("Chef/LocalFriendsHeads/Blank").transform.position);
 		EngineHost.Drag(new Vector2(v.x, v.y), new Vector2(v.x + 10, v.y));
 		AwaitLocalFriends();
+	}
+
+	[Fact]
+	public void TheMapsBlankFriendHeadsOpenTheListAndABoothLeftWithoutAPhotoAddsNoFriend() => TestGame.InNewWorld(() =>
+	{
+		OpenLocalFriendsFromTheMap();
 		TestGame.Tap("LocalFriendsBooth(Clone)/BackButton");
 		Assert.True(TestGame.RunUntil(() => Game.Get.gameState == Game.eStates.map && EngineHost.Find("Map/Hud") != null, 10f), "the map did not come back");
 		Assert.Empty(zCurrentUser.instance.getLocalFriends());
+		Assert.Empty(EngineHost.Exceptions);
+	});
+
+	/// <summary>
+	/// Another friend slot chosen: both avatars play out and in again (their clips' events), the chosen one takes the
+	/// primary slot and the booth comes back on it.
+	/// </summary>
+	[Fact]
+	public void ChoosingAnotherFriendSlotBringsTheBoothBackOnIt() => TestGame.InNewWorld(() =>
+	{
+		OpenLocalFriendsFromTheMap();
+		GameObject oFirst = EngineHost.Find("LocalFriends/Primary/LocalFriendAvatar");
+		GameObject oSecond = EngineHost.Find("LocalFriends/Friends/LocalFriendAvatar");
+		EngineHost.Tap(EngineHost.Find("LocalFriends/Friends/LocalFriendAvatar/EditButton"));
+		TestGame.Run(0.2f);
+		Assert.False(EngineHost.Find("LocalFriendsBooth(Clone)/StartGroup/AlbumButton") != null, "the booth stayed");
+		Assert.True(TestGame.RunUntil(() => EngineHost.Find("LocalFriendsBooth(Clone)/StartGroup/AlbumButton") != null, 3f), "the booth did not come back");
+		Assert.Same(oSecond, EngineHost.Find("LocalFriends/Primary/LocalFriendAvatar"));
+		Assert.Equal("Friends", oFirst.transform.parent.name);
 		Assert.Empty(EngineHost.Exceptions);
 	});
 
