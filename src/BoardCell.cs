@@ -19,8 +19,12 @@ public class BoardCell
 	/// <summary>A gap pieces fall straight through.</summary>
 	public bool passThru { get; private set; }
 	public bool fillPoint { get; private set; }
-	/// <summary>Things (climbers, exits) standing on the cell; while above zero no piece can be here.</summary>
-	public int customFilled { get; set; }
+	/// <summary>
+	/// Things (climbers, exits) standing on the cell; while above zero no piece can be here. It stays at zero when
+	/// a cell nothing stands on is let go (a climber lets go of its cells before it takes them).
+	/// </summary>
+	public int customFilled { get { return m_nCustomFilled; } set { m_nCustomFilled = Mathf.Max(0, value); } }
+	int m_nCustomFilled;
 	public bool pie { get; set; }
 
 	public BoardCell[] fillParents = new BoardCell[3];

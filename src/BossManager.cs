@@ -22,7 +22,7 @@ public class BossManager : MonoBehaviour {
         ObjectiveResManager.instance.LoadObjectiveRes("Boss");
     }
 
-    private void OnEnable() {
+    private void Start() {
         //get all the resources
         m_pBossRes = ObjectiveResManager.instance.GetLoadedObjectiveRes("Boss") as ObjectiveBossRes;
 

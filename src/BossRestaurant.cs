@@ -28,7 +28,7 @@ public class BossRestaurant : MonoBehaviour {
     }
 
     /// <summary>
-    /// Stores the manager that owns this restaurant; BossManager calls this from OnEnable.
+    /// Stores the manager that owns this restaurant; BossManager calls this from Start.
     /// </summary>
     public void Setup(BossManager bossManager) {
         m_bossManager = bossManager;

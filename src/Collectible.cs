@@ -75,7 +75,8 @@ public class Collectible
 			m_EventBank = new ZEventBank(
 				ZEventBank.Listener<PuzzleMoveCompleteEvent>(OnPuzzleMoveCompleteEvent),
 				ZEventBank.Listener<CakeEvent>(OnCakeEvent),
-				ZEventBank.Listener<PathFollowerEvent>(OnPathFollowerEvent)
+				ZEventBank.Listener<PathFollowerEvent>(OnPathFollowerEvent),
+				ZEventBank.Listener<BoardSpotEvent>(OnBoardSpotEvent)
 			);
 		}
 
@@ -192,6 +193,13 @@ public class Collectible
 		{
 			if (e.action == PathFollowerEvent.eActions.endWalk)
 				Collect(PuzzleLevel.CollectibleRequirement.CTypes.BuildPath);
+		}
+
+		/// <summary>A climber that reached the top leaves the board and counts for the climber goal.</summary>
+		void OnBoardSpotEvent(BoardSpotEvent e)
+		{
+			if (e.action == BoardSpotEvent.eAction.remove && e.prefab != null && e.prefab == Game.Get.levelSetPrefabs.getPrefab(CommonLevelSetRes.ePrefabTypes.Climber))
+				Collect(PuzzleLevel.CollectibleRequirement.CTypes.Climber);
 		}
 	}
 

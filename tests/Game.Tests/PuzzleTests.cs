@@ -238,42 +238,99 @@ public class PuzzleTests
 		Assert.Equal(nRequired - oGoal.collected, oGoal.left);
 		Assert.True(TestGame.RunUntil(() => Label("GameHUD(Clone)/Goal") == oGoal.left.ToString(), 2f), "the HUD did not count");
 	});
+	/// <summary>A level of the second set (past the first quest) opened from its node on the map and played until ready().</summary>
+	static Puzzle StartSecondSetLevel(int nLevel, Func<Puzzle, bool> ready)
+	{
+		TestGame.Boot();
+		zCurrentUser.instance.setListInt("StarCountPerLevel", Enumerable.Repeat(1, nLevel - 1).ToList());
+		zFriendFlixUser.unlockLevelSet(1);
+		Game.Get.progressTracking.Load();
+		TestGame.Tap("PlayButton");
+		string sNode = "Node" + nLevel.ToString("00") + "/" + nLevel + "/Button";
+		Assert.True(TestGame.RunUntil(() => EngineHost.Find(sNode) != null, 10f), "the map did not come");
+		TestGame.Tap(sNode);
+		Assert.True(TestGame.RunUntil(() => !UIGlobal.instance.isInFTUE(), 5f), "the pre-game's booster unlock did not end");
+		TestGame.Tap("PreGame(Clone)/PreGame/PlayButton");
+		Assert.True(TestGame.RunUntil(() => Puzzle.get != null && Puzzle.get.PuzzleInitialized && ready(Puzzle.get)
+			&& Puzzle.get.MatchThree_GetBoardAnalyzer().ArePotentialMatchesReady(), 20f), "the level did not start");
+		return Puzzle.get;
+	}
+
+	/// <summary>The swap whose match clears nearest the aim (the least distance of its cells), dragged and played out.</summary>
+	static void PlayMoveNearest(Puzzle p, Func<CRPair, int> fDistance)
+	{
+		MatchThree.CBoardAnalyzer oAnalyzer = p.MatchThree_GetBoardAnalyzer();
+		Assert.True(TestGame.RunUntil(() => p.moveCompleteEvent == null && oAnalyzer.ArePotentialMatchesReady() && oAnalyzer.GetPotentialMatches().Count > 0, 10f), "no move to play");
+		MatchThree.CBoardAnalyzer.CPotentialMatch oMove = oAnalyzer.GetPotentialMatches().OrderBy(m => m.m_pBlock.ToList(p).Min(bs => fDistance(bs.coordinates))).First();
+		int nMoves = p.movesEvent.moveCountRaw;
+		TestGame.DragCells(oMove.m_crFrom, oMove.m_crTo);
+		TestGame.RunUntil(() => p.movesEvent.moveCountRaw > nMoves && p.moveCompleteEvent == null, 10f);
+	}
+
 	/// <summary>
-	/// A path level (the second set, past the first quest): moves lay path under the pieces they clear until the
-	/// follower has a way to its exit; it walks there and the path goal counts it.
+	/// A path level: moves lay path under the pieces they clear until the follower has a way to its exit; it walks
+	/// there and the path goal counts it.
 	/// </summary>
 	[Fact]
 	public void APathLevelCountsTheFollowerThatWalksToItsExit() => TestGame.InNewWorld(() =>
 	{
-		TestGame.Boot();
-		zCurrentUser.instance.setListInt("StarCountPerLevel", Enumerable.Repeat(1, 5).ToList());
-		zFriendFlixUser.unlockLevelSet(1);
-		Game.Get.progressTracking.Load();
-		TestGame.Tap("PlayButton");
-		Assert.True(TestGame.RunUntil(() => EngineHost.Find("Node06/6/Button") != null, 10f), "the map did not come");
-		TestGame.Tap("Node06/6/Button");
-		Assert.True(TestGame.RunUntil(() => !UIGlobal.instance.isInFTUE(), 5f), "the pre-game's booster unlock did not end");
-		TestGame.Tap("PreGame(Clone)/PreGame/PlayButton");
-		Assert.True(TestGame.RunUntil(() => Puzzle.get != null && Puzzle.get.PuzzleInitialized && Puzzle.get.followers != null
-			&& Puzzle.get.followers.Count == 1 && Puzzle.get.MatchThree_GetBoardAnalyzer().ArePotentialMatchesReady(), 20f), "the level did not start");
-		Puzzle p = Puzzle.get;
-		MatchThree.CBoardAnalyzer oAnalyzer = p.MatchThree_GetBoardAnalyzer();
+		Puzzle p = StartSecondSetLevel(6, pz => pz.followers != null && pz.followers.Count == 1);
 		Collectible oGoal = p.puzzleLevelData.collectibleManager.collectibles[0];
 		Assert.Equal(1, oGoal.left);
-		BoardSpot bsGap = p.GetBoardSpot(new CRPair(2, 3));
+		// The swap that clears nearest the gap: on it, or close enough that the gap's piece changes.
 		while (p.movesEvent.movesLeft > 1 && !p.followers[0].hasPathToExit)
-		{
-			Assert.True(TestGame.RunUntil(() => p.moveCompleteEvent == null && oAnalyzer.ArePotentialMatchesReady() && oAnalyzer.GetPotentialMatches().Count > 0, 10f), "no move to play");
-			// The swap that clears nearest the gap: on it, or close enough that the gap's piece changes.
-			MatchThree.CBoardAnalyzer.CPotentialMatch oMove = oAnalyzer.GetPotentialMatches().OrderBy(m => m.m_pBlock.ToList(p)
-				.Min(bs => Math.Abs(bs.coordinates.col - bsGap.coordinates.col) + Math.Abs(bs.coordinates.row - bsGap.coordinates.row))).First();
-			int nMoves = p.movesEvent.moveCountRaw;
-			TestGame.DragCells(oMove.m_crFrom, oMove.m_crTo);
-			TestGame.RunUntil(() => p.movesEvent.moveCountRaw > nMoves && p.moveCompleteEvent == null, 10f);
-		}
+			PlayMoveNearest(p, cr => Math.Abs(cr.col - 2) + Math.Abs(cr.row - 3));
 		Assert.True(p.followers[0].hasPathToExit, "no path was laid to the exit");
 		Assert.True(TestGame.RunUntil(() => p.followers[0].arrivedAtExit, 8f), "the follower did not walk to its exit");
 		Assert.Equal(1, oGoal.collected);
 		Assert.Equal(0, oGoal.left);
+	});
+
+	/// <summary>
+	/// A climber level: the climber comes on at its spot (its clip breaks the pieces there), climbs as matches clear
+	/// its column above it, and at the top leaves the board and counts for the goal, which wins the level.
+	/// </summary>
+	[Fact]
+	public void AClimberLevelCountsTheClimberThatReachesTheTop() => TestGame.InNewWorld(() =>
+	{
+		Puzzle p = StartSecondSetLevel(7, pz => pz.climbers.Count == 1 && !pz.climbers[0].playingIntro);
+		Climber oClimber = p.climbers[0];
+		Collectible oGoal = p.puzzleLevelData.collectibleManager.collectibles[0];
+		Assert.Equal(1, oGoal.left);
+		Assert.True(p.GetBoardSpot(new CRPair(3, 6)).isCustomFilled, "the climber does not stand on its spot");
+		// Moves are not counted down (the game's test setting), so no board runs out of them first. Matches in the
+		// climber's column, the higher the better.
+		TestSetup.get.m_UnlimitedMoves = true;
+		for (int i = 0; i < 60 && oGoal.left > 0; i++)
+			PlayMoveNearest(p, cr => Math.Abs(cr.col - 3) * 10 + cr.row);
+		Assert.Equal(0, oGoal.left);
+		Assert.Empty(p.climbers);
+		Assert.True(TestGame.RunUntil(() => oClimber == null, 8f), "the climber did not leave");
+		Assert.True(p.progressEvent.goalAchieved);
+		Assert.Empty(EngineHost.Exceptions);
+	});
+
+	/// <summary>
+	/// A boss level: every second move the boss throws onto the board and the piece it hits is encased; the level's
+	/// jelly goal is played to its end.
+	/// </summary>
+	[Fact]
+	public void ABossLevelEncasesPiecesWhileItsGoalIsPlayed() => TestGame.InNewWorld(() =>
+	{
+		Puzzle p = StartSecondSetLevel(8, pz => pz.m_pBossManager != null);
+		Collectible oGoal = p.puzzleLevelData.collectibleManager.collectibles[0];
+		Assert.Equal(7, oGoal.left);
+		int nCased = 0;
+		// Moves are not counted down (the game's test setting), so no board runs out of them first.
+		TestSetup.get.m_UnlimitedMoves = true;
+		for (int i = 0; i < 80 && oGoal.left > 0; i++)
+		{
+			PlayMoveNearest(p, cr => p.GetBoardSpot(cr).hasJelly ? 0 : Math.Abs(cr.row - 3));
+			nCased = Math.Max(nCased, p.board.Count(bs => bs.encased));
+		}
+		Assert.True(nCased > 0, "the boss encased nothing");
+		Assert.Equal(0, oGoal.left);
+		Assert.True(p.progressEvent.goalAchieved);
+		Assert.Empty(EngineHost.Exceptions);
 	});
 }
