@@ -254,7 +254,7 @@ public class MiscTests
 			if (!bShown)
 				return;
 			Assert.True(UIGlobal.instance.isModalDialogActive());
-			Assert.Equal(sText, EngineHost.Find("AppUpdatePopup(Clone)/Text").GetComponent<UILabel>().text);
+			Assert.Equal(Localization.Get(sText), EngineHost.Find("AppUpdatePopup(Clone)/Text").GetComponent<UILabel>().text);
 			Assert.Equal(bClosable, EngineHost.Find("AppUpdatePopup(Clone)/CloseButton") != null);
 			StringWriter log = new StringWriter();
 			EngineHost.Log = log;

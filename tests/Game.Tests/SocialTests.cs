@@ -273,7 +273,7 @@ public class SocialTests
 		TestGame.Tap("FacebookButton");
 		Assert.True(TestGame.RunUntil(() => EngineHost.Find("GiftCollect(Clone)/Collect/DoneButton") != null, 5f), "no reward popup");
 
-		Assert.Equal("#Login_Reward_Title", Label("GiftCollect(Clone)/Title").text);
+		Assert.Equal(Localization.Get("#Login_Reward_Title"), Label("GiftCollect(Clone)/Title").text);
 		Assert.Equal("x100", Label("GiftCollect(Clone)/Collect/Display/GiftItem(Clone)/Quantity").text);
 		Assert.Equal(nCoins + 100, Coins());
 		Assert.True(Login.m_DisplayingLoginReward);

@@ -58,7 +58,7 @@ public class StoreTests
 		TestGame.Tap(FirstPack);
 
 		Assert.True(TestGame.RunUntil(() => EngineHost.Find("SystemDialog/Message") != null, 5f), "no failure dialog");
-		Assert.Equal("#IAP_PurchaseFailed", EngineHost.Find("SystemDialog/Message").GetComponent<UILabel>().text);
+		Assert.Equal(Localization.Get("#IAP_PurchaseFailed"), EngineHost.Find("SystemDialog/Message").GetComponent<UILabel>().text);
 		Assert.Equal(nCoins, Coins);
 		Assert.False(IAPManager.instance.isPurchasing());
 		Assert.NotNull(EngineHost.Find("CoinStore(Clone)"));
@@ -96,7 +96,7 @@ public class StoreTests
 		TestGame.Tap(FirstPack);
 
 		Assert.True(TestGame.RunUntil(() => EngineHost.Find("SystemDialog/Message") != null, 5f), "no failure dialog");
-		Assert.Equal("#IAP_PurchaseFailed", EngineHost.Find("SystemDialog/Message").GetComponent<UILabel>().text);
+		Assert.Equal(Localization.Get("#IAP_PurchaseFailed"), EngineHost.Find("SystemDialog/Message").GetComponent<UILabel>().text);
 		Assert.True(TestGame.RunUntil(() => GooglePlayBilling.Owned.Count == 0, 5f), "the refused purchase was not finished");
 		Assert.Equal(nCoins, Coins);
 		Assert.False(zFriendFlixUser.isSpender(zCurrentUser.instance));

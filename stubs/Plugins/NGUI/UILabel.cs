@@ -4,7 +4,8 @@ using UnityEngine;
 
 /// <summary>
 /// A text widget. It keeps its text, font and size and works out the printed size from the text:
-/// each character is half the font size wide, each line one font size high.
+/// each character is half the font size wide, each line one font size high. A text that is a
+/// localization key (as the game puts on its labels, e.g. "#Pause_Title") shows that key's text.
 /// </summary>
 public class UILabel : UIWidget
 {
@@ -24,7 +25,7 @@ public class UILabel : UIWidget
 
     public string text
     {
-        get { return mText; }
+        get { return Localization.Get(mText); }
         set
         {
             if (value == null) value = "";
@@ -59,10 +60,11 @@ public class UILabel : UIWidget
     void ProcessText()
     {
         mShouldBeProcessed = false;
-        string[] lines = mText.Split('\n');
+        string shown = text;
+        string[] lines = shown.Split('\n');
         int longest = 0;
         foreach (string line in lines) longest = Mathf.Max(longest, line.TrimEnd('\r').Length);
-        mPrintedSize = new Vector2(longest * mFontSize * CharWidthFactor, mText.Length == 0 ? 0f : lines.Length * mFontSize);
+        mPrintedSize = new Vector2(longest * mFontSize * CharWidthFactor, shown.Length == 0 ? 0f : lines.Length * mFontSize);
         if (mOverflow == Overflow.ResizeFreely)
         {
             mWidth = Mathf.Max(2, Mathf.CeilToInt(mPrintedSize.x));
