@@ -159,21 +159,51 @@ public class SocialTests
 		Assert.Empty(EngineHost.Exceptions);
 	});
 
-	[Fact]
-	public void TheMapsBlankFriendHeadsOpenTheListAndABoothLeftWithoutAPhotoAddsNoFriend() => TestGame.InNewWorld(() =>
+	/// <summary>Boots, plays on to the map and closes the event's launch popup when it comes.</summary>
+	static void ToMapPastTheEvent()
 	{
 		TestGame.Boot();
 		TestGame.Tap("PlayButton");
 		Assert.True(TestGame.RunUntil(() => EngineHost.Find("Map/Hud") != null, 10f), "the map did not come");
 		if (TestGame.RunUntil(() => EngineHost.Find("EventLaunchCloseButton") != null, 2f))
 			TestGame.Tap("EventLaunchCloseButton");
-		// A finger pressed and moved on the blank heads by the chef.
+	}
+
+	/// <summary>A finger pressed and moved on the blank heads by the chef, which opens the local friends.</summary>
+	static void DragOnTheBlankHeads()
+	{
 		Vector3 v = Camera.main.WorldToScreenPoint(EngineHost.Find("Chef/LocalFriendsHeads/Blank").transform.position);
 		EngineHost.Drag(new Vector2(v.x, v.y), new Vector2(v.x + 10, v.y));
+	}
+
+	[Fact]
+	public void TheMapsBlankFriendHeadsOpenTheListAndABoothLeftWithoutAPhotoAddsNoFriend() => TestGame.InNewWorld(() =>
+	{
+		ToMapPastTheEvent();
+		DragOnTheBlankHeads();
 		AwaitLocalFriends();
 		TestGame.Tap("LocalFriendsBooth(Clone)/BackButton");
 		Assert.True(TestGame.RunUntil(() => Game.Get.gameState == Game.eStates.map && EngineHost.Find("Map/Hud") != null, 10f), "the map did not come back");
 		Assert.Empty(zCurrentUser.instance.getLocalFriends());
+		Assert.Empty(EngineHost.Exceptions);
+	});
+
+	[Fact]
+	public void TheBoothsGuestButtonOffersTheGuestHeadsAndTheChosenOneBecomesTheChefsFace() => TestGame.InNewWorld(() =>
+	{
+		ToMapPastTheEvent();
+		// Past the first visit (its help and first empty friend slot), the screen opens on the chef.
+		LocalSaveData.setBool("HasSeenLocalPhotoFriendListFTUE", true);
+		DragOnTheBlankHeads();
+		Assert.True(TestGame.RunUntil(() => EngineHost.Find("LocalFriendsBooth(Clone)/StartGroup/GuestButton") != null, 5f), "no photo booth");
+
+		TestGame.Tap("LocalFriendsBooth(Clone)/StartGroup/GuestButton");
+		Assert.Equal(Localization.Get("#Guest_Choose_Head_Chef"), Label("GuestSelection(Clone)/Title").text);
+		TestGame.Tap("GuestSelection(Clone)/GuestFemale01");
+
+		Assert.Null(EngineHost.Find("GuestSelection(Clone)"));
+		Assert.Equal("GuestFemale01", zCurrentUser.instance.getString("GuestHeadName", string.Empty, UserDataStore.LocalAndServer));
+		Assert.NotNull(EngineHost.Find("Primary/LocalFriendChefAvatar/Chef/Body_Chef(Clone)/torso_joint/neck_joint/BaseHead(Clone)/guest/Guest_Female01(Clone)"));
 		Assert.Empty(EngineHost.Exceptions);
 	});
 
