@@ -159,24 +159,29 @@ public class SocialTests
 		Assert.Empty(EngineHost.Exceptions);
 	});
 
-	/// <summary>Opens the local friends screen from the blank heads by the chef on the map.</summary>
-	static void OpenLocalFriendsFromTheMap()
+	/// <summary>Boots, plays on to the map and closes the event's launch popup when it comes.</summary>
+	static void ToMapPastTheEvent()
 	{
 		TestGame.Boot();
 		TestGame.Tap("PlayButton");
 		Assert.True(TestGame.RunUntil(() => EngineHost.Find("Map/Hud") != null, 10f), "the map did not come");
 		if (TestGame.RunUntil(() => EngineHost.Find("EventLaunchCloseButton") != null, 2f))
 			TestGame.Tap("EventLaunchCloseButton");
-		// A finger pressed and moved on the blank heads by the chef.
+	}
+
+	/// <summary>A finger pressed and moved on the blank heads by the chef, which opens the local friends.</summary>
+	static void DragOnTheBlankHeads()
+	{
 		Vector3 v = Camera.main.WorldToScreenPoint(EngineHost.Find("Chef/LocalFriendsHeads/Blank").transform.position);
 		EngineHost.Drag(new Vector2(v.x, v.y), new Vector2(v.x + 10, v.y));
-		AwaitLocalFriends();
 	}
 
 	[Fact]
 	public void TheMapsBlankFriendHeadsOpenTheListAndABoothLeftWithoutAPhotoAddsNoFriend() => TestGame.InNewWorld(() =>
 	{
-		OpenLocalFriendsFromTheMap();
+		ToMapPastTheEvent();
+		DragOnTheBlankHeads();
+		AwaitLocalFriends();
 		TestGame.Tap("LocalFriendsBooth(Clone)/BackButton");
 		Assert.True(TestGame.RunUntil(() => Game.Get.gameState == Game.eStates.map && EngineHost.Find("Map/Hud") != null, 10f), "the map did not come back");
 		Assert.Empty(zCurrentUser.instance.getLocalFriends());
@@ -190,7 +195,9 @@ public class SocialTests
 	[Fact]
 	public void ChoosingAnotherFriendSlotBringsTheBoothBackOnIt() => TestGame.InNewWorld(() =>
 	{
-		OpenLocalFriendsFromTheMap();
+		ToMapPastTheEvent();
+		DragOnTheBlankHeads();
+		AwaitLocalFriends();
 		GameObject oFirst = EngineHost.Find("LocalFriends/Primary/LocalFriendAvatar");
 		GameObject oSecond = EngineHost.Find("LocalFriends/Friends/LocalFriendAvatar");
 		EngineHost.Tap(EngineHost.Find("LocalFriends/Friends/LocalFriendAvatar/EditButton"));
@@ -199,6 +206,25 @@ public class SocialTests
 		Assert.True(TestGame.RunUntil(() => EngineHost.Find("LocalFriendsBooth(Clone)/StartGroup/AlbumButton") != null, 3f), "the booth did not come back");
 		Assert.Same(oSecond, EngineHost.Find("LocalFriends/Primary/LocalFriendAvatar"));
 		Assert.Equal("Friends", oFirst.transform.parent.name);
+		Assert.Empty(EngineHost.Exceptions);
+	});
+
+	[Fact]
+	public void TheBoothsGuestButtonOffersTheGuestHeadsAndTheChosenOneBecomesTheChefsFace() => TestGame.InNewWorld(() =>
+	{
+		ToMapPastTheEvent();
+		// Past the first visit (its help and first empty friend slot), the screen opens on the chef.
+		LocalSaveData.setBool("HasSeenLocalPhotoFriendListFTUE", true);
+		DragOnTheBlankHeads();
+		Assert.True(TestGame.RunUntil(() => EngineHost.Find("LocalFriendsBooth(Clone)/StartGroup/GuestButton") != null, 5f), "no photo booth");
+
+		TestGame.Tap("LocalFriendsBooth(Clone)/StartGroup/GuestButton");
+		Assert.Equal(Localization.Get("#Guest_Choose_Head_Chef"), Label("GuestSelection(Clone)/Title").text);
+		TestGame.Tap("GuestSelection(Clone)/GuestFemale01");
+
+		Assert.Null(EngineHost.Find("GuestSelection(Clone)"));
+		Assert.Equal("GuestFemale01", zCurrentUser.instance.getString("GuestHeadName", string.Empty, UserDataStore.LocalAndServer));
+		Assert.NotNull(EngineHost.Find("Primary/LocalFriendChefAvatar/Chef/Body_Chef(Clone)/torso_joint/neck_joint/BaseHead(Clone)/guest/Guest_Female01(Clone)"));
 		Assert.Empty(EngineHost.Exceptions);
 	});
 
@@ -298,7 +324,7 @@ public class SocialTests
 		TestGame.Tap("FacebookButton");
 		Assert.True(TestGame.RunUntil(() => EngineHost.Find("GiftCollect(Clone)/Collect/DoneButton") != null, 5f), "no reward popup");
 
-		Assert.Equal("#Login_Reward_Title", Label("GiftCollect(Clone)/Title").text);
+		Assert.Equal(Localization.Get("#Login_Reward_Title"), Label("GiftCollect(Clone)/Title").text);
 		Assert.Equal("x100", Label("GiftCollect(Clone)/Collect/Display/GiftItem(Clone)/Quantity").text);
 		Assert.Equal(nCoins + 100, Coins());
 		Assert.True(Login.m_DisplayingLoginReward);
