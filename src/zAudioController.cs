@@ -131,14 +131,17 @@ public static class zAudioController
 		return MasterAudio.IsSoundGroupPlaying(sName);
 	}
 
+	/// <summary>
+	/// Pauses the sounds playing now, in place; sounds started afterwards play.
+	/// </summary>
 	public static void PauseAll()
 	{
-		MasterAudio.MuteEverything();
+		MasterAudio.PauseEverything();
 	}
 
 	public static void UnpauseAll()
 	{
-		MasterAudio.UnmuteEverything();
+		MasterAudio.UnpauseEverything();
 	}
 
 	/// <summary>

@@ -88,7 +88,8 @@ static class Program
 					if (filter == null || path.Contains(filter))
 					{
 						UILabel label = go.GetComponent<UILabel>();
-						Console.WriteLine("  " + path + (label != null ? "  \"" + label.text + "\"" : ""));
+						UIWidget widget = go.GetComponent<UIWidget>();
+						Console.WriteLine("  " + path + (label != null ? "  \"" + label.text + "\"" : "") + (widget != null && widget.alpha == 0f ? "  (hidden)" : ""));
 					}
 				}
 				return true;

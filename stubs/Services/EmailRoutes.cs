@@ -35,6 +35,7 @@ namespace StandIn.Services
                 return ServiceResponse.Error(400, "email.108", "Error: Invalid email contact");
             }
             Contacts.Add(new KeyValuePair<string, string>(request.Zid, email));
+            request.Note = "contact " + email + " for zid " + request.Zid;
             return ServiceResponse.Json(new Dictionary<string, object> { { "status", true } });
         }
     }

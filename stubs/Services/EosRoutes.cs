@@ -55,10 +55,12 @@ namespace StandIn.Services
         {
             string zid = request.Field("zid");
             var data = new List<object>();
+            var briefs = new List<string>();
             foreach (Dictionary<string, object> item in Items(request, "assignments"))
             {
                 string experiment = Text(item, "experiment");
                 Assignment assignment = Find(experiment, zid);
+                briefs.Add(experiment + (assignment != null ? "=" + assignment.Variant : ": none"));
                 if (assignment == null)
                 {
                     var error = new Dictionary<string, object> { { "code", "EXPERIMENT_DOES_NOT_EXIST" }, { "message", "No experiment " + experiment } };
@@ -78,6 +80,7 @@ namespace StandIn.Services
                     { "variables", variables }
                 });
             }
+            request.NoteBatch("assignment", "assignments", briefs);
             return ServiceResponse.Json(new Dictionary<string, object> { { "data", data } });
         }
 
@@ -85,11 +88,13 @@ namespace StandIn.Services
         {
             string zid = request.Field("zid");
             var data = new List<object>();
+            var briefs = new List<string>();
             foreach (Dictionary<string, object> item in Items(request, "events"))
             {
                 string experiment = Text(item, "experiment");
                 item["zid"] = zid;
                 Events.Add(item);
+                briefs.Add(experiment + " " + Text(item, "type"));
                 if (Find(experiment, zid) != null)
                 {
                     data.Add(new Dictionary<string, object> { { "experiment", experiment }, { "success", true } });
@@ -99,6 +104,7 @@ namespace StandIn.Services
                     data.Add(new Dictionary<string, object> { { "experiment", experiment }, { "success", false }, { "error", "EXPERIMENT_DOES_NOT_EXIST" } });
                 }
             }
+            request.NoteBatch("event", "events", briefs);
             return ServiceResponse.Json(new Dictionary<string, object> { { "data", data } });
         }
 

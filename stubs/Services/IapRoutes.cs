@@ -96,6 +96,7 @@ namespace StandIn.Services
             if (path.EndsWith(FailedSuffix, StringComparison.Ordinal) && request.Method == "POST")
             {
                 Failures.Add(request.JsonObject);
+                request.Note = "failed purchase of " + request.Field("product_id") + ": " + request.Field("error_message");
                 return ServiceResponse.Json(new Dictionary<string, object> { { "success", true } });
             }
             return null;
@@ -116,6 +117,7 @@ namespace StandIn.Services
             string productId = request.Field("product_id");
             string receiptData = request.Field("receipt_data");
             string error = CheckReceipt(receiptData, request.Field("receipt_signature"), transactionId, productId);
+            request.Note = "receipt for " + productId + " (" + transactionId + "): " + (error ?? "valid");
             if (error != null)
             {
                 return ServiceResponse.Json(new Dictionary<string, object> { { "success", false }, { "error_message", error } });

@@ -39,40 +39,45 @@ namespace StandIn.Services
             if (parts.Length == 3 && parts[1] == "level")
             {
                 Entries.Add(new LogEntry(appId, parts[2], body));
+                request.Note = Entries[Entries.Count - 1].Brief;
                 return ServiceResponse.Json(new Dictionary<string, object> { { "status", true } });
             }
             if (parts.Length == 2 && parts[1] == "levels")
             {
-                return Batch(body, appId, "level", Entries);
+                return Batch(request, appId, "level", Entries, "entry", "entries");
             }
             if (parts.Length >= 6 && parts[1] == "perf")
             {
                 if (parts.Length == 8 && parts[6] == "metric")
                 {
                     Metrics.Add(new LogEntry(appId, parts[7], body));
+                    request.Note = "metric " + parts[7];
                     return ServiceResponse.Json(new Dictionary<string, object> { { "status", true } });
                 }
                 if (parts.Length == 7 && parts[6] == "metrics")
                 {
-                    return Batch(body, appId, "metric", Metrics);
+                    return Batch(request, appId, "metric", Metrics, "metric", "metrics");
                 }
             }
             return null;
         }
 
-        private static ServiceResponse Batch(Dictionary<string, object> body, string appId, string kindKey, List<LogEntry> store)
+        private static ServiceResponse Batch(ServiceRequest request, string appId, string kindKey, List<LogEntry> store, string one, string many)
         {
             object data;
-            var list = body.TryGetValue("data", out data) ? data as List<object> : null;
+            var list = request.JsonObject.TryGetValue("data", out data) ? data as List<object> : null;
             var answers = new List<object>();
+            var briefs = new List<string>();
             foreach (object item in list ?? new List<object>())
             {
                 var fields = item as Dictionary<string, object> ?? new Dictionary<string, object>();
                 object kind;
                 fields.TryGetValue(kindKey, out kind);
                 store.Add(new LogEntry(appId, Convert.ToString(kind), fields));
+                briefs.Add(kindKey == "level" ? store[store.Count - 1].Brief : Convert.ToString(kind));
                 answers.Add(new Dictionary<string, object> { { "status_code", 0 } });
             }
+            request.NoteBatch(one, many, briefs);
             return ServiceResponse.Json(new Dictionary<string, object> { { "data", answers } });
         }
 
@@ -98,6 +103,18 @@ namespace StandIn.Services
             {
                 object value;
                 return Fields.TryGetValue(name, out value) && value != null ? Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture) : null;
+            }
+
+            /// <summary>
+            /// A log entry in a few words: its level and message, e.g. error "Save file failed its checksum".
+            /// </summary>
+            public string Brief
+            {
+                get
+                {
+                    string message = (Field("message") ?? "").Split('\n')[0].Trim();
+                    return Kind + " \"" + (message.Length > 80 ? message.Substring(0, 80) + "..." : message) + "\"";
+                }
             }
 
             public override string ToString()

@@ -82,6 +82,7 @@ namespace StandIn.Services
             if (parts.Length == 1 && request.Method == "POST")
             {
                 string objectId = Add(className, request.JsonObject);
+                request.Note = "row " + objectId + " added";
                 var created = Rows(className).Find(r => (string)r["objectId"] == objectId);
                 return new ServiceResponse(201, "application/json", JsonText.Write(new Dictionary<string, object> { { "objectId", objectId }, { "createdAt", created["createdAt"] } }));
             }
@@ -97,6 +98,7 @@ namespace StandIn.Services
                     row[field.Key] = field.Value;
                 }
                 row["updatedAt"] = Now();
+                request.Note = "row " + parts[1] + " updated (" + string.Join(", ", request.JsonObject.Keys) + ")";
                 return ServiceResponse.Json(new Dictionary<string, object> { { "updatedAt", row["updatedAt"] } });
             }
             return null;
@@ -114,6 +116,7 @@ namespace StandIn.Services
                     results.Add(row);
                 }
             }
+            request.Note = results.Count + (results.Count == 1 ? " row" : " rows");
             return ServiceResponse.Json(new Dictionary<string, object> { { "results", results } });
         }
 

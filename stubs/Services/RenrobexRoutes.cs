@@ -37,6 +37,7 @@ namespace StandIn.Services
             }
             string zid = request.Field("zid");
             var results = new List<object>();
+            var briefs = new List<string>();
             var seen = new HashSet<string>();
             foreach (EosRoutes.Assignment assignment in eos.Assignments)
             {
@@ -52,7 +53,10 @@ namespace StandIn.Services
                     variables[variable.Key] = variable.Value;
                 }
                 results.Add(new Dictionary<string, object> { { "experiment", chosen.Experiment }, { "variant", chosen.Variant }, { "variables", variables } });
+                briefs.Add(chosen.Experiment + "=" + chosen.Variant);
             }
+            request.NoteBatch("experiment", "experiments", briefs);
+            request.Note += " for zid " + zid;
             return ServiceResponse.Json(results);
         }
     }

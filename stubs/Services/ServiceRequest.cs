@@ -39,6 +39,20 @@ namespace StandIn.Services
         public DateTime Time { get; private set; }
 
         /// <summary>
+        /// What the service that answered made of the request, in a few words (printed with it), or null.
+        /// </summary>
+        public string Note { get; set; }
+
+        /// <summary>
+        /// Notes a batch: its size and the first few of its items, e.g. "5 calls (count session started, ...)".
+        /// </summary>
+        public void NoteBatch(string one, string many, List<string> items)
+        {
+            Note = items.Count + " " + (items.Count == 1 ? one : many) + (items.Count == 0 ? ""
+                : " (" + string.Join(", ", items.GetRange(0, Math.Min(4, items.Count))) + (items.Count > 4 ? ", ..." : "") + ")");
+        }
+
+        /// <summary>
         /// The body's JSON object, or an empty one.
         /// </summary>
         public Dictionary<string, object> JsonObject

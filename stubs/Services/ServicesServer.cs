@@ -15,7 +15,7 @@ namespace StandIn.Services
     /// answers experiment assignments from the ones it was given; it holds the game's cloud data
     /// rows; it serves the IAP catalog and validates purchase receipts (Iap); it serves the CDN's
     /// files it was given (Cdn). Received lists every request; a request no service answers gets 404.
-    /// More services plug in through AddRoutes.
+    /// More services plug in through AddRoutes. Each request is printed as one "[services] ..." line.
     /// </summary>
     public class ServicesServer : IDisposable
     {
@@ -130,19 +130,24 @@ namespace StandIn.Services
         /// </summary>
         public ServiceResponse Handle(ServiceRequest request)
         {
+            ServiceResponse response = null;
             lock (sync)
             {
                 received.Add(request);
                 foreach (IRouteGroup group in routes)
                 {
-                    ServiceResponse response = group.Handle(request);
+                    response = group.Handle(request);
                     if (response != null)
                     {
-                        return response;
+                        break;
                     }
                 }
             }
-            return ServiceResponse.Error(404, "not_found", "No service answers " + request);
+            response = response ?? ServiceResponse.Error(404, "not_found", "No service answers " + request);
+            // One line per request, as a server's access log: what the service made of it, or an error's status.
+            StandInLog.Say("services", request.Method + " " + (request.Path.Length > 0 ? request.Path : "/") + (request.Note != null ? ": " + request.Note : "")
+                + (response.Status >= 400 ? " -> " + response.Status : ""));
+            return response;
         }
 
         private async Task Listen(HttpListener httpListener)

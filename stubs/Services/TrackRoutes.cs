@@ -60,11 +60,14 @@ namespace StandIn.Services
                     Calls.Add(new TrackCall(route, body, request));
                     string sendKey = "sk" + (nextKey++);
                     SendKeys.Add(sendKey);
+                    request.Note = "send key " + sendKey;
                     return ServiceResponse.Text(sendKey);
                 case "initDeferredTrack":
                     Calls.Add(new TrackCall(route, body, request));
+                    request.Note = "deferred batch batch" + nextKey;
                     return ServiceResponse.Json(new Dictionary<string, object> { { "data", "batch" + (nextKey++) } });
                 case "setDeferredTrack":
+                    int first = Calls.Count;
                     foreach (object item in List(body, "batchedTrackCalls"))
                     {
                         var deferred = item as Dictionary<string, object> ?? new Dictionary<string, object>();
@@ -76,6 +79,7 @@ namespace StandIn.Services
                         Calls.Add(new TrackCall(EventOf(name.StartsWith("track.", StringComparison.Ordinal) ? name.Substring(6) : name),
                             parameters as Dictionary<string, object> ?? new Dictionary<string, object>(), request));
                     }
+                    request.NoteBatch("call", "calls", Calls.GetRange(first, Calls.Count - first).ConvertAll(c => c.Brief));
                     return ServiceResponse.Text("true");
                 case "getAnalyticsFlow":
                 case "getSandboxAndAnalyticsFlow":
@@ -83,6 +87,7 @@ namespace StandIn.Services
                     return ServiceResponse.Json(new Dictionary<string, object> { { "data", data } });
                 default:
                     Calls.Add(new TrackCall(EventOf(route), body, request));
+                    request.Note = Calls[Calls.Count - 1].Brief;
                     return ServiceResponse.Text("true");
             }
         }
@@ -90,6 +95,7 @@ namespace StandIn.Services
         private ServiceResponse Batch(ServiceRequest request, Dictionary<string, object> body, string listKey, string eventType)
         {
             var answers = new List<object>();
+            var briefs = new List<string>();
             foreach (object item in List(body, listKey))
             {
                 var fields = item as Dictionary<string, object> ?? new Dictionary<string, object>();
@@ -104,8 +110,10 @@ namespace StandIn.Services
                 object type;
                 fields.TryGetValue("ztrackEvent", out type);
                 Calls.Add(new TrackCall(eventType ?? Convert.ToString(type), fields, request));
+                briefs.Add(Calls[Calls.Count - 1].Brief);
                 answers.Add(true);
             }
+            request.NoteBatch("call", "calls", briefs);
             return ServiceResponse.Json(answers);
         }
 
@@ -152,6 +160,19 @@ namespace StandIn.Services
             {
                 object value;
                 return Fields.TryGetValue(name, out value) && value != null ? Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture) : null;
+            }
+
+            /// <summary>
+            /// The call in a few words: a count with its counter, kingdom and phylum ("count session started"),
+            /// another call with its attribute ("associate language").
+            /// </summary>
+            public string Brief
+            {
+                get
+                {
+                    string[] words = Field("counter") != null ? new[] { Event, Field("counter"), Field("kingdom"), Field("phylum") } : new[] { Event, Field("attribute") };
+                    return string.Join(" ", Array.FindAll(words, w => !string.IsNullOrEmpty(w)));
+                }
             }
 
             public override string ToString()

@@ -217,6 +217,8 @@ public class ScenesTests
 			TestGame.Run(0.2f);
 			if (bTurnOff)
 				TestGame.Tap("InGameSettings(Clone)/NotifyLivesRefilled");
+			// The switch's check mark shows whether it is on.
+			Assert.Equal(bTurnOff ? 0f : 1f, EngineHost.Find("InGameSettings(Clone)/NotifyLivesRefilled/Checkmark").GetComponent<UISprite>().alpha);
 			EngineHost.Pause(true);
 			TestGame.Run(0.2f);
 

@@ -26,13 +26,19 @@ namespace com.adjust.sdk
         {
             adjustEnv = adjustConfig.Environment;
             adjustSetup = true;
+            StandIn.StandInLog.Say("adjust", "started (" + adjustEnv + ")");
         }
 
         // Kept only once started and while not disabled, as the service would count them.
         public static void trackEvent(AdjustEvent adjustEvent)
         {
-            if (adjustSetup && !adjustDisabled)
-                TrackedEvents.Add(adjustEvent);
+            if (!adjustSetup || adjustDisabled)
+                return;
+            TrackedEvents.Add(adjustEvent);
+            List<string> aParams = new List<string>();
+            foreach (KeyValuePair<string, string> kv in adjustEvent.CallbackParameters)
+                aParams.Add(kv.Key + "=" + kv.Value);
+            StandIn.StandInLog.Say("adjust", "event " + adjustEvent.EventToken + (aParams.Count > 0 ? " (" + string.Join(", ", aParams) + ")" : ""));
         }
 
         // The game's named events, sent with their values as callback parameters.

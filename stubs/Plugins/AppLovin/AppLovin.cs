@@ -21,6 +21,7 @@ public static class AppLovin
     public static void InitializeSdk()
     {
         Initialized = true;
+        Say("started");
     }
 
     // Events go to onAppLovinEventReceived on the GameObject of this name.
@@ -55,10 +56,15 @@ public static class AppLovin
         if (!ms_bInterstitialReady)
             return;
         ms_bInterstitialReady = false;
+        Say("interstitial shown");
         Send("DISPLAYEDINTER");
         if (TapAd)
-            Send("CLICKED");
-        StandIn.VendorLoop.Post(() => Send("HIDDENINTER"));
+            Click();
+        StandIn.VendorLoop.Post(delegate
+        {
+            Say("interstitial closed");
+            Send("HIDDENINTER");
+        });
     }
 
     public static void ShowRewardedInterstitial()
@@ -66,11 +72,13 @@ public static class AppLovin
         if (!ms_bRewardedReady)
             return;
         ms_bRewardedReady = false;
+        Say("rewarded video shown");
         Send("DISPLAYEDREWARDED");
         if (TapAd)
-            Send("CLICKED");
+            Click();
         StandIn.VendorLoop.Post(delegate
         {
+            Say("rewarded video " + (WatchRewardedToEnd ? "watched to the end, reward approved" : "skipped") + ", closed");
             if (WatchRewardedToEnd)
                 Send("REWARDAPPROVED");
             Send("HIDDENREWARDED");
@@ -83,6 +91,7 @@ public static class AppLovin
             return;
         StandIn.VendorLoop.Post(delegate
         {
+            Say((bRewarded ? "rewarded video" : "interstitial") + (HasFill ? " loaded" : " failed to load: no fill"));
             if (!HasFill)
                 Send(bRewarded ? "REWARDEDLOADFAILED" : "LOADFAILED");
             else if (bRewarded)
@@ -90,6 +99,17 @@ public static class AppLovin
             else
                 ms_bInterstitialReady = true;
         });
+    }
+
+    private static void Click()
+    {
+        Say("ad tapped");
+        Send("CLICKED");
+    }
+
+    private static void Say(string sWhat)
+    {
+        StandIn.StandInLog.Say("ads", "AppLovin " + sWhat);
     }
 
     private static void Send(string sEvent)

@@ -83,19 +83,19 @@ namespace Facebook.Unity
 
         public static void ActivateApp()
         {
-            FacebookStandIn.AppEvents.Add(new FacebookStandIn.AppEvent(AppEventName.ActivatedApp, null, null));
+            FacebookStandIn.AddAppEvent(new FacebookStandIn.AppEvent(AppEventName.ActivatedApp, null, null));
         }
 
         public static void LogAppEvent(string logEvent, float? valueToSum = null, Dictionary<string, object> parameters = null)
         {
-            FacebookStandIn.AppEvents.Add(new FacebookStandIn.AppEvent(logEvent, valueToSum, parameters));
+            FacebookStandIn.AddAppEvent(new FacebookStandIn.AppEvent(logEvent, valueToSum, parameters));
         }
 
         public static void LogPurchase(float logPurchase, string currency = null, Dictionary<string, object> parameters = null)
         {
             Dictionary<string, object> oParams = parameters != null ? new Dictionary<string, object>(parameters) : new Dictionary<string, object>();
             oParams["fb_currency"] = currency;
-            FacebookStandIn.AppEvents.Add(new FacebookStandIn.AppEvent(AppEventName.Purchased, logPurchase, oParams));
+            FacebookStandIn.AddAppEvent(new FacebookStandIn.AppEvent(AppEventName.Purchased, logPurchase, oParams));
         }
 
         // The stand-in user accepts at once; the permissions asked are added to those already granted.

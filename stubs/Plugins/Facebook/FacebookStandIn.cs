@@ -49,6 +49,18 @@ namespace Facebook.Unity
             AddUser(UserId, "Stand-In User", true)["email"] = "stand-in.user@example.com";
         }
 
+        // The app events logged, each printed as Facebook's event log would show it.
+        internal static void AddAppEvent(AppEvent oEvent)
+        {
+            AppEvents.Add(oEvent);
+            List<string> aParams = new List<string>();
+            if (oEvent.Parameters != null)
+                foreach (KeyValuePair<string, object> kv in oEvent.Parameters)
+                    aParams.Add(kv.Key + "=" + kv.Value);
+            StandIn.StandInLog.Say("facebook", "app event " + oEvent.Name + (oEvent.ValueToSum.HasValue ? " " + oEvent.ValueToSum.Value.ToString(System.Globalization.CultureInfo.InvariantCulture) : "")
+                + (aParams.Count > 0 ? " (" + string.Join(", ", aParams) + ")" : ""));
+        }
+
         // A friend who plays the game shows under /me/friends, one who doesn't under /me/invitable_friends.
         public static Dictionary<string, object> AddFriend(string sId, string sName, bool bInstalled = true)
         {
@@ -185,12 +197,16 @@ namespace Facebook.Unity
             if (maxRecipients.HasValue && aTo.Count > maxRecipients.Value)
                 aTo = aTo.Take(maxRecipients.Value).ToList();
             if (aTo.Count == 0)
+            {
+                StandIn.StandInLog.Say("facebook", "request dialog cancelled: no friend to pick");
                 return new StandInResult(new Dictionary<string, object> { { "cancelled", true } }, null, true);
+            }
             string sId = NewId().ToString();
             SentRequests.Add(new Dictionary<string, object>
             {
                 { "id", sId }, { "to", aTo }, { "message", sMessage }, { "data", sData }, { "title", sTitle }
             });
+            StandIn.StandInLog.Say("facebook", "request " + sId + " sent to " + aTo.Count + (aTo.Count == 1 ? " friend" : " friends") + ": \"" + sMessage + "\"");
             return new StandInResult(new Dictionary<string, object> { { "request", sId }, { "to", aTo } });
         }
 

@@ -45,6 +45,7 @@ namespace Helpshift
         public void leaveBreadCrumb(string breadCrumb)
         {
             Breadcrumbs.Add(breadCrumb);
+            StandIn.StandInLog.Say("helpshift", "breadcrumb \"" + breadCrumb + "\"");
         }
 
         public void updateMetaData(Dictionary<string, object> metaData)
@@ -82,6 +83,8 @@ namespace Helpshift
         private void OpenSession(string sKind)
         {
             Sessions.Add(sKind);
+            StandIn.StandInLog.Say("helpshift", sKind + " session began");
+            StandIn.VendorLoop.Post(() => StandIn.StandInLog.Say("helpshift", sKind + " session ended"));
             if (!SessionDelegatesRegistered)
                 return;
             Send("helpshiftSessionBegan", sKind);

@@ -59,11 +59,13 @@ public static class RenrobexPlugin
     public static void StartKeepAliveService()
     {
         KeepAliveRunning = true;
+        StandIn.StandInLog.Say("device", "keep-alive service started");
     }
 
     public static void StopKeepAliveService()
     {
         KeepAliveRunning = false;
+        StandIn.StandInLog.Say("device", "keep-alive service stopped");
     }
 
     public static void SetKeepAliveNotificationData(string sTitle, string sText, string sSmallIcon, string sLargeIcon)
@@ -74,6 +76,7 @@ public static class RenrobexPlugin
     public static void RunDummyMediaScannerIntent(string sPath)
     {
         ScannedMedia.Add(sPath);
+        StandIn.StandInLog.Say("device", "media scanned: " + sPath);
     }
 
     // Returns the id the notification is kept under: nRequestCode, or a new one when it is -1.
@@ -81,7 +84,7 @@ public static class RenrobexPlugin
     {
         int nId = nRequestCode != -1 ? nRequestCode : ms_nNextId++;
         cancelNotification(nId);
-        Notifications.Add(new ScheduledNotification
+        Schedule(new ScheduledNotification
         {
             Id = nId, FireTime = DateTime.Now.AddSeconds(lSecondsFromNow), Title = sTitle, Message = sMessage,
             Ticker = sTicker, Data = sData, SmallIcon = sSmallIcon, LargeIcon = sLargeIcon
@@ -94,7 +97,7 @@ public static class RenrobexPlugin
     {
         cancelNotification(nId);
         for (int i = 0; i < aSecondsFromNow.Length; i++)
-            Notifications.Add(new ScheduledNotification
+            Schedule(new ScheduledNotification
             {
                 Id = nId, FireTime = DateTime.Now.AddSeconds(aSecondsFromNow[i]), Title = aTitles[i], Message = aMessages[i],
                 Ticker = aTickers[i], Data = aData[i], SmallIcon = sSmallIcon, LargeIcon = sLargeIcon
@@ -103,7 +106,25 @@ public static class RenrobexPlugin
 
     public static void cancelNotification(int nId)
     {
-        Notifications.RemoveAll(n => n.Id == nId);
+        foreach (ScheduledNotification oNotification in Notifications.FindAll(n => n.Id == nId))
+        {
+            Notifications.Remove(oNotification);
+            StandIn.StandInLog.Say("notifications", "cancelled " + Describe(oNotification));
+        }
+    }
+
+    private static void Schedule(ScheduledNotification oNotification)
+    {
+        Notifications.Add(oNotification);
+        TimeSpan oIn = oNotification.FireTime - DateTime.Now;
+        string sIn = oIn.TotalHours >= 2 ? Math.Round(oIn.TotalHours, 1).ToString(CultureInfo.InvariantCulture) + " h" : oIn.TotalMinutes >= 1 ? Math.Round(oIn.TotalMinutes) + " min" : Math.Max(0, Math.Round(oIn.TotalSeconds)) + " s";
+        StandIn.StandInLog.Say("notifications", "scheduled " + Describe(oNotification) + " in " + sIn);
+    }
+
+    // Id, title and message as the notification would show them.
+    private static string Describe(ScheduledNotification oNotification)
+    {
+        return "#" + oNotification.Id + " \"" + oNotification.Title + ": " + oNotification.Message + "\"";
     }
 
     public static string getAndClearNotificationData()

@@ -22,6 +22,7 @@ namespace Wellezo.ZAP.Unity
             AppId = appId;
             ClientId = clientId;
             Current = this;
+            StandIn.StandInLog.Say("ads", "ZAP started for app " + appId);
         }
     }
 }

@@ -28,6 +28,7 @@ namespace Wellezo.ZAP.Unity
             StandIn.VendorLoop.Post(delegate
             {
                 Available = AdsRunner.Current != null && AdsRunner.HasFill;
+                Say(Available ? "loaded" : "failed to load: " + (AdsRunner.Current == null ? "not started" : "no fill"));
                 Raise(Available ? AdLoaded : AdFailedToLoad);
             });
         }
@@ -42,13 +43,22 @@ namespace Wellezo.ZAP.Unity
             {
                 if (!bShown)
                 {
+                    Say("failed to show: none loaded");
                     Raise(AdFailedToDisplay);
                     return;
                 }
+                Say("shown");
                 Raise(AdDisplayed);
                 if (AdsRunner.TapAd)
+                {
+                    Say("tapped");
                     Raise(AdClicked);
-                StandIn.VendorLoop.Post(() => Raise(AdsRunner.WatchToEnd ? AdDismissed : AdSkipped));
+                }
+                StandIn.VendorLoop.Post(delegate
+                {
+                    Say(AdsRunner.WatchToEnd ? "watched to the end, closed" : "skipped, closed");
+                    Raise(AdsRunner.WatchToEnd ? AdDismissed : AdSkipped);
+                });
             });
         }
 
@@ -58,6 +68,13 @@ namespace Wellezo.ZAP.Unity
             m_bDisposed = true;
             Available = false;
             AdLoaded = AdFailedToLoad = AdDisplayed = AdFailedToDisplay = AdDismissed = AdSkipped = AdClicked = null;
+        }
+
+        // Only while the ad is in the game's hands: a disposed ad does nothing more.
+        private void Say(string sWhat)
+        {
+            if (!m_bDisposed)
+                StandIn.StandInLog.Say("ads", "ZAP " + AdSlot + " " + sWhat);
         }
 
         private void Raise(EventHandler oHandler)
