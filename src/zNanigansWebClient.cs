@@ -40,7 +40,10 @@ public class zNanigansWebClient : MonoBehaviour
 	/// that by returning false.
 	/// </summary>
 	private const int MAX_QUEUED_EVENTS = 50;
-	private const string BASE_URL = "https://api.nanigans.com/mobile.php";
+	/// <summary>
+	/// The attribution server's page, at the services' base URL of Resources "Settings/Services".
+	/// </summary>
+	private static string BASE_URL { get { return new Wellezo.Dravalin.Services.Common.ServicesSettings(null, null).BaseUrl + "nanigans/mobile.php"; } }
 	
 	private const string APP_LAUNCHED_EVENT_SENT_KEY = "zNanigans_AppLaunchedEventSentKey";
 	private const string LAST_DAU_EVENT_SENT_KEY = "zNanigans_LastDAUEventSentSaveKey";

@@ -45,6 +45,7 @@ namespace StandIn.Services
             AddRoutes(Parse);
             AddRoutes(Iap);
             AddRoutes(Cdn);
+            AddRoutes(new NanigansRoutes());
         }
 
         public string BaseUrl { get; private set; }
