@@ -6,7 +6,8 @@ using System.Reflection;
 namespace StandIn
 {
     // A stand-in class (e.g. a billing service) answering for a Java class: new AndroidJavaObject(className, args)
-    // makes it (a public ctor taking object[]) and hands its Call/Call<T> on to it.
+    // makes it (a public ctor taking object[]) and hands its Call/Call<T> on to it. The class's static calls go to
+    // its public static method of the same name; one that returns a stand-in object hands back a Java object on it.
     public interface IJavaObject
     {
         object Call(string methodName, object[] args);
@@ -29,6 +30,7 @@ namespace UnityEngine
         static readonly System.Collections.Generic.Dictionary<string, Type> s_StandIns = new System.Collections.Generic.Dictionary<string, Type>();
         static bool s_PluginsLoaded;
         readonly string m_ClassName;
+        readonly Type m_StandInClass;
         readonly StandIn.IJavaObject m_StandIn;
 
         public AndroidJavaObject(string className, params object[] args)
@@ -36,6 +38,14 @@ namespace UnityEngine
             m_ClassName = className;
             Type t = FindStandIn(className);
             if (t != null) m_StandIn = (StandIn.IJavaObject)Activator.CreateInstance(t, new object[] { args });
+        }
+
+        // The class itself (AndroidJavaClass), or a Java object that a stand-in handed back.
+        internal AndroidJavaObject(string className, StandIn.IJavaObject standIn)
+        {
+            m_ClassName = className;
+            m_StandInClass = standIn == null ? FindStandIn(className) : null;
+            m_StandIn = standIn;
         }
 
         static Type FindStandIn(string className)
@@ -60,13 +70,15 @@ namespace UnityEngine
                 Type[] types;
                 try { types = a.GetTypes(); } catch (ReflectionTypeLoadException ex) { types = ex.Types.Where(x => x != null).ToArray(); }
                 foreach (Type t in types)
-                    if (typeof(StandIn.IJavaObject).IsAssignableFrom(t) && t.GetCustomAttribute<StandIn.JavaClassAttribute>()?.ClassName == className) return t;
+                    if (t.GetCustomAttribute<StandIn.JavaClassAttribute>()?.ClassName == className) return t;
             }
             return null;
         }
 
-        static T Answer<T>()
+        static T Answer<T>(object r)
         {
+            if (r is T t) return t;
+            if (r is StandIn.IJavaObject o && typeof(T) == typeof(AndroidJavaObject)) return (T)(object)new AndroidJavaObject(o.GetType().GetCustomAttribute<StandIn.JavaClassAttribute>()?.ClassName, o);
             if (typeof(T) == typeof(AndroidJavaClass)) return (T)(object)new AndroidJavaClass("java.lang.Object");
             if (typeof(T) == typeof(AndroidJavaObject)) return (T)(object)new AndroidJavaObject("java.lang.Object");
             if (typeof(T) == typeof(string)) return (T)(object)"";
@@ -74,24 +86,27 @@ namespace UnityEngine
         }
 
         public void Call(string methodName, params object[] args) { m_StandIn?.Call(methodName, args); }
-        public T Call<T>(string methodName, params object[] args)
+        public T Call<T>(string methodName, params object[] args) { return Answer<T>(m_StandIn?.Call(methodName, args)); }
+        public void CallStatic(string methodName, params object[] args) { CallStandInStatic(methodName, args); }
+        public T CallStatic<T>(string methodName, params object[] args) { return Answer<T>(CallStandInStatic(methodName, args)); }
+        public T Get<T>(string fieldName) { return Answer<T>(null); }
+        public T GetStatic<T>(string fieldName) { return Answer<T>(null); }
+        // The class handle: found only for a class that has a stand-in.
+        public IntPtr GetRawClass() { return m_StandInClass != null ? m_StandInClass.TypeHandle.Value : IntPtr.Zero; }
+
+        object CallStandInStatic(string methodName, object[] args)
         {
-            object r = m_StandIn?.Call(methodName, args);
-            return r is T t ? t : Answer<T>();
+            MethodInfo m = m_StandInClass?.GetMethod(methodName, BindingFlags.Public | BindingFlags.Static);
+            try { return m?.Invoke(null, args); }
+            catch (TargetInvocationException e) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw(); throw; }
         }
-        public void CallStatic(string methodName, params object[] args) { }
-        public T CallStatic<T>(string methodName, params object[] args) { return Answer<T>(); }
-        public T Get<T>(string fieldName) { return Answer<T>(); }
-        public T GetStatic<T>(string fieldName) { return Answer<T>(); }
-        // The class handle: no class is ever found without a VM.
-        public IntPtr GetRawClass() { return IntPtr.Zero; }
         public void Dispose() { }
         public override string ToString() { return m_ClassName; }
     }
 
     public class AndroidJavaClass : AndroidJavaObject
     {
-        public AndroidJavaClass(string className) : base(className) { }
+        public AndroidJavaClass(string className) : base(className, (StandIn.IJavaObject)null) { }
     }
 
     public static class AndroidJNI

@@ -24,8 +24,8 @@ namespace UnityEngine
     {
         internal static string s_DataPath = "";
 
-        // The stand-in is a desktop player; the game's Android and iOS branches stay off.
-        public static RuntimePlatform platform { get { return RuntimePlatform.WindowsPlayer; } }
+        // The platform the game is built for; its Java classes answer through their stand-ins (AndroidJavaObject).
+        public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
         public static string persistentDataPath { get { return s_DataPath; } }
         public static SystemLanguage systemLanguage { get { return StandIn.EngineHost.SystemLanguage; } }
 

@@ -190,19 +190,28 @@ public class MiscTests
 
 	// ---- 31: achievements and leaderboards
 
+	// The chef's cutscene asks for the games service at its booth; the cutscene that ships is the sous-chef's, so the
+	// test makes it the chef's. What was earned before the sign-in is kept and sent once the service answers.
 	[Fact]
-	public void OnThisPlatformSignInFailsAndAchievementsAreKeptForLater() => TestGame.InNewWorld(() =>
+	public void TheChefsCutsceneSignsInToTheGamesServiceWhichGetsWhatWasEarnedBefore() => TestGame.InNewWorld(() =>
 	{
-		TestGame.Boot();
-		bool? bSignedIn = null;
-		new ZGooglePlayGamesPlatform().localUser.Authenticate(b => bSignedIn = b);
-		Assert.False(bSignedIn);
-		GameMetaPlatform.instance.AttemptAutoAuthenticate();
-		Assert.False(LocalSaveData.getBool("GameMetaSignedIn", true));
+		ScenesTests.EnterCutscene();
 		Cutscene.AttemptUnlockAchievements(CharacterType.Rival, PhotoBooth.PhotoChoice.premade);
 		Assert.False(LocalSaveData.getBool("GameMetaAchievement_RivalPhoto"));
 		Cutscene.AttemptUnlockAchievements(CharacterType.Rival, PhotoBooth.PhotoChoice.photo);
-		Assert.True(LocalSaveData.getBool("GameMetaAchievement_RivalPhoto"));
+		GameMetaPlatform.instance.IncrementLeaderboardWithSaveData(GameMetaPlatform.Leaderboard.TotalPieces, 42, true);
+		Assert.Empty(StandIn.Renrobex.ClientManager.Unlocked);
+		Assert.Empty(StandIn.Renrobex.ClientManager.Scores);
+
+		GameObject oCutscene = EngineHost.Find("Cutscene");
+		oCutscene.GetComponent<Cutscene>().m_Type = CharacterType.Chef;
+		ZEventSystem.Raise(new AnimatorEvent(oCutscene, "CutsceneToPhotoBooth"));
+		Assert.True(TestGame.RunUntil(() => LocalSaveData.getBool("GameMetaSignedIn", false), 3f), "the games service did not sign in");
+		Assert.Equal(new[] { "RivalPhoto" }, StandIn.Renrobex.ClientManager.Unlocked);
+		Assert.Equal(42, StandIn.Renrobex.ClientManager.Scores["TotalPieces"]);
+		GameMetaPlatform.instance.IncrementLeaderboardWithSaveData(GameMetaPlatform.Leaderboard.TotalPieces, 8, true);
+		Assert.Equal(50, StandIn.Renrobex.ClientManager.Scores["TotalPieces"]);
+		Assert.Empty(EngineHost.Exceptions);
 	});
 
 	// ---- 33: content updates from the CDN

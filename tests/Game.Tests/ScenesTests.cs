@@ -338,7 +338,7 @@ public class ScenesTests
 	//// Helpers ////
 
 	// Title screen -> map (levels 1 and 2 won) -> level 3, whose pregame "play" starts the SousChef's cutscene.
-	static void EnterCutscene()
+	internal static void EnterCutscene()
 	{
 		TestGame.Boot();
 		Game.Get.progressTracking.LevelOver(0, true, 3, 1000);

@@ -89,6 +89,21 @@ public class ServicesTests
 		});
 	}
 
+	// The attribution client runs on live builds, which the start is (a store on the device, a release version).
+	[Fact]
+	public void ALiveBuildReportsItsInstallAndTheDaysVisitWithTheDevicesAdvertisingId() => TestGame.InNewWorld(() =>
+	{
+		TestGame.Boot();
+		Assert.Equal(zApplication.BuildType.live, zApplication.instance.buildType);
+		string sAdvertisingId = StandIn.Renrobex.GooglePlayAdvertisingIdClient.AdvertisingId;
+		Dictionary<string, string>[] Sent() => Server.ReceivedAt("nanigans/mobile.php").Select(r => r.Query)
+			.Where(q => q.GetValueOrDefault("nan_advert") == sAdvertisingId).ToArray();
+		Assert.True(TestGame.RunUntil(() => Sent().Length == 2, 10f), "the install and the visit were not reported");
+		Assert.Equal(new[] { "install main", "visit dau" }, Sent().Select(q => q["type"] + " " + q["name"]));
+		Assert.Equal(FB.AppId, Sent()[0]["fb_app_id"]);
+		Assert.Equal(Analytics.customerID, Sent()[1]["user_id"]);
+	});
+
 	[Fact]
 	public void AStartAfterTheServerLostTheAccountRegistersTheDeviceAgainAndLogsTheRefusal()
 	{
