@@ -223,6 +223,8 @@ public class ScenesTests
 			TestGame.Run(0.2f);
 			if (bTurnOff)
 				TestGame.Tap("InGameSettings(Clone)/NotifyLivesRefilled");
+			// The switch's check mark shows whether it is on.
+			Assert.Equal(bTurnOff ? 0f : 1f, EngineHost.Find("InGameSettings(Clone)/NotifyLivesRefilled/Checkmark").GetComponent<UISprite>().alpha);
 			EngineHost.Pause(true);
 			TestGame.Run(0.2f);
 
@@ -344,7 +346,7 @@ public class ScenesTests
 	//// Helpers ////
 
 	// Title screen -> map (levels 1 and 2 won) -> level 3, whose pregame "play" starts the SousChef's cutscene.
-	static void EnterCutscene()
+	internal static void EnterCutscene()
 	{
 		TestGame.Boot();
 		Game.Get.progressTracking.LevelOver(0, true, 3, 1000);
