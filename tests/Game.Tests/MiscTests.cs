@@ -205,8 +205,8 @@ public class MiscTests
 
 		GameObject oCutscene = EngineHost.Find("Cutscene");
 		oCutscene.GetComponent<Cutscene>().m_Type = CharacterType.Chef;
-		ZEventSystem.Raise(new AnimatorEvent(oCutscene, "CutsceneToPhotoBooth"));
-		Assert.True(TestGame.RunUntil(() => LocalSaveData.getBool("GameMetaSignedIn", false), 3f), "the games service did not sign in");
+		// The cutscene's clip opens its booth.
+		Assert.True(TestGame.RunUntil(() => LocalSaveData.getBool("GameMetaSignedIn", false), 5f), "the games service did not sign in");
 		Assert.Equal(new[] { "RivalPhoto" }, StandIn.Renrobex.ClientManager.Unlocked);
 		Assert.Equal(42, StandIn.Renrobex.ClientManager.Scores["TotalPieces"]);
 		GameMetaPlatform.instance.IncrementLeaderboardWithSaveData(GameMetaPlatform.Leaderboard.TotalPieces, 8, true);
