@@ -30,7 +30,7 @@ public class FriendsStatsScreen : MonoBehaviour
 		InitObjectReferences();
 		m_FriendNameLabel.text = string.Empty;
 
-        List<zUser> oFriendsWithCK = new List<zUser>();
+        List<zUser> oFriendsWithCK = zFriendFlixFriendDataManager.instance.getFriendsWithApp().ConvertAll(zFriendFlixFriendDataManager.CreateUserFromFriend);
 
         // add friends to the list
         int nMaxSlots = 7;
@@ -46,12 +46,12 @@ public class FriendsStatsScreen : MonoBehaviour
 
 		if (nFriendsInSlotsWillNotZyncCount > 0)
 		{
-            List<zUser> oLocalFriends = new List<zUser>();
+            List<zUser> oLocalFriends = zCurrentUser.instance.getLocalFriends();
 
             for ( int i = 0; i < nFriendsInSlotsWillNotZyncCount && i < oLocalFriends.Count; i++)
             {
                 zUser oUser = oLocalFriends[i];
-                BuildFriendSlot(i, oUser, false);
+                BuildFriendSlot(nFriendsInSlotsWillHapInstall + i, oUser, false);
             }
         }
 

@@ -280,6 +280,7 @@ public class zFriendFlixFriendDataManager
 			oUser.setString(zUser.data.FirstName, oFriend.FirstName, UserDataStore.Local);
 		if (!string.IsNullOrEmpty(oFriend.Zid))
 			oUser.setString(zUser.data.zid, oFriend.Zid, UserDataStore.Local);
+		oUser.setInt("LastCompletedLevelIndex", oFriend.LastCompletedLevelIndex, UserDataStore.Local);
 		return oUser;
 	}
 

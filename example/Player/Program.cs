@@ -21,6 +21,11 @@ static class Program
 		ServicesServer server = new ServicesServer(System.Text.Json.JsonDocument.Parse(settings).RootElement.GetProperty("BaseUrl").GetString());
 		// The server checks receipts against the billing stand-in's signing key; nothing here makes a purchase pay.
 		server.Iap.StorePublicKey = StandIn.Billing.GooglePlayBilling.PublicKey;
+		// The stand-ins start from the seed files beside them; the server keeps its accounts and cloud rows apart from the device's data.
+		server.LoadSeeds(Path.Combine(root, "stubs", "Services"));
+		server.KeepState(Path.Combine(root, "example", "Player", "services"));
+		Facebook.Unity.FacebookStandIn.Seed(File.ReadAllText(Path.Combine(root, "stubs", "Plugins", "Facebook", "FacebookSeed.json")));
+		Prime31.EtceteraAndroid.ChosenImagePath = Path.Combine(root, "stubs", "Plugins", "Prime31", "Gallery", "Blank.png");
 		server.Start();
 		EngineHost.Reset(Path.Combine(root, "src", "Resources"), dataDir);
 		UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Boot")).name = "Boot";
@@ -53,7 +58,7 @@ static class Program
 		switch (words[0])
 		{
 			case "tap":
-				GameObject target = EngineHost.Find(string.Join(" ", words.Skip(1)));
+				GameObject target = FindOnScreen(string.Join(" ", words.Skip(1)));
 				if (target == null)
 				{
 					Console.WriteLine("[player] nothing active named " + string.Join(" ", words.Skip(1)));
@@ -104,6 +109,16 @@ static class Program
 				Console.WriteLine("[player] " + Help);
 				return true;
 		}
+	}
+
+	// An active object by name or path; "path#n" is the n-th of the objects that `screen` lists under that path (the rows of a list).
+	static GameObject FindOnScreen(string path)
+	{
+		int hash = path.LastIndexOf('#');
+		if (hash < 0 || !int.TryParse(path.Substring(hash + 1), out int n))
+			return EngineHost.Find(path);
+		string tail = "/" + path.Substring(0, hash).TrimStart('/');
+		return EngineHost.AllObjects(false).Where(go => ("/" + PathOf(go.transform)).EndsWith(tail)).Skip(n - 1).FirstOrDefault();
 	}
 
 	// The screen position of an object: where the frontmost camera that draws its layer shows it.

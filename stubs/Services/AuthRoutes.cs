@@ -2,13 +2,15 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
+using System.Linq;
 
 namespace StandIn.Services
 {
     /// <summary>
     /// Routes under "auth/v1/". Registering makes an account (a new numeric zid and a user id on
     /// the network), issuing a token checks the account's password, player ids and links between
-    /// accounts are kept as they are set.
+    /// accounts are kept as they are set (in memory, and in a file with KeepIn).
     /// </summary>
     public class AuthRoutes : IRouteGroup
     {
@@ -16,6 +18,7 @@ namespace StandIn.Services
         private static readonly TimeSpan TokenLifetime = TimeSpan.FromDays(1);
 
         private long nextZid = 100001;
+        private string keptIn;
 
         public AuthRoutes()
         {
@@ -35,7 +38,41 @@ namespace StandIn.Services
             return Accounts.Find(a => a.Zid == zid);
         }
 
+        /// <summary>
+        /// Keeps the accounts in the file: the ones it holds take the place of the present ones,
+        /// and every change is written to it.
+        /// </summary>
+        public void KeepIn(string file)
+        {
+            keptIn = file;
+            var kept = File.Exists(file) ? JsonText.Parse(File.ReadAllText(file)) as List<object> : null;
+            if (kept == null)
+            {
+                return;
+            }
+            Accounts.Clear();
+            foreach (Dictionary<string, object> fields in kept)
+            {
+                var account = new Account { Zid = (string)fields["Zid"], Snid = (string)fields["Snid"], Snuid = (string)fields["Snuid"], Password = (string)fields["Password"], Pid = (string)fields["Pid"] };
+                account.Links.UnionWith(((List<object>)fields["Links"]).Cast<string>());
+                account.Linked.AddRange(((List<object>)fields["Linked"]).Cast<string>());
+                Accounts.Add(account);
+                nextZid = Math.Max(nextZid, long.Parse(account.Zid, CultureInfo.InvariantCulture) + 1);
+            }
+        }
+
         public ServiceResponse Handle(ServiceRequest request)
+        {
+            ServiceResponse response = Answer(request);
+            if (response != null && keptIn != null)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(keptIn));
+                File.WriteAllText(keptIn, JsonText.Write(Accounts));
+            }
+            return response;
+        }
+
+        private ServiceResponse Answer(ServiceRequest request)
         {
             if (!request.Path.StartsWith(Prefix, StringComparison.Ordinal))
             {

@@ -1,6 +1,7 @@
 // Stand-in for the game's content delivery network: its asset bundles, their manifest and the images it hosts.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.Json;
@@ -30,6 +31,17 @@ namespace StandIn.Services
         public void Put(string path, string text)
         {
             Put(path, Encoding.UTF8.GetBytes(text));
+        }
+
+        /// <summary>
+        /// Puts every file under the folder at its path in the folder.
+        /// </summary>
+        public void PutFolder(string folder)
+        {
+            foreach (string file in Directory.GetFiles(folder, "*", SearchOption.AllDirectories))
+            {
+                Put(Path.GetRelativePath(folder, file).Replace(Path.DirectorySeparatorChar, '/'), File.ReadAllBytes(file));
+            }
         }
 
         public void Remove(string path)

@@ -33,6 +33,23 @@ namespace StandIn.Services
             Assignments.Add(new Assignment(experiment, variant, variables ?? new Dictionary<string, string>(), zid));
         }
 
+        /// <summary>
+        /// Sets, for every player, the assignments of a seed's JSON text: [{"experiment", "variant",
+        /// "variables": {name: value}}]; a value that is no string is handed out as its JSON text.
+        /// </summary>
+        public void Seed(string json)
+        {
+            foreach (Dictionary<string, object> item in (List<object>)JsonText.Parse(json))
+            {
+                var variables = new Dictionary<string, string>();
+                foreach (var variable in (Dictionary<string, object>)item["variables"])
+                {
+                    variables[variable.Key] = variable.Value as string ?? JsonText.Write(variable.Value);
+                }
+                SetAssignment(Text(item, "experiment"), Text(item, "variant"), variables);
+            }
+        }
+
         public ServiceResponse Handle(ServiceRequest request)
         {
             if (request.Path == "optimize/v3/assignments")

@@ -10,13 +10,14 @@ namespace StandIn.Services
     /// Routes under "parse/classes/{Class}": GET (optional "where": a JSON object of field
     /// equalities) answers {"results": [rows]}, POST adds a row (201 {"objectId", "createdAt"}),
     /// PUT ".../{objectId}" merges fields into a row ({"updatedAt"}). Rows live in memory; a test
-    /// may seed them with Add.
+    /// may seed them with Add, the Player from a seed file (Seed) and a file they are kept in (KeepIn).
     /// </summary>
     public class ParseRoutes : IRouteGroup
     {
         private const string Prefix = "parse/classes/";
         private readonly Dictionary<string, List<Dictionary<string, object>>> classes = new Dictionary<string, List<Dictionary<string, object>>>();
         private int nextId = 1;
+        private string keptIn;
 
         /// <summary>
         /// Starts with the rows of the ParseSeed.json shipped with the server ({"Class": [rows]}).
@@ -25,16 +26,50 @@ namespace StandIn.Services
         {
             using (Stream stream = typeof(ParseRoutes).Assembly.GetManifestResourceStream("StandIn.Services.ParseSeed.json"))
             {
-                var seed = stream == null ? null : JsonText.Parse(new StreamReader(stream).ReadToEnd()) as Dictionary<string, object>;
-                if (seed != null)
+                if (stream != null)
                 {
-                    foreach (var rows in seed)
+                    Seed(new StreamReader(stream).ReadToEnd());
+                }
+            }
+        }
+
+        /// <summary>
+        /// Adds the rows of a seed's JSON text ({"Class": [rows]}).
+        /// </summary>
+        public void Seed(string json)
+        {
+            var seed = JsonText.Parse(json) as Dictionary<string, object>;
+            if (seed != null)
+            {
+                foreach (var rows in seed)
+                {
+                    foreach (object row in (List<object>)rows.Value)
                     {
-                        foreach (object row in (List<object>)rows.Value)
-                        {
-                            Add(rows.Key, (Dictionary<string, object>)row);
-                        }
+                        Add(rows.Key, (Dictionary<string, object>)row);
                     }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Keeps every row in the file: the rows it holds take the place of the present ones, and
+        /// each change is written to it.
+        /// </summary>
+        public void KeepIn(string file)
+        {
+            keptIn = file;
+            var kept = File.Exists(file) ? JsonText.Parse(File.ReadAllText(file)) as Dictionary<string, object> : null;
+            if (kept == null)
+            {
+                return;
+            }
+            classes.Clear();
+            foreach (var rows in kept)
+            {
+                foreach (Dictionary<string, object> row in (List<object>)rows.Value)
+                {
+                    Rows(rows.Key).Add(row);
+                    nextId = Math.Max(nextId, int.Parse(((string)row["objectId"]).Substring(1), CultureInfo.InvariantCulture) + 1);
                 }
             }
         }
@@ -83,6 +118,7 @@ namespace StandIn.Services
             {
                 string objectId = Add(className, request.JsonObject);
                 var created = Rows(className).Find(r => (string)r["objectId"] == objectId);
+                Keep();
                 return new ServiceResponse(201, "application/json", JsonText.Write(new Dictionary<string, object> { { "objectId", objectId }, { "createdAt", created["createdAt"] } }));
             }
             if (parts.Length == 2 && request.Method == "PUT")
@@ -97,6 +133,7 @@ namespace StandIn.Services
                     row[field.Key] = field.Value;
                 }
                 row["updatedAt"] = Now();
+                Keep();
                 return ServiceResponse.Json(new Dictionary<string, object> { { "updatedAt", row["updatedAt"] } });
             }
             return null;
@@ -137,6 +174,15 @@ namespace StandIn.Services
                 return Convert.ToDouble(a, CultureInfo.InvariantCulture) == Convert.ToDouble(b, CultureInfo.InvariantCulture);
             }
             return Equals(a, b);
+        }
+
+        private void Keep()
+        {
+            if (keptIn != null)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(keptIn));
+                File.WriteAllText(keptIn, JsonText.Write(classes));
+            }
         }
 
         private static string Now()

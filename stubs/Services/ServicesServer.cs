@@ -103,6 +103,40 @@ namespace StandIn.Services
             return Received.FindAll(r => r.Path.StartsWith(pathPrefix, StringComparison.Ordinal));
         }
 
+        /// <summary>
+        /// Starts from the seed files in the folder, those that are there: ConfigSeed.json (experiment
+        /// assignments for every player, see EosRoutes.Seed; "{BaseUrl}" in it stands for this
+        /// server's URL), CloudSeed.json (cloud rows, as ParseSeed.json) and the files under Cdn/
+        /// (the CDN's files, at their paths under it).
+        /// </summary>
+        public void LoadSeeds(string folder)
+        {
+            string file = Path.Combine(folder, "ConfigSeed.json");
+            if (File.Exists(file))
+            {
+                Eos.Seed(File.ReadAllText(file).Replace("{BaseUrl}", BaseUrl));
+            }
+            file = Path.Combine(folder, "CloudSeed.json");
+            if (File.Exists(file))
+            {
+                Parse.Seed(File.ReadAllText(file));
+            }
+            if (Directory.Exists(Path.Combine(folder, "Cdn")))
+            {
+                Cdn.PutFolder(Path.Combine(folder, "Cdn"));
+            }
+        }
+
+        /// <summary>
+        /// Keeps the accounts (Accounts.json) and the cloud rows (Cloud.json) in the folder from one
+        /// start to the next: what it holds takes the place of the seeded rows.
+        /// </summary>
+        public void KeepState(string folder)
+        {
+            Auth.KeepIn(Path.Combine(folder, "Accounts.json"));
+            Parse.KeepIn(Path.Combine(folder, "Cloud.json"));
+        }
+
         public void Start()
         {
             listener = new HttpListener();

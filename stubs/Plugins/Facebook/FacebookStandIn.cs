@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.Json;
 
 namespace Facebook.Unity
 {
@@ -71,6 +72,19 @@ namespace Facebook.Unity
             };
             Requests.Add(oRequest);
             return (string)oRequest["id"];
+        }
+
+        // The graph of a seed's JSON text: {"Friends": [{"id", "name", "installed"}], "Requests":
+        // [{"from", "message", "data"}]}, a request's data written as JSON (its text is what is sent).
+        public static void Seed(string sJson)
+        {
+            using (JsonDocument oSeed = JsonDocument.Parse(sJson))
+            {
+                foreach (JsonElement oFriend in oSeed.RootElement.GetProperty("Friends").EnumerateArray())
+                    AddFriend(oFriend.GetProperty("id").GetString(), oFriend.GetProperty("name").GetString(), oFriend.GetProperty("installed").GetBoolean());
+                foreach (JsonElement oRequest in oSeed.RootElement.GetProperty("Requests").EnumerateArray())
+                    AddRequest(oRequest.GetProperty("from").GetString(), oRequest.GetProperty("message").GetString(), oRequest.GetProperty("data").GetRawText());
+            }
         }
 
         internal static StandInResult LogIn(IEnumerable<string> permissions)
