@@ -81,8 +81,9 @@ public class SocialTests
 	});
 
 	[Fact]
-	public void FriendsStatsShowThePlayersCloudProgress() => TestGame.InNewWorld(() =>
+	public void FriendsStatsShowThePlayersCloudProgressAndAPlayingFriend() => TestGame.InNewWorld(() =>
 	{
+		FacebookStandIn.AddFriend("200000000000002", "Bea Cole");
 		SeedCloudSave(Me, "{\"StarCountPerLevel\":\"3,2,1\"}");
 
 		ConnectAndOpenMap();
@@ -92,6 +93,9 @@ public class SocialTests
 		Assert.Equal("Level: 4", Label("FriendsStatsScreen(Clone)/MyInfo/level_label").text);
 		Assert.Equal("Stars: 6", Label("FriendsStatsScreen(Clone)/MyInfo/stars_label").text);
 		Assert.Equal("Stand-In", Label("FriendsStatsScreen(Clone)/FriendName").text);
+		// The friend who plays takes the first of the screen's slots.
+		Assert.NotNull(EngineHost.Find("FriendsStatsScreen(Clone)/Grid/Slot1/pf_Friend"));
+		Assert.Null(EngineHost.Find("FriendsStatsScreen(Clone)/Grid/Slot2"));
 		TestGame.Tap("FriendsStatsScreen(Clone)/CancelButton");
 		Assert.True(TestGame.RunUntil(() => EngineHost.Find("Map/Hud") != null && EngineHost.Find("FriendsStatsScreen(Clone)") == null, 5f));
 		Assert.Empty(EngineHost.Exceptions);
