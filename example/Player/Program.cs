@@ -10,7 +10,7 @@ using UnityEngine;
 static class Program
 {
 	const string Help = "commands: tap <object name or path> | drag <row> <col> <row> <col> | drag <from object> <to object> | frames <n> | wait <seconds> | "
-		+ "screen [filter] | pause | resume | quit";
+		+ "screen [filter] | board | pause | resume | quit";
 
 	static int Main(string[] args)
 	{
@@ -92,6 +92,9 @@ static class Program
 					}
 				}
 				return true;
+			case "board":
+				PrintBoard();
+				return true;
 			case "pause":
 				EngineHost.Pause(true);
 				return true;
@@ -127,6 +130,42 @@ static class Program
 		Vector3 world = puzzle.transform.TransformPoint(puzzle.CalcPos(new CRPair(col, row)));
 		Vector3 screen = cam.WorldToScreenPoint(world);
 		return new Vector2(screen.x, screen.y);
+	}
+
+	// The open puzzle's board as the engine draws it, row 0 on top and column 0 on the left (the numbers of drag):
+	// each cell's piece with the objects drawn on it (its special, a hint) and the cell's mods.
+	static void PrintBoard()
+	{
+		Puzzle puzzle = Puzzle.get;
+		if (puzzle == null || puzzle.board == null)
+		{
+			Console.WriteLine("[player] no puzzle is open");
+			return;
+		}
+		bool tutorial = puzzle.board.Any(bs => bs.puzzlePiece != null && bs.puzzlePiece.selectionDisabled);
+		string[,] cells = new string[puzzle.rows, puzzle.cols];
+		for (int row = 0; row < puzzle.rows; row++)
+			for (int col = 0; col < puzzle.cols; col++)
+				cells[row, col] = Cell(puzzle.GetBoardSpot(col, row), tutorial);
+		int[] width = Enumerable.Range(0, puzzle.cols).Select(col => Enumerable.Range(0, puzzle.rows).Max(row => cells[row, col].Length) + 2).ToArray();
+		Console.WriteLine("[board] drag <row> <col> <row> <col>" + (tutorial ? "; the tutorial leaves only the pieces marked * selectable" : ""));
+		Console.WriteLine("    " + string.Concat(Enumerable.Range(0, puzzle.cols).Select(col => col.ToString().PadRight(width[col]))));
+		for (int row = 0; row < puzzle.rows; row++)
+			Console.WriteLine(row.ToString().PadLeft(2) + "  " + string.Concat(Enumerable.Range(0, puzzle.cols).Select(col => cells[row, col].PadRight(width[col]))));
+	}
+
+	static string Cell(BoardSpot bs, bool tutorial)
+	{
+		if (bs == null || bs.offBoard)
+			return ".";
+		PuzzlePiece pp = bs.puzzlePiece;
+		string text = pp == null ? "-" : (tutorial && !pp.selectionDisabled ? "*" : "") + pp.name.Replace("(Clone)", "")
+			+ string.Concat(pp.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => "+" + t.name.Replace("(Clone)", "")));
+		var mods = new (bool on, string name)[] { (bs.hasJelly, "jelly"), (bs.frosted, "frosting"), (bs.isInIceBlock, "ice"), (bs.steelBlocked, "steel"),
+			(bs.hasBlocker, "blocker"), (bs.encased, "case"), (bs.hasPath, "path"), (bs.hasBasket, "basket"), (bs.isHidden, "hidden"),
+			(bs.isBurning, "fire"), (bs.multiplyPiece, "x2"), (bs.isConveyorBelt, "belt"), (bs.isOnCake, "cake"), (bs.isCustomFilled, "filled") };
+		string on = string.Join(",", mods.Where(m => m.on).Select(m => m.name));
+		return on.Length > 0 ? text + "[" + on + "]" : text;
 	}
 
 	// Runs frames at the pace of a real screen, so that the network answers the game waits for can come.
