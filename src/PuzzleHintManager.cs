@@ -103,8 +103,8 @@ public class PuzzleHintManager : MonoBehaviour
 		PuzzlePiece ppOther = p.GetPiece(pm.m_crTo);
 		if (ppMove == null || ppOther == null)
 			return;
-		// The piece that moves into the match is the one whose spot is not in the block.
-		if (pm.m_pBlock != null && pm.m_pBlock.Contains(pm.m_crFrom) && !pm.m_pBlock.Contains(pm.m_crTo))
+		// The piece that moves into the match is the one whose spot is in the block (kept in board terms before the swap).
+		if (pm.m_pBlock != null && pm.m_pBlock.Contains(pm.m_crTo) && !pm.m_pBlock.Contains(pm.m_crFrom))
 		{
 			PuzzlePiece t = ppMove; ppMove = ppOther; ppOther = t;
 		}
