@@ -103,6 +103,7 @@ public class AdsTests
 		Puzzle.get.movesEvent.AddMoves(1 - Puzzle.get.movesEvent.movesLeft);
 		MatchThree.CBoardAnalyzer oBoard = Puzzle.get.MatchThree_GetBoardAnalyzer();
 		Assert.True(TestGame.RunUntil(() => oBoard.ArePotentialMatchesReady() && oBoard.GetPotentialMatches().Count > 0, 10f), "no move to play");
-		TestGame.DragCells(oBoard.GetPotentialMatches()[0].m_crFrom, oBoard.GetPotentialMatches()[0].m_crTo);
+		MatchThree.CBoardAnalyzer.CPotentialMatch oMove = TestGame.PlainMove(Puzzle.get);
+		TestGame.DragCells(oMove.m_crFrom, oMove.m_crTo);
 	}
 }

@@ -42,7 +42,7 @@ public class MapTests
 	{
 		MatchThree.CBoardAnalyzer oAnalyzer = Puzzle.get.MatchThree_GetBoardAnalyzer();
 		Assert.True(TestGame.RunUntil(() => Puzzle.get.moveCompleteEvent == null && oAnalyzer.ArePotentialMatchesReady() && oAnalyzer.GetPotentialMatches().Count > 0, 10f), "no move to play");
-		MatchThree.CBoardAnalyzer.CPotentialMatch oMove = oAnalyzer.GetPotentialMatches()[0];
+		MatchThree.CBoardAnalyzer.CPotentialMatch oMove = TestGame.PlainMove(Puzzle.get);
 		TestGame.DragCells(oMove.m_crFrom, oMove.m_crTo);
 	}
 

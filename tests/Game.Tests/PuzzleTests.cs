@@ -42,7 +42,7 @@ public class PuzzleTests
 		MatchThree.CBoardAnalyzer oAnalyzer = p.MatchThree_GetBoardAnalyzer();
 		Assert.True(TestGame.RunUntil(() => p.moveCompleteEvent == null && oAnalyzer.ArePotentialMatchesReady() && oAnalyzer.GetPotentialMatches().Count > 0, 10f), "no move to play");
 		int nMoves = p.movesEvent.moveCountRaw;
-		MatchThree.CBoardAnalyzer.CPotentialMatch oMove = oAnalyzer.GetPotentialMatches()[0];
+		MatchThree.CBoardAnalyzer.CPotentialMatch oMove = TestGame.PlainMove(p);
 		TestGame.DragCells(oMove.m_crFrom, oMove.m_crTo);
 		return TestGame.RunUntil(() => p.movesEvent.moveCountRaw > nMoves && p.moveCompleteEvent == null && oAnalyzer.ArePotentialMatchesReady(), 10f);
 	}

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.Loader;
 using System.Threading;
@@ -138,6 +139,14 @@ static class TestGame
 	public static void DragCells(CRPair from, CRPair to)
 	{
 		EngineHost.Drag(CellOnScreen(from), CellOnScreen(to));
+	}
+
+	/// <summary>
+	/// The board's plainest move, a three-match: a level's last move that is to lose it scores too little to win it.
+	/// </summary>
+	public static MatchThree.CBoardAnalyzer.CPotentialMatch PlainMove(Puzzle puzzle)
+	{
+		return puzzle.MatchThree_GetBoardAnalyzer().GetPotentialMatches().OrderBy(m => m.m_pBlock.m_pCoords.Count).First();
 	}
 
 	static Vector2 CellOnScreen(CRPair cr)
