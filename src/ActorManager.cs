@@ -765,7 +765,8 @@ public class ActorManager : MonoBehaviour
  void OnPuzzleMoveCompleteEvent( PuzzleMoveCompleteEvent e )
  {
   m_CheerPlayed = false;
-  m_CollectiblesCollectedAtEndOfMove = Puzzle.get.puzzleLevelData.collectibleManager.collectibles[0].collected;
+  List<Collectible> collectibles = Puzzle.get.puzzleLevelData.collectibleManager.collectibles;
+  m_CollectiblesCollectedAtEndOfMove = collectibles.Count > 0 ? collectibles[0].collected : 0;
  }
 
  void PlayCheer()
