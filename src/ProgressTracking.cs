@@ -316,6 +316,7 @@ public class ProgressTracking
 		{
 			zFriendFlixUser.unlockLevelSet(oQuest.levelSetIndex + 1);
 			me.setInt("NumQuestsCompleted", 0, UserDataStore.LocalAndServer);
+			Load();
 			ZEventSystem.Raise(new UnlockLevelsEvent());
 		}
 		me.save(UserDataStore.LocalAndServer);

@@ -886,9 +886,12 @@ public partial class Puzzle : MonoBehaviour {
             else
                 bs = pp.boardSpotNearest ?? pp.boardSpot;
 
-            // The special waits for its previous activation to end before it is hit again.
+            // The special waits for its previous activation to end before it is hit again; that
+            // activation may have ended with the mod destroyed, and then there is nothing to hit.
             while ( sp.isActive )
                 yield return null;
+            if ( sp == null )
+                yield break;
       
 
             sp.Hit(bs, pp, ppm, this, 

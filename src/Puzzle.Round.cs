@@ -149,6 +149,9 @@ public partial class Puzzle : MonoBehaviour
 			puzzleLevelData.collectibleManager.ClearListeners();
 		if (m_goHUD != null)
 			ZDestroy.Destroy(m_goHUD);
+		// The round-over screen the player left by (next, map) goes with the puzzle, as its HUD does.
+		if (m_UIRoundOver != null && UIGlobal.instance != null)
+			UIGlobal.instance.closeModalPopup(m_UIRoundOver);
 		if (m_gameObjectManager != null && GameObjectPools.get == m_gameObjectManager)
 			GameObjectPools.get = m_PrevObjectPools;
 		if (get == this)

@@ -470,8 +470,8 @@ public class UIGlobal : MonoBehaviour
 			if (m_FTUE != null && m_FTUE.tapToDismiss)
 				CloseFTUE();
 			break;
-		case "cancel":
-			// The coin store's cancel button.
+		case "cancel coin store":
+			// The coin store's cancel button; a screen under the store (the puzzle's out-of-moves offer) stays.
 			if (m_CoinStore != null && IsUnder(e.buttonZ.transform, m_CoinStore.transform))
 				CloseCoinStore();
 			break;
