@@ -206,6 +206,7 @@ public class MapTests
 			TestGame.Tap("RoundOver(Clone)/Success/NextButton");
 			// Back on the map, the chef walks on to level 2, which is open now.
 			Assert.True(TestGame.RunUntil(() => EngineHost.Find("Node01/2/Button") != null && Map.Get.m_fChefPos == 1f, 15f), "level 2 did not open");
+			Assert.Null(EngineHost.Find("RoundOver(Clone)"));
 			Assert.NotNull(EngineHost.Find("Node00/1/Stars/Star2"));
 		});
 	}
@@ -238,6 +239,7 @@ public class MapTests
 			Assert.True(zFriendFlixUser.isLevelSetUnlocked(1));
 			TestGame.Tap("QuestsCompleted(Clone)/Success/MapButton");
 			Assert.True(TestGame.RunUntil(() => Game.Get.gameState == Game.eStates.map, 10f), "the map did not come back");
+			Assert.True(TestGame.RunUntil(() => EngineHost.Find("Node06/6/Button") != null, 10f), "the next set's level did not open");
 		});
 	}
 

@@ -86,6 +86,21 @@ public class PuzzleTests
 		Assert.Equal(p.progressEvent.score.ToString("N0"), Label("GameHUD(Clone)/Score"));
 	});
 
+	/// <summary>
+	/// A player idle for the hint delay is shown a move: the hint is drawn on the piece that moves into the match,
+	/// whose kind the pieces it would match with share.
+	/// </summary>
+	[Fact]
+	public void AnIdlePlayerIsShownTheMoveOfAPiece() => TestGame.InNewWorld(() =>
+	{
+		Puzzle p = StartLevel(1);
+		Assert.True(TestGame.RunUntil(() => p.hintManager.mainHintGroup != null, 10f), "no hint");
+		PuzzlePiece ppMove = Assert.Single(p.hintManager.mainHintGroup);
+		Assert.NotNull(ppMove.transform.Find("Hint(Clone)"));
+		Assert.NotEmpty(p.hintManager.subtleHintGroup);
+		Assert.All(p.hintManager.subtleHintGroup, pp => Assert.Equal(ppMove.m_MatchingPieceType, pp.m_MatchingPieceType));
+	});
+
 	//// Job 5: out of moves, extra moves for coins ////
 
 	/// <summary>
@@ -120,6 +135,10 @@ public class PuzzleTests
 			Assert.True(TestGame.RunUntil(() => EngineHost.Find("CoinStore(Clone)") != null, 5f), "no coin store");
 			Assert.Equal(nCoins, zFriendFlixUser.coins());
 			Assert.Equal(0, p.movesEvent.movesLeft);
+			// Closing the store comes back to the offer; the round goes on.
+			TestGame.Tap("CoinStore(Clone)/CancelButton");
+			Assert.NotNull(EngineHost.Find("OutOfMoves(Clone)/QuitButton"));
+			Assert.Same(p, Puzzle.get);
 		}
 	});
 
@@ -223,6 +242,8 @@ public class PuzzleTests
 			? m.m_pBlock.ToList(p).Any(bs => bs.hasJelly)
 			: oGoal.activeSubs.Any(s => s.subRequirement.prefabList.Any(go => go.GetComponent<PuzzlePiece>().m_MatchingPieceType == m.m_pBlock.m_ePieceType));
 		Assert.True(TestGame.RunUntil(() => oGoal.activeSubs != null && oGoal.activeSubs.Count > 0, 5f), "no order came");
+		if (nLevel == 3)
+			Assert.True(TestGame.RunUntil(() => EngineHost.Find("CustomerOrder(Clone)/Slot1/Icon/CherryIcon(Clone)") != null, 5f), "no customer showed the order");
 		for (int i = 0; i < 4 && oGoal.collected == 0; i++)
 		{
 			Assert.True(TestGame.RunUntil(() => p.moveCompleteEvent == null && oAnalyzer.ArePotentialMatchesReady() && oAnalyzer.GetPotentialMatches().Count > 0, 10f), "no move to play");
