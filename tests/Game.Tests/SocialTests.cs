@@ -192,6 +192,27 @@ public class SocialTests
 		Assert.Empty(EngineHost.Exceptions);
 	});
 
+	/// <summary>
+	/// Another friend slot chosen: both avatars play out and in again (their clips' events), the chosen one takes the
+	/// primary slot and the booth comes back on it.
+	/// </summary>
+	[Fact]
+	public void ChoosingAnotherFriendSlotBringsTheBoothBackOnIt() => TestGame.InNewWorld(() =>
+	{
+		ToMapPastTheEvent();
+		DragOnTheBlankHeads();
+		AwaitLocalFriends();
+		GameObject oFirst = EngineHost.Find("LocalFriends/Primary/LocalFriendAvatar");
+		GameObject oSecond = EngineHost.Find("LocalFriends/Friends/LocalFriendAvatar");
+		EngineHost.Tap(EngineHost.Find("LocalFriends/Friends/LocalFriendAvatar/EditButton"));
+		TestGame.Run(0.2f);
+		Assert.False(EngineHost.Find("LocalFriendsBooth(Clone)/StartGroup/AlbumButton") != null, "the booth stayed");
+		Assert.True(TestGame.RunUntil(() => EngineHost.Find("LocalFriendsBooth(Clone)/StartGroup/AlbumButton") != null, 3f), "the booth did not come back");
+		Assert.Same(oSecond, EngineHost.Find("LocalFriends/Primary/LocalFriendAvatar"));
+		Assert.Equal("Friends", oFirst.transform.parent.name);
+		Assert.Empty(EngineHost.Exceptions);
+	});
+
 	[Fact]
 	public void TheBoothsGuestButtonOffersTheGuestHeadsAndTheChosenOneBecomesTheChefsFace() => TestGame.InNewWorld(() =>
 	{
