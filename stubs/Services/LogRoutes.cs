@@ -106,13 +106,14 @@ namespace StandIn.Services
             }
 
             /// <summary>
-            /// A log entry in a few words: its level and message, e.g. error "Save file failed its checksum".
+            /// A log entry in a few words: its level and message (or, for an entry with none, its code), e.g.
+            /// error "Save file failed its checksum", warn "purchase_failed".
             /// </summary>
             public string Brief
             {
                 get
                 {
-                    string message = (Field("message") ?? "").Split('\n')[0].Trim();
+                    string message = (Field("message") ?? Field("code") ?? "").Split('\n')[0].Trim();
                     return Kind + " \"" + (message.Length > 80 ? message.Substring(0, 80) + "..." : message) + "\"";
                 }
             }
