@@ -100,7 +100,7 @@ public class AdsTests
 		TestGame.Tap("Node00/1/Button");
 		TestGame.Tap("PreGame(Clone)/PreGame/PlayButton");
 		Assert.True(TestGame.RunUntil(() => Puzzle.get != null && Puzzle.get.PuzzleInitialized && EngineHost.Find("GameHUD(Clone)/PauseButton") != null, 20f), "the level did not start");
-		Puzzle.get.movesEvent.AddMoves(1 - Puzzle.get.movesEvent.movesLeft);
+		TestGame.LeaveOneLosingMove(Puzzle.get);
 		MatchThree.CBoardAnalyzer oBoard = Puzzle.get.MatchThree_GetBoardAnalyzer();
 		Assert.True(TestGame.RunUntil(() => oBoard.ArePotentialMatchesReady() && oBoard.GetPotentialMatches().Count > 0, 10f), "no move to play");
 		MatchThree.CBoardAnalyzer.CPotentialMatch oMove = TestGame.PlainMove(Puzzle.get);

@@ -292,7 +292,7 @@ public class MapTests
 			zFriendFlixUser.acceptGift(zFriendFlixUser.GiftTypes.Coins, 20, true, "test");
 			StartLevel1();
 			// The level's last move.
-			Puzzle.get.movesEvent.AddMoves(1 - Puzzle.get.movesEvent.movesLeft);
+			TestGame.LeaveOneLosingMove(Puzzle.get);
 			PlayMove();
 			Assert.True(TestGame.RunUntil(() => EngineHost.Find("OutOfMoves(Clone)/QuitButton") != null, 20f), "no out-of-moves offer");
 			TestGame.Tap("OutOfMoves(Clone)/QuitButton");

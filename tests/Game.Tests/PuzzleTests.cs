@@ -117,7 +117,7 @@ public class PuzzleTests
 		Puzzle p = StartLevel(1);
 		zCurrentUser.instance.setInt("HasPurchasedMoreMovesIntro", nBoughtBefore);
 		zFriendFlixUser.acceptGift(zFriendFlixUser.GiftTypes.Coins, nCoins, true, "test");
-		p.movesEvent.AddMoves(1 - p.movesEvent.movesLeft);
+		TestGame.LeaveOneLosingMove(p);
 		PlayMove(p);
 		Assert.True(TestGame.RunUntil(() => Label("OutOfMoves(Clone)/Buy/BuyButton/Cost") == nPrice.ToString(), 10f), "no out-of-moves offer at " + nPrice);
 

@@ -141,9 +141,14 @@ static class TestGame
 		EngineHost.Drag(CellOnScreen(from), CellOnScreen(to));
 	}
 
-	/// <summary>
-	/// The board's plainest move, a three-match: a level's last move that is to lose it scores too little to win it.
-	/// </summary>
+	/// <summary>The board's plainest move, a three-match.</summary>
+	/// <summary>Leaves the puzzle one move, to lose: no cascade that it sets off reaches the first star.</summary>
+	public static void LeaveOneLosingMove(Puzzle puzzle)
+	{
+		puzzle.movesEvent.AddMoves(1 - puzzle.movesEvent.movesLeft);
+		puzzle.puzzleLevelData.puzzleLevel.m_StarScores[0] = 1000000;
+	}
+
 	public static MatchThree.CBoardAnalyzer.CPotentialMatch PlainMove(Puzzle puzzle)
 	{
 		return puzzle.MatchThree_GetBoardAnalyzer().GetPotentialMatches().OrderBy(m => m.m_pBlock.m_pCoords.Count).First();
