@@ -95,6 +95,7 @@ public class Game : MonoBehaviour
 	private GameObject m_StateObject;
 	private bool m_bChanging;
 	private ZEventBank m_EventBank;
+	private CharacterType m_eCutsceneType;
 
 	void Awake()
 	{
@@ -182,27 +183,35 @@ public class Game : MonoBehaviour
 		puzzleContext = oContext;
 		// A main level goes through the cutscene of the character met before it, which then starts
 		// the puzzle.
-		if (oContext == null && IsCutsceneDue(selected))
+		m_eCutsceneType = oContext == null ? GetDueCutscene(selected) : CharacterType.None;
+		if (m_eCutsceneType != CharacterType.None)
 			ZEventSystem.Raise(new GameRequestStateEvent(eStates.cutscene, eStates.puzzle));
 		else
 			ZEventSystem.Raise(new GameRequestStateEvent(eStates.puzzle, eStates.map));
 	}
 
 	/// <summary>
-	/// True when a character that unlocks by this main level has not been met yet.
+	/// The character that unlocks by this main level and has not been met yet, else None. The chef
+	/// counts as met once the player has a face of their own (a guest head or a photo), which the
+	/// chef's booth gives.
 	/// </summary>
-	public static bool IsCutsceneDue(LevelInfo oLevel)
+	public static CharacterType GetDueCutscene(LevelInfo oLevel)
 	{
 		if (oLevel == null || oLevel.isQuest || CharacterRes.Get == null)
-			return false;
+			return CharacterType.None;
 		foreach (CharacterType eType in CharacterRes.Get.CharacterTypes)
 		{
 			CharacterRes.Character oCharacter = CharacterRes.Get.GetCharacter(eType);
-			if (oCharacter != null && oCharacter.m_UnlockByLevel && oCharacter.m_UnlockLevel == oLevel.levelIndex
-				&& !zCurrentUser.instance.getBool(CharacterRes.GetUnlockedSaveDataKeyForType(eType), false, UserDataStore.LocalAndServer))
-				return true;
+			if (oCharacter == null || !oCharacter.m_UnlockByLevel || oCharacter.m_UnlockLevel != oLevel.levelIndex)
+				continue;
+			zUser oUser = zCurrentUser.instance;
+			bool bMet = eType == CharacterType.Chef
+				? !string.IsNullOrEmpty(oUser.getString("GuestHeadName", string.Empty, UserDataStore.LocalAndServer)) || zFriendFlixUser.isHeadTextureReadyForUse(oUser)
+				: oUser.getBool(CharacterRes.GetUnlockedSaveDataKeyForType(eType), false, UserDataStore.LocalAndServer);
+			if (!bMet)
+				return eType;
 		}
-		return false;
+		return CharacterType.None;
 	}
 
 	/// <summary>
@@ -280,7 +289,11 @@ public class Game : MonoBehaviour
 	GameObject LoadState(eStates eState)
 	{
 		string sPrefab = GetStatePrefab(eState);
-		return string.IsNullOrEmpty(sPrefab) ? null : Prefabber.LoadGameObject(sPrefab);
+		if (string.IsNullOrEmpty(sPrefab))
+			return null;
+		// The cutscene state plays the due character's own cutscene where one ships under its name.
+		GameObject oPrefab = eState == eStates.cutscene ? Prefabber.LoadGameObject(sPrefab + "_" + m_eCutsceneType) : null;
+		return oPrefab != null ? oPrefab : Prefabber.LoadGameObject(sPrefab);
 	}
 
 	//// Cutscenes ////

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 
 /// <summary>
@@ -39,14 +40,21 @@ public class GameMetaPlatform
 	public bool m_bAutoAuthenticateRequested { get; private set; }
 
 	/// <summary>
-	/// Signs in again at launch when the player signed in before.
+	/// Signs in again at launch when the player signed in before, a frame on: the games client
+	/// wakes with the boot objects after the application.
 	/// </summary>
 	public void Setup()
 	{
 		if (m_Platform == null)
 			m_Platform = new ZGooglePlayGamesPlatform();
 		if (LocalSaveData.getBool("GameMetaSignedIn", false))
-			AttemptAutoAuthenticate();
+			zApplication.instance.StartCoroutine(crAutoAuthenticate());
+	}
+
+	IEnumerator crAutoAuthenticate()
+	{
+		yield return null;
+		AttemptAutoAuthenticate();
 	}
 
 	public void AttemptAutoAuthenticate()

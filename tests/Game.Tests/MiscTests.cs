@@ -190,29 +190,52 @@ public class MiscTests
 
 	// ---- 31: achievements and leaderboards
 
-	// The chef's cutscene asks for the games service at its booth; the cutscene that ships is the sous-chef's, so the
-	// test makes it the chef's. What was earned before the sign-in is kept and sent once the service answers.
+	// A new player with no face of their own plays level 1: the chef's first cinema comes, and its booth asks for the
+	// games service. What was earned before the sign-in is kept and sent once the service answers; the next start of
+	// the device signs in at launch.
 	[Fact]
-	public void TheChefsCutsceneSignsInToTheGamesServiceWhichGetsWhatWasEarnedBefore() => TestGame.InNewWorld(() =>
+	public void TheChefsCutsceneSignsInToTheGamesServiceWhichGetsWhatWasEarnedBefore()
 	{
-		ScenesTests.EnterCutscene();
-		Cutscene.AttemptUnlockAchievements(CharacterType.Rival, PhotoBooth.PhotoChoice.premade);
-		Assert.False(LocalSaveData.getBool("GameMetaAchievement_RivalPhoto"));
-		Cutscene.AttemptUnlockAchievements(CharacterType.Rival, PhotoBooth.PhotoChoice.photo);
-		GameMetaPlatform.instance.IncrementLeaderboardWithSaveData(GameMetaPlatform.Leaderboard.TotalPieces, 42, true);
-		Assert.Empty(StandIn.Renrobex.ClientManager.Unlocked);
-		Assert.Empty(StandIn.Renrobex.ClientManager.Scores);
+		string device = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+		TestGame.InNewWorld(() =>
+		{
+			TestGame.Boot(device, bWithoutFace: true);
+			Cutscene.AttemptUnlockAchievements(CharacterType.Rival, PhotoBooth.PhotoChoice.premade);
+			Assert.False(LocalSaveData.getBool("GameMetaAchievement_RivalPhoto"));
+			Cutscene.AttemptUnlockAchievements(CharacterType.Rival, PhotoBooth.PhotoChoice.photo);
+			GameMetaPlatform.instance.IncrementLeaderboardWithSaveData(GameMetaPlatform.Leaderboard.TotalPieces, 42, true);
+			Assert.Empty(StandIn.Renrobex.ClientManager.Unlocked);
+			Assert.Empty(StandIn.Renrobex.ClientManager.Scores);
 
-		GameObject oCutscene = EngineHost.Find("Cutscene");
-		oCutscene.GetComponent<Cutscene>().m_Type = CharacterType.Chef;
-		// The cutscene's clip opens its booth.
-		Assert.True(TestGame.RunUntil(() => LocalSaveData.getBool("GameMetaSignedIn", false), 5f), "the games service did not sign in");
-		Assert.Equal(new[] { "RivalPhoto" }, StandIn.Renrobex.ClientManager.Unlocked);
-		Assert.Equal(42, StandIn.Renrobex.ClientManager.Scores["TotalPieces"]);
-		GameMetaPlatform.instance.IncrementLeaderboardWithSaveData(GameMetaPlatform.Leaderboard.TotalPieces, 8, true);
-		Assert.Equal(50, StandIn.Renrobex.ClientManager.Scores["TotalPieces"]);
-		Assert.Empty(EngineHost.Exceptions);
-	});
+			TestGame.Tap("PlayButton");
+			Assert.True(TestGame.RunUntil(() => EngineHost.Find("Node00/1/Button") != null, 10f), "the map did not come");
+			TestGame.Tap("Node00/1/Button");
+			TestGame.Tap("PreGame(Clone)/PreGame/PlayButton");
+			Assert.True(TestGame.RunUntil(() => Game.Get.gameState == Game.eStates.cutscene, 5f), "no cutscene");
+			Assert.Equal(CharacterType.Chef, EngineHost.Find("Cutscene").GetComponent<Cutscene>().m_Type);
+			// The cutscene's clip opens its booth.
+			Assert.True(TestGame.RunUntil(() => LocalSaveData.getBool("GameMetaSignedIn", false), 5f), "the games service did not sign in");
+			Assert.Equal(new[] { "RivalPhoto" }, StandIn.Renrobex.ClientManager.Unlocked);
+			Assert.Equal(42, StandIn.Renrobex.ClientManager.Scores["TotalPieces"]);
+			GameMetaPlatform.instance.IncrementLeaderboardWithSaveData(GameMetaPlatform.Leaderboard.TotalPieces, 8, true);
+			Assert.Equal(50, StandIn.Renrobex.ClientManager.Scores["TotalPieces"]);
+
+			// A guest head becomes the player's own face; the cinema ends in level 1's puzzle and is no longer due.
+			TestGame.Tap("PhotoBooth(Clone)/StartGroup/GuestFemale01");
+			TestGame.Tap("GuestSelection(Clone)/GuestMale01");
+			Assert.True(TestGame.RunUntil(() => Game.Get.gameState == Game.eStates.puzzle, 8f), "the cutscene did not end");
+			Assert.Equal("GuestMale01", zCurrentUser.instance.getString("GuestHeadName", string.Empty, UserDataStore.LocalAndServer));
+			Assert.Equal(CharacterType.None, Game.GetDueCutscene(Game.Get.selected));
+			Assert.Empty(EngineHost.Exceptions);
+			EngineHost.Quit();
+		});
+		TestGame.InNewWorld(() =>
+		{
+			TestGame.Boot(device, bWithoutFace: true);
+			Assert.True(TestGame.RunUntil(() => StandIn.Renrobex.ClientManager.Scores.ContainsKey("TotalPieces"), 5f), "no sign-in at launch");
+			Assert.Equal(50, StandIn.Renrobex.ClientManager.Scores["TotalPieces"]);
+		});
+	}
 
 	// ---- 33: content updates from the CDN
 

@@ -94,7 +94,7 @@ public class ScenesTests
 		{
 			TestGame.Boot();
 			zCurrentUser.instance.setBool(CharacterRes.GetUnlockedSaveDataKeyForType(CharacterType.SousChef), bMet);
-			Assert.Equal(bDue, Game.IsCutsceneDue(new LevelInfo(nLevel, bQuest)));
+			Assert.Equal(bDue ? CharacterType.SousChef : CharacterType.None, Game.GetDueCutscene(new LevelInfo(nLevel, bQuest)));
 		});
 	}
 

@@ -94,15 +94,18 @@ static class TestGame
 
 	/// <summary>
 	/// A new world on a new data folder (or on the given one, to start the same device again), with the boot prefab
-	/// instantiated and run until the title screen.
+	/// instantiated and run until the title screen. The player has a face of their own unless bWithoutFace, as the
+	/// chef's first cinema gives it; without one, level 1 plays that cinema first.
 	/// </summary>
-	public static void Boot(string dataFolder = null)
+	public static void Boot(string dataFolder = null, bool bWithoutFace = false)
 	{
 		ServicesServer server = Server;
 		string data = dataFolder ?? Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 		EngineHost.Reset(Path.Combine(Root, "src", "Resources"), data);
 		UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Boot")).name = "Boot";
 		Assert.True(RunUntil(() => EngineHost.Find("PlayButton") != null, 20f), "the title screen did not come");
+		if (!bWithoutFace)
+			zCurrentUser.instance.setString("GuestHeadName", "GuestMale01");
 	}
 
 	/// <summary>Runs frames until done() holds or the seconds pass; true when done() held.</summary>
