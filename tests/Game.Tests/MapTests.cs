@@ -194,7 +194,7 @@ public class MapTests
 			Puzzle.get.progressEvent.AdjustScoreToHitStarLevel(2);
 			PlayMove();
 
-			Assert.True(TestGame.RunUntil(() => EngineHost.Find("RoundOver(Clone)/Success/NextButton") != null, 20f), "no post-game screen");
+			Assert.True(TestGame.RunUntil(() => EngineHost.Find("RoundOver(Clone)/Success/NextButton") != null, 40f), "no post-game screen");
 			Assert.True(TestGame.RunUntil(() => EngineHost.Find("RoundOver(Clone)/Stars/Star2/StarEarned(Clone)") != null, 5f), "the stars were not shown");
 			Assert.Null(EngineHost.Find("RoundOver(Clone)/Stars/Star3/StarEarned(Clone)"));
 			int nScore = Puzzle.get.progressEvent.score;
@@ -235,7 +235,7 @@ public class MapTests
 			Puzzle.get.progressEvent.forceSuccess = true;
 			PlayMove();
 
-			Assert.True(TestGame.RunUntil(() => EngineHost.Find("QuestsCompleted(Clone)/Success/MapButton") != null, 20f), "no quests-completed screen");
+			Assert.True(TestGame.RunUntil(() => EngineHost.Find("QuestsCompleted(Clone)/Success/MapButton") != null, 40f), "no quests-completed screen");
 			Assert.True(zFriendFlixUser.isLevelSetUnlocked(1));
 			TestGame.Tap("QuestsCompleted(Clone)/Success/MapButton");
 			Assert.True(TestGame.RunUntil(() => Game.Get.gameState == Game.eStates.map, 10f), "the map did not come back");

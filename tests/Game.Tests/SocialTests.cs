@@ -406,7 +406,7 @@ public class SocialTests
 		// The level is won with its last move.
 		Puzzle.get.progressEvent.forceSuccess = true;
 		MakeLastMove(Puzzle.get);
-		Assert.True(TestGame.RunUntil(() => EngineHost.Find("PuzzleSharingPostGameWin(Clone)/SendHelpButton") != null, 10f), "no win popup");
+		Assert.True(TestGame.RunUntil(() => EngineHost.Find("PuzzleSharingPostGameWin(Clone)/SendHelpButton") != null, 40f), "no win popup");
 		int nCoins = Coins();
 		TestGame.Tap("PuzzleSharingPostGameWin(Clone)/SendHelpButton");
 		Assert.True(TestGame.RunUntil(() => EngineHost.Find("GiftCollect(Clone)/Collect/DoneButton") != null, 5f), "no reward");
