@@ -199,12 +199,12 @@ public class Game : MonoBehaviour
 	{
 		if (oLevel == null || oLevel.isQuest || CharacterRes.Get == null)
 			return CharacterType.None;
+		zUser oUser = zCurrentUser.instance;
 		foreach (CharacterType eType in CharacterRes.Get.CharacterTypes)
 		{
 			CharacterRes.Character oCharacter = CharacterRes.Get.GetCharacter(eType);
 			if (oCharacter == null || !oCharacter.m_UnlockByLevel || oCharacter.m_UnlockLevel != oLevel.levelIndex)
 				continue;
-			zUser oUser = zCurrentUser.instance;
 			bool bMet = eType == CharacterType.Chef
 				? !string.IsNullOrEmpty(oUser.getString("GuestHeadName", string.Empty, UserDataStore.LocalAndServer)) || zFriendFlixUser.isHeadTextureReadyForUse(oUser)
 				: oUser.getBool(CharacterRes.GetUnlockedSaveDataKeyForType(eType), false, UserDataStore.LocalAndServer);

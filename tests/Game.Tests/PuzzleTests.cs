@@ -237,7 +237,6 @@ public class PuzzleTests
 		// The character met before level 3 is met already: its cutscene (a test of its own) does not come between.
 		zCurrentUser.instance.setBool(CharacterRes.GetUnlockedSaveDataKeyForType(CharacterType.SousChef), true);
 		Puzzle p = StartLevel(nLevel, false);
-		MatchThree.CBoardAnalyzer oAnalyzer = p.MatchThree_GetBoardAnalyzer();
 		Collectible oGoal = p.puzzleLevelData.collectibleManager.collectibles[0];
 		int nRequired = oGoal.left;
 		Assert.Equal(nRequired.ToString(), Label("GameHUD(Clone)/Goal"));
@@ -248,13 +247,7 @@ public class PuzzleTests
 		if (nLevel == 3)
 			Assert.True(TestGame.RunUntil(() => EngineHost.Find("CustomerOrder(Clone)/Slot1/Icon/CherryIcon(Clone)") != null, 5f), "no customer showed the order");
 		for (int i = 0; i < 4 && oGoal.collected == 0; i++)
-		{
-			Assert.True(TestGame.RunUntil(() => p.moveCompleteEvent == null && oAnalyzer.ArePotentialMatchesReady() && oAnalyzer.GetPotentialMatches().Count > 0, 10f), "no move to play");
-			MatchThree.CBoardAnalyzer.CPotentialMatch oMove = oAnalyzer.GetPotentialMatches().FirstOrDefault(collects) ?? oAnalyzer.GetPotentialMatches()[0];
-			int nMoves = p.movesEvent.moveCountRaw;
-			TestGame.DragCells(oMove.m_crFrom, oMove.m_crTo);
-			TestGame.RunUntil(() => p.movesEvent.moveCountRaw > nMoves && p.moveCompleteEvent == null, 10f);
-		}
+			PlayChosenMove(p, ms => ms.FirstOrDefault(collects) ?? ms[0]);
 		Assert.True(oGoal.collected > 0, "nothing was collected");
 		Assert.Equal(nRequired - oGoal.collected, oGoal.left);
 		Assert.True(TestGame.RunUntil(() => Label("GameHUD(Clone)/Goal") == oGoal.left.ToString(), 2f), "the HUD did not count");
@@ -277,15 +270,21 @@ public class PuzzleTests
 		return Puzzle.get;
 	}
 
-	/// <summary>The swap whose match clears nearest the aim (the least distance of its cells), dragged and played out.</summary>
-	static void PlayMoveNearest(Puzzle p, Func<CRPair, int> fDistance)
+	/// <summary>The swap that choose picks of those the board offers, dragged and played out.</summary>
+	static void PlayChosenMove(Puzzle p, Func<List<MatchThree.CBoardAnalyzer.CPotentialMatch>, MatchThree.CBoardAnalyzer.CPotentialMatch> choose)
 	{
 		MatchThree.CBoardAnalyzer oAnalyzer = p.MatchThree_GetBoardAnalyzer();
 		Assert.True(TestGame.RunUntil(() => p.moveCompleteEvent == null && oAnalyzer.ArePotentialMatchesReady() && oAnalyzer.GetPotentialMatches().Count > 0, 10f), "no move to play");
-		MatchThree.CBoardAnalyzer.CPotentialMatch oMove = oAnalyzer.GetPotentialMatches().OrderBy(m => m.m_pBlock.ToList(p).Min(bs => fDistance(bs.coordinates))).First();
+		MatchThree.CBoardAnalyzer.CPotentialMatch oMove = choose(oAnalyzer.GetPotentialMatches());
 		int nMoves = p.movesEvent.moveCountRaw;
 		TestGame.DragCells(oMove.m_crFrom, oMove.m_crTo);
 		TestGame.RunUntil(() => p.movesEvent.moveCountRaw > nMoves && p.moveCompleteEvent == null, 10f);
+	}
+
+	/// <summary>The swap whose match clears nearest the aim (the least distance of its cells), dragged and played out.</summary>
+	static void PlayMoveNearest(Puzzle p, Func<CRPair, int> fDistance)
+	{
+		PlayChosenMove(p, ms => ms.OrderBy(m => m.m_pBlock.ToList(p).Min(bs => fDistance(bs.coordinates))).First());
 	}
 
 	/// <summary>
