@@ -77,7 +77,9 @@ public class PuzzlePiece : MonoBehaviour
 	// Board state
 	public CRPair coordinates { get; set; }
 	public BoardSpot boardSpot { get; private set; }
-	public BoardSpot boardSpotMovingTo { get; private set; }
+	BoardSpot m_bsMovingTo;
+	/// <summary>The spot the piece moves to; at rest, the spot it rests on.</summary>
+	public BoardSpot boardSpotMovingTo { get { return m_bsMovingTo != null ? m_bsMovingTo : boardSpot; } private set { m_bsMovingTo = value; } }
 	/// <summary>The spot the piece rests on, or null while it moves.</summary>
 	public BoardSpot boardSpotNearest { get { return IsMoving ? null : boardSpot; } }
 

@@ -87,6 +87,32 @@ public class PuzzleTests
 	});
 
 	/// <summary>
+	/// A colour bomb swapped with a line clear turns the line clear's colour into line clears, at rest where they
+	/// stand, and sets them off: the board refills and the next swap costs a move.
+	/// </summary>
+	[Fact]
+	public void AColourBombSwappedWithALineClearSetsOffItsColourAndTheRoundGoesOn() => TestGame.InNewWorld(() =>
+	{
+		Puzzle p = StartLevel(1);
+		// The first star out of reach, so the swap's score does not win the round.
+		p.puzzleLevelData.puzzleLevel.m_StarScores[0] = 1000000;
+		MatchThree.CBoardAnalyzer oAnalyzer = p.MatchThree_GetBoardAnalyzer();
+		BoardSpot bsBomb = p.GetBoardSpot(2, 3), bsLine = p.GetBoardSpot(3, 3);
+		foreach ((BoardSpot bs, PuzzlePieceMod.eTypes eType) in new[] { (bsBomb, PuzzlePieceMod.eTypes.ColorBomb), (bsLine, PuzzlePieceMod.eTypes.RowClear) })
+		{
+			GameObject goPrefab = Game.Get.levelSetPrefabs.getPiecePrefab(bsLine.puzzlePiece.m_MatchingPieceType, eType);
+			p.ReplacePiece(bs, goPrefab.GetComponent<PuzzlePiece>()).AttachSpecialPiece(PuzzlePieceMod.GetPowerupMod(eType));
+		}
+		Assert.True(TestGame.RunUntil(() => p.allPieces.All(pp => !pp.IsMoving), 5f), "the board did not settle");
+
+		TestGame.DragCells(bsBomb.coordinates, bsLine.coordinates);
+		Assert.True(TestGame.RunUntil(() => p.movesEvent.moveCountRaw == 1 && p.moveCompleteEvent == null && oAnalyzer.ArePotentialMatchesReady(), 20f), "the swap was not played out");
+		Assert.All(p.board, bs => Assert.True(bs.puzzlePiece != null && !bs.puzzlePiece.name.StartsWith("Dummy"), "the board was left with a hole at " + bs.coordinates));
+		Assert.True(PlayMove(p), "the next move was not played out");
+		Assert.Equal(18, p.movesEvent.movesLeft);
+	});
+
+	/// <summary>
 	/// A player idle for the hint delay is shown a move: the hint is drawn on the piece that moves into the match,
 	/// whose kind the pieces it would match with share.
 	/// </summary>
