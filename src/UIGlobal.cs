@@ -324,6 +324,18 @@ public class UIGlobal : MonoBehaviour
 		return IsSystemDialogShowing || m_Modals.Exists(go => go.activeInHierarchy);
 	}
 
+	/// <summary>
+	/// Whether an open popup or modal dialog covers go, so a finger can't reach it: one is up and go is in none of
+	/// them, nor in the system dialog or the FTUE message that show above them.
+	/// </summary>
+	public bool isCoveredByDialog(GameObject go)
+	{
+		List<GameObject> open = m_Modals.FindAll(d => d != null && d.activeInHierarchy);
+		open.AddRange(m_Popups.FindAll(d => d != null && d.activeInHierarchy));
+		return open.Count > 0 && !open.Exists(d => go.transform.IsChildOf(d.transform))
+			&& !go.transform.IsChildOf(m_SystemDialog.m_Root.transform) && !go.transform.IsChildOf(m_FTUEMessage.m_Root.transform);
+	}
+
 	public void destroyModalsAndPopups()
 	{
 		foreach (GameObject go in m_Modals)
