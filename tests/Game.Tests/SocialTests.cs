@@ -101,6 +101,35 @@ public class SocialTests
 		Assert.Empty(EngineHost.Exceptions);
 	});
 
+	/// <summary>A finger dragged from one object of the user interface to another, where the UI camera shows them.</summary>
+	static void DragUI(string sFrom, string sTo)
+	{
+		Camera oCam = NGUITools.FindCameraForLayer(EngineHost.Find(sFrom).layer);
+		Vector3 vFrom = oCam.WorldToScreenPoint(EngineHost.Find(sFrom).transform.position);
+		Vector3 vTo = oCam.WorldToScreenPoint(EngineHost.Find(sTo).transform.position);
+		EngineHost.Drag(new Vector2(vFrom.x, vFrom.y), new Vector2(vTo.x, vTo.y));
+		TestGame.Run(1f);
+	}
+
+	[Fact]
+	public void DraggingTheFriendsStatsRowShowsTheFriendBroughtToItsCentre() => TestGame.InNewWorld(() =>
+	{
+		FacebookStandIn.AddFriend("200000000000003", "Cleo Dunn");
+		FacebookStandIn.AddFriend("200000000000004", "Dora Ely");
+		SeedCloudSave(Me, "{\"StarCountPerLevel\":\"3\"}");
+
+		ConnectAndOpenMap();
+		TestGame.Tap("FriendsStatsButton");
+		Assert.True(TestGame.RunUntil(() => EngineHost.Find("FriendsStatsScreen(Clone)/Grid/Slot2") != null, 5f));
+		DragUI("FriendsStatsScreen(Clone)/Grid/Slot2", "FriendsStatsScreen(Clone)/Grid/Slot1");
+		string sSecond = Label("FriendsStatsScreen(Clone)/FriendName").text;
+		DragUI("FriendsStatsScreen(Clone)/Grid/Slot1", "FriendsStatsScreen(Clone)/Grid/Slot2");
+		string sFirst = Label("FriendsStatsScreen(Clone)/FriendName").text;
+
+		Assert.Equal(new[] { "Cleo", "Dora" }, new[] { sFirst, sSecond }.OrderBy(s => s));
+		Assert.Empty(EngineHost.Exceptions);
+	});
+
 	/// <summary>
 	/// Loses every life and opens level 1's out-of-lives popup; this session's videos for a life are used up, so the
 	/// popup offers asking friends and the photo for a life instead.
