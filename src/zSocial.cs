@@ -123,12 +123,10 @@ public class zSocial : MonoBehaviour
 			{
 				if (!ZFacebook.IsLoggedIn)
 					break;
-				bool bAnswered = false;
+				// FeedShare may answer nothing, so the share is not waited for: only an answer given at once counts.
 				SocialShareText oText = e.m_ShareText ?? new SocialShareText();
 				ZFacebook.FeedShare(string.Empty, m_ShareLink ?? string.Empty, Localization.Get(oText.shareName ?? string.Empty), Localization.Get(oText.shareCaption ?? string.Empty),
-					Localization.Get(oText.shareDescription ?? e.m_Msg ?? string.Empty), string.Empty, string.Empty, r => { bSuccess = r != null && r.IsSuccessful; bAnswered = true; });
-				while (!bAnswered)
-					yield return null;
+					Localization.Get(oText.shareDescription ?? e.m_Msg ?? string.Empty), string.Empty, string.Empty, r => bSuccess = r != null && r.IsSuccessful);
 				break;
 			}
 		}

@@ -130,6 +130,22 @@ public class SocialTests
 		Assert.Empty(EngineHost.Exceptions);
 	});
 
+	[Fact]
+	public void AConnectedPlayersFacebookShareEndsAsNotSent() => TestGame.InNewWorld(() =>
+	{
+		ConnectAndOpenMap();
+		bool? bSent = null;
+		ZEventSystem.Raise(new ShareMessageEvent("Share_PhotoOp", ShareMessageEvent.MsgType.choose, callback: (t, b) => bSent = b));
+		TestGame.Run(1f);
+		TestGame.Tap("ShareChooser(Clone)/FacebookButton");
+
+		Assert.True(TestGame.RunUntil(() => bSent != null, 5f), "the share never ended");
+		Assert.False(bSent);
+		Assert.True(TestGame.RunUntil(() => TestGame.Server.Track.CallsOf("count").Any(c => c.Field("counter") == "share"
+			&& c.Field("phylum") == "facebook" && c.Field("class") == "not_sent"), 10f), "the share was not tracked as not sent");
+		Assert.Empty(EngineHost.Exceptions);
+	});
+
 	/// <summary>
 	/// Loses every life and opens level 1's out-of-lives popup; this session's videos for a life are used up, so the
 	/// popup offers asking friends and the photo for a life instead.
