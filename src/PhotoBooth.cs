@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -100,7 +101,8 @@ public class PhotoBooth : MonoBehaviour
 
 	void OnUIMessageEvent(UIMessageEvent e)
 	{
-		if (e.buttonZ == null || !e.buttonZ.transform.IsChildOf(transform) || m_User == null)
+		// The back key's "backbutton" (UIGlobal's) counts as the booth's own back.
+		if (e.buttonZ == null || !e.buttonZ.transform.IsChildOf(transform) && e.buttonZ.m_ClickCommand != "backbutton" || m_User == null)
 			return;
 		switch (e.buttonZ.m_ClickCommand)
 		{
@@ -135,12 +137,23 @@ public class PhotoBooth : MonoBehaviour
 				break;
 			case "backbutton":
 				if (m_BackButtonFunctions.Count > 0)
-					m_BackButtonFunctions.Pop()();
+					StartCoroutine(crPopBackButtonFunction());
 				// A friend's booth at its start leaves the back to the friends list around it.
 				else if (m_eUserType == UserType.newuser)
 					Done(PhotoboothDoneEvent.Result.ReturnToTitle);
 				break;
 		}
+	}
+
+	/// <summary>
+	/// A back is taken a frame after its message: the friends list around the booth hears the same message, in no
+	/// fixed order, and leaves unless it still finds the booth past its start.
+	/// </summary>
+	IEnumerator crPopBackButtonFunction()
+	{
+		yield return null;
+		if (m_BackButtonFunctions.Count > 0)
+			m_BackButtonFunctions.Pop()();
 	}
 
 	/// <summary>

@@ -1257,6 +1257,7 @@ public class UILocalFriendsList : MonoBehaviour
 		}
 		switch (e.m_eResult)
 		{
+		case PhotoboothDoneEvent.Result.Accepted:
 		case PhotoboothDoneEvent.Result.Changed:
 			UpdateCurrentEditHead();
 			startEditUser(mEditinguser, PhotoBooth.UserType.editfriend);

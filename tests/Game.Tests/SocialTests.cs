@@ -153,10 +153,7 @@ public class SocialTests
 		Assert.Equal(1, Game.Get.progressTracking.life.lives);
 		TestGame.Tap("GiftCollect(Clone)/Collect/DoneButton");
 		Assert.Equal(1, LocalSaveData.getInt("LifeForPhotoUsedCount", 0));
-		// Back from the photo's edit view and out of the screen (one tap or two, as the listeners come).
 		TestGame.Tap("LocalFriendsBooth(Clone)/BackButton");
-		if (EngineHost.Find("LocalFriendsBooth(Clone)/BackButton") != null)
-			TestGame.Tap("LocalFriendsBooth(Clone)/BackButton");
 		Assert.True(TestGame.RunUntil(() => Game.Get.gameState == Game.eStates.map && EngineHost.Find("Map/Hud") != null, 10f), "the map did not come back");
 		zUser oFriend = Assert.Single(zCurrentUser.instance.getLocalFriends());
 		Assert.True(zFriendFlixUser.isHeadTextureReadyForUse(oFriend));
@@ -210,6 +207,41 @@ public class SocialTests
 		Assert.True(TestGame.RunUntil(() => EngineHost.Find("LocalFriendsBooth(Clone)/StartGroup/AlbumButton") != null, 3f), "the booth did not come back");
 		Assert.Same(oSecond, EngineHost.Find("LocalFriends/Primary/LocalFriendAvatar"));
 		Assert.Equal("Friends", oFirst.transform.parent.name);
+		Assert.Empty(EngineHost.Exceptions);
+	});
+
+	/// <summary>
+	/// An accepted friend is an edited one: choosing another slot for a second friend keeps the first. Back in a
+	/// photo's edit view takes the booth back to its start, and the blank heads open the list again while slots are
+	/// left.
+	/// </summary>
+	[Fact]
+	public void TwoPhotoFriendsAreKeptAndTheBlankHeadsOpenTheListAgain() => TestGame.InNewWorld(() =>
+	{
+		ToMapPastTheEvent();
+		DragOnTheBlankHeads();
+		AwaitLocalFriends();
+		string sPicture = System.IO.Path.Combine(Application.persistentDataPath, "friend.png");
+		System.IO.File.WriteAllBytes(sPicture, new Texture2D(8, 6).EncodeToPNG());
+		Prime31.EtceteraAndroid.ChosenImagePath = sPicture;
+		TestGame.Tap("LocalFriendsBooth(Clone)/StartGroup/AlbumButton");
+		TestGame.Tap("LocalFriendsBooth(Clone)/BackButton");
+		Assert.NotNull(EngineHost.Find("LocalFriendsBooth(Clone)/StartGroup/AlbumButton"));
+		TestGame.Tap("LocalFriendsBooth(Clone)/StartGroup/AlbumButton");
+		TestGame.Tap("LocalFriendsBooth(Clone)/EditGroup/AcceptButton");
+		EngineHost.Tap(EngineHost.Find("LocalFriends/Friends/LocalFriendAvatar/EditButton"));
+		TestGame.Run(0.2f);
+		Assert.True(TestGame.RunUntil(() => EngineHost.Find("LocalFriendsBooth(Clone)/StartGroup/AlbumButton") != null, 3f), "the booth did not come back");
+		TestGame.Tap("LocalFriendsBooth(Clone)/StartGroup/AlbumButton");
+		TestGame.Tap("LocalFriendsBooth(Clone)/EditGroup/AcceptButton");
+		Assert.Equal("2", Label("LocalFriends/Hud/FriendCount").text);
+
+		TestGame.Tap("LocalFriendsBooth(Clone)/BackButton");
+		Assert.True(TestGame.RunUntil(() => Game.Get.gameState == Game.eStates.map && EngineHost.Find("Map/Hud") != null, 10f), "the map did not come back");
+		Assert.Equal(2, zCurrentUser.instance.getLocalFriends().Count(zFriendFlixUser.isHeadTextureReadyForUse));
+		DragOnTheBlankHeads();
+		Assert.True(TestGame.RunUntil(() => EngineHost.Find("LocalFriendsBooth(Clone)/StartGroup/AlbumButton") != null, 5f), "the list did not open again");
+		Assert.Equal("2", Label("LocalFriends/Hud/FriendCount").text);
 		Assert.Empty(EngineHost.Exceptions);
 	});
 
