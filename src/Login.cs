@@ -73,15 +73,20 @@ public class Login : MonoBehaviour
 			UIGlobal.setActiveSafe(oControl, true);
 	}
 
+	/// <summary>
+	/// The title's buttons, which a modal dialog (the update popup, the login gift) keeps from the player's finger
+	/// as the map's and the puzzle's input are kept.
+	/// </summary>
 	void OnUIMessageEvent(UIMessageEvent e)
 	{
 		switch (e.buttonZ.m_ClickCommand)
 		{
 			case "play":
-				ZEventSystem.Raise(new GameRequestStateEvent(Game.eStates.map, Game.eStates.map));
+				if (!UIGlobal.instance.isModalDialogActive())
+					ZEventSystem.Raise(new GameRequestStateEvent(Game.eStates.map, Game.eStates.map));
 				break;
 			case "facebook_login":
-				if (zdkinit.instance != null && !zCurrentUser.instance.isLoggedIn())
+				if (zdkinit.instance != null && !zCurrentUser.instance.isLoggedIn() && !UIGlobal.instance.isModalDialogActive())
 					zdkinit.instance.StartFBLogin();
 				break;
 			case "app_update":

@@ -324,20 +324,6 @@ public class UIGlobal : MonoBehaviour
 		return IsSystemDialogShowing || m_Modals.Exists(go => go.activeInHierarchy);
 	}
 
-	/// <summary>
-	/// Whether an open popup or modal dialog covers go, so a finger can't reach it: one is up and go is in none of
-	/// them, nor in what stays above them (the back key, the system dialog, the FTUE message).
-	/// </summary>
-	public bool isCoveredByDialog(GameObject go)
-	{
-		List<GameObject> open = m_Modals.FindAll(d => d != null && d.activeInHierarchy);
-		open.AddRange(m_Popups.FindAll(d => d != null && d.activeInHierarchy));
-		if (open.Count == 0)
-			return false;
-		open.AddRange(new[] { m_BackButton.gameObject, m_SystemDialog.m_Root, m_FTUEMessage.m_Root });
-		return !open.Exists(d => d != null && go.transform.IsChildOf(d.transform));
-	}
-
 	public void destroyModalsAndPopups()
 	{
 		foreach (GameObject go in m_Modals)

@@ -64,12 +64,6 @@ static class Program
 					Console.WriteLine("[player] nothing active named " + string.Join(" ", words.Skip(1)));
 					return true;
 				}
-				// A finger can't reach what an open popup or modal dialog covers.
-				if (UIGlobal.instance != null && UIGlobal.instance.isCoveredByDialog(target))
-				{
-					Console.WriteLine("[player] " + string.Join(" ", words.Skip(1)) + " is covered by a popup");
-					return true;
-				}
 				EngineHost.Tap(target);
 				RunFor(1f);
 				return true;
