@@ -292,7 +292,13 @@ public class MiscTests
 			EngineHost.Log = log;
 			TestGame.Tap("AppUpdatePopup(Clone)/UpdateButton");
 			Assert.Contains("Application.OpenURL: " + zApplication.instance.m_AppStoreLink, log.ToString());
-			if (bClosable)
+			if (!bClosable)
+			{
+				// A required update keeps the title behind its popup.
+				TestGame.Tap("PlayButton");
+				Assert.False(TestGame.RunUntil(() => EngineHost.Find("Node00/1/Button") != null, 5f), "Play went past the update popup");
+			}
+			else
 			{
 				TestGame.Tap("AppUpdatePopup(Clone)/CloseButton");
 				Assert.Null(EngineHost.Find("AppUpdatePopup(Clone)"));
