@@ -642,7 +642,8 @@ namespace MatchThree
 		{
 			List<CMatchBlock> blocks = new List<CMatchBlock>();
 			bool bMerge;
-			if (!IsMove(board, a, b, blocks, out bMerge))
+			// A square at the swapped cells that a run elsewhere takes a cell of makes no block with them: no hint.
+			if (!IsMove(board, a, b, blocks, out bMerge) || (!bMerge && blocks.Count == 0))
 				return;
 			CPotentialMatch pm = new CPotentialMatch();
 			pm.m_crFrom = a;
