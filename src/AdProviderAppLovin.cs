@@ -97,6 +97,7 @@ public class AdProviderAppLovin : ZAdProvider
             break;
         case "HIDDENREWARDED":
             // The result is Success only if REWARDAPPROVED arrived before the ad was hidden.
+            ZProcessor.Unregister(m_fnUpdate);
             VideoStoppedPlaying(m_bRewardApproved ? EAdResults.Success : EAdResults.Fail);
             AppLovin.LoadRewardedInterstitial();
             break;
@@ -110,6 +111,7 @@ public class AdProviderAppLovin : ZAdProvider
             DelayedVideoStoppedPlaying();
             break;
         case "VIDEOSTOPPED":
+            ZProcessor.Unregister(m_fnUpdate);
             VideoStoppedPlaying(m_bRewardApproved ? EAdResults.Success : EAdResults.Fail);
             break;
         }
