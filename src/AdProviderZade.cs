@@ -216,6 +216,7 @@ public class AdProviderZade : ZAdProvider
     {
         // Rewarded play is reported as Fail at once, and this also drops any cached interstitial.
         HandleAdEnded(EAdResults.Fail);
+        RequestCache(CACHE_DELAY_NORMAL);
     }
 
     /// <summary>
@@ -280,6 +281,7 @@ public class AdProviderZade : ZAdProvider
     private void OnSkipped(object sender, EventArgs e)
     {
         HandleAdEnded(EAdResults.Fail);
+        RequestCache(CACHE_DELAY_NORMAL);
     }
 
     /// <summary>
