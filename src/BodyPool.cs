@@ -156,7 +156,7 @@ public class BodyPool
                 // asset names will come as "gender/asset" from when they point to another bundle, but once we have
                 // our bundles they exist in the same bundle and just get their name without the folder path.
                 // that said, we should make it handle both cases. flip flop as needed.
-                if ( assetName.Contains('/') )
+                if ( assetName != null && assetName.Contains('/') )
                 {
                     // Only the part after the first slash is compared; "gender/asset" matches a
                     // pool named "asset".
@@ -219,7 +219,7 @@ public class BodyPool
         }
 
         // Reached when no prefab could be found; assetName is then ignored.
-        return GetBody(tAnchor, intendedUse);
+        return GetBody(tAnchor, intendedUse, eGender.nuetral, null, headBase);
     }
     /// <summary>
     /// Generic path: the head is chosen first and the body is matched to the head's gender.
