@@ -232,8 +232,7 @@ public class ChefShopManager : MonoBehaviour
 					}
 				}
 			}
-			// The first field is added to the static frequency, not assigned, once per outfit each
-			// time this runs.
+			// The first field is assigned to the static frequency.
 			if (GameConfig.TryGetValue("ShowChefShopPopupLevelFrequency", out sValues))
 			{
 				string[] split = sValues.Split(",".ToCharArray());
@@ -245,7 +244,7 @@ public class ChefShopManager : MonoBehaviour
 						case 0:
 							if (int.TryParse(split[i], out n))
 							{
-								ChefShopManager.m_ShowChefShopPopupLevelFrequency += n;
+								ChefShopManager.m_ShowChefShopPopupLevelFrequency = n;
 							}
 							break;
 					}
