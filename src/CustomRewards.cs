@@ -124,6 +124,10 @@ public class CustomRewards : MonoBehaviour
 	void BuildRewardProgress()
 	{
 		GameEvent availableEvent = GameEventManager.get.availableEvent;
+		if(availableEvent == null)
+		{
+			return;
+		}
 
 		List<RewardProgress> progressList = availableEvent.m_Progress.rewards;
 		List<CustomReward> rewards = rewardList;
@@ -160,7 +164,10 @@ public class CustomRewards : MonoBehaviour
 	public int GetRewardIndex(string sRewardID)
 	{
 		int nRewardIndex = -1;
-		m_rewardIDToRewardIndex.TryGetValue(sRewardID, out nRewardIndex);
+		if(!m_rewardIDToRewardIndex.TryGetValue(sRewardID, out nRewardIndex))
+		{
+			return -1;
+		}
 		return nRewardIndex;
 	}
 
@@ -215,7 +222,10 @@ public class CustomRewards : MonoBehaviour
 			}
 
 			int nRewardIndex = -1;
-			m_rewardIDToRewardIndex.TryGetValue(sRewardID, out nRewardIndex);
+			if(!m_rewardIDToRewardIndex.TryGetValue(sRewardID, out nRewardIndex))
+			{
+				nRewardIndex = -1;
+			}
 			CustomReward reward = null;
 			// An unknown rewardID is read into a new reward that is never added to rewardList.
 			if(nRewardIndex < 0)
