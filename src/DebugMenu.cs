@@ -274,11 +274,11 @@ public class DebugMenu
         foreach (var kvp in content)
         {
             string k = kvp.Key;
-            if (k.Contains(sDir) || bRoot)
+            if (bRoot || k.StartsWith(sDir, StringComparison.Ordinal))
             {
                 if(!bRoot)
                 {
-                    k = k.Replace(sDir, string.Empty);
+                    k = k.Substring(sDir.Length);
                 }
 
                 if(k.Contains("/"))
