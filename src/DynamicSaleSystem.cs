@@ -326,8 +326,8 @@ public class DynamicSaleSystem : MonoBehaviour
         {
             try
             {
-                // The content is decoded as ASCII, so any non-ASCII bytes come out as '?'.
-                m_DownloadedSaleFiles[sKey] = Encoding.ASCII.GetString(file.ToArray());
+                // The content is decoded as UTF-8, so localized text keeps its characters.
+                m_DownloadedSaleFiles[sKey] = Encoding.UTF8.GetString(file.ToArray());
             }
             catch (Exception ex)
             {

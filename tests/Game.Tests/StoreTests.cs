@@ -187,9 +187,9 @@ public class StoreTests
 		string sSale = "{\"SaleID\": \"TestSale\", \"AnalyticsID\": \"test\", \"RequireDynamicPrefab\": false, \"MaxPurchases\": 1, "
 			+ "\"Dates\": {\"Method\": \"StartAndEndDates\", \"Data\": " + sDates + "}, "
 			+ "\"SaleProducts\": {\"Method\": \"ProductList\", \"Data\": {\"Products\": [\"com.renrobexgames.ccs.coinpack2\"]}}, "
-			+ "\"PrefabStrings\": [{\"StringID\": \"Title\", \"NewString\": {\"English\": \"Big sale\"}}]}";
+			+ "\"PrefabStrings\": [{\"StringID\": \"Title\", \"NewString\": {\"English\": \"Café sale\"}}]}";
 		int nSize;
-		byte[] aFile = ZCompression.Compress(System.Text.Encoding.ASCII.GetBytes(sSale), ZCompression.ECompressionMethod.eZip, out nSize);
+		byte[] aFile = ZCompression.Compress(System.Text.Encoding.UTF8.GetBytes(sSale), ZCompression.ECompressionMethod.eZip, out nSize);
 		TestGame.Server.Cdn.Put("content/DynamicSaleInfo/TestSale", new System.ArraySegment<byte>(aFile, 0, nSize).ToArray());
 		TestGame.Server.Eos.SetAssignment("StoreTests", "A", new Dictionary<string, string> { { "DynamicSalesRequiredLevel", nRequiredLevel.ToString() } });
 		try
@@ -222,7 +222,7 @@ public class StoreTests
 			Assert.True(TestGame.RunUntil(() => EngineHost.Find("DynamicSalePopup(Clone)") == null, 2f), "the popup did not close");
 			TestGame.Tap("DynamicSale/DynamicSaleButton(Clone)");
 			Assert.True(TestGame.RunUntil(() => EngineHost.Find(SaleSlot + "/BuyButton") != null, 5f), "no sale popup");
-			Assert.Equal("Big sale", EngineHost.Find("DynamicSalePopup(Clone)/Title").GetComponent<UILabel>().text);
+			Assert.Equal("Café sale", EngineHost.Find("DynamicSalePopup(Clone)/Title").GetComponent<UILabel>().text);
 			Assert.Equal("$4.99", EngineHost.Find(SaleSlot + "/Price").GetComponent<UILabel>().text);
 			int nCoins = Coins;
 			GooglePlayBilling.SetPaying(true);
