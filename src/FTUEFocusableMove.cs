@@ -26,8 +26,7 @@ public class FTUEFocusableMove : MonoBehaviour
 		{
 			if(type == FTUEFocusable.FTUEDimType.NeverDim || e.m_UndimmedTypes.Contains(type))
 			{
-				// Counts each matching type per event, but each end decrements once, so several
-				// matching types leave the count above zero.
+				// Counts once per event, matching the single decrement of each end.
 				m_DimCount++;
 				if (m_DimCount == 1)
 				{
@@ -35,6 +34,7 @@ public class FTUEFocusableMove : MonoBehaviour
 					// from stacking.
 					transform.localPosition += new Vector3(0, 0, 2f);
 				}
+				break;
 			}
 		}
 	}
