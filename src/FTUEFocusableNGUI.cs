@@ -39,9 +39,10 @@ public class FTUEFocusableNGUI : MonoBehaviour
 			{
 				if (m_Panel != null)
 				{
-					// Re-captured on each dim; a second dim before its end would capture
-					// "undimmed" and restore to it.
-					m_OldSortingLayerID = m_Panel.sortingLayerID;
+					// Captured only while not already raised, so a second dim before its end
+					// keeps the layer to restore.
+					if (m_Panel.sortingLayerID != "undimmed")
+						m_OldSortingLayerID = m_Panel.sortingLayerID;
 					m_Panel.sortingLayerID = "undimmed";
 				}
 				break;
