@@ -618,16 +618,19 @@ public class FriendBuilder : MonoBehaviour
 
 	public static void SetDefaultControllerForActor(Actor actor)
 	{
+		if (ControllerDictionary == null) InitControllerDictionary();
 		SetupControllerForActor(actor, DefaultAnimatorController);
 	}
 
 	public static void SetInactiveControllerForActor(Actor actor)
 	{
+		if (ControllerDictionary == null) InitControllerDictionary();
 		SetupControllerForActor(actor, InactiveAnimatorController, true);
 	}
 
 	public static void SetSimpleControllerForActor(Actor actor)
 	{
+		if (ControllerDictionary == null) InitControllerDictionary();
 		SetupControllerForActor(actor, SimpleAnimatorController);
 	}
 
