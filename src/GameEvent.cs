@@ -287,8 +287,7 @@ public class GameEventData
 
 		ArrayList array = null;
 		JSONHelper.TryGetArray( hashTable, "AssetBundles", ref array );
-		// AssetBundles stays null when absent. ToJSON, FetchAssetBundles and
-		// AreAssetBundlesAvailable all enumerate it and would throw in that case.
+		// AssetBundles stays null when absent. ToJSON enumerates it and would throw in that case.
 		if ( array != null )
 		{
 			m_AssetBundles = new string[ array.Count ];
@@ -477,7 +476,7 @@ public class GameEvent
 
 	public void FetchAssetBundles()
 	{
-		foreach( string assetBundle in m_Data.m_AssetBundles )
+		foreach( string assetBundle in m_Data.m_AssetBundles ?? new string[ 0 ] )
 		{
 			ZAssetBundleSystem.SetFetch( assetBundle );
 		}
@@ -486,8 +485,8 @@ public class GameEvent
 	public bool AreAssetBundlesAvailable()
 	{
 		bool result = true;
-		// Every bundle must be fetched. If the list is empty the result is true.
-		foreach( string assetBundle in m_Data.m_AssetBundles )
+		// Every bundle must be fetched. If the list is empty or missing the result is true.
+		foreach( string assetBundle in m_Data.m_AssetBundles ?? new string[ 0 ] )
 		{
 			result &= ZAssetBundleSystem.IsFetched( assetBundle );
 		}
@@ -534,7 +533,7 @@ public class GameEvent
 
     public CustomFriendLevelProgress GetLevelProgress(int nLevelIndex)
 	{
-		if ( m_FriendProgress == null )
+		if ( m_FriendProgress == null || m_FriendProgress.levels == null )
 		{
 			return null;
 		}

@@ -122,9 +122,11 @@ public class EventsTests
 			TestGame.Server.Parse.Add("Events", row("Inactive", past, soon, false, 1, ""));
 			TestGame.Server.Parse.Add("Events", row("HighLevel", past, soon, true, 5, ""));
 			TestGame.Server.Parse.Add("Events", row("Unqualified", past, soon, true, 1, "NoSuchGroup"));
+			TestGame.Server.Parse.Add("Events", new Dictionary<string, object> { { "Qualification", "" }, { "StartDate", past }, { "EndDate", soon }, { "Active", true }, { "MinLevel", 1L }, { "Data", "{\"Name\":\"NoBundles\",\"Strings\":{}}" } });
 			TestGame.Boot();
-			Assert.True(TestGame.RunUntil(() => GameEventManager.get.events.Count == 6 && ZAssetBundleSystem.IsFetched("event_kitchen"), 10f), "the events were not fetched");
-			Assert.Equal(new[] { "Open" }, GameEventManager.get.events.Where(e => e.IsAvailable()).Select(e => e.m_Data.m_Name));
+			Assert.True(TestGame.RunUntil(() => GameEventManager.get.events.Count == 7 && ZAssetBundleSystem.IsFetched("event_kitchen"), 10f), "the events were not fetched");
+			Assert.Equal(new[] { "Open", "NoBundles" }, GameEventManager.get.events.Where(e => e.IsAvailable()).Select(e => e.m_Data.m_Name));
+			Assert.Empty(EngineHost.Exceptions);
 			// A running event ends with its dates, its switch or its qualification, not with the level.
 			Assert.Equal(new[] { "Ended", "NotYet", "Inactive", "Unqualified" }, GameEventManager.get.events.Where(e => e.IsOver()).Select(e => e.m_Data.m_Name));
 		}
