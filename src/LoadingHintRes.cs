@@ -114,7 +114,7 @@ public class LoadingHintRes : SimpleRes<LoadingHintRes>, CDNImportable, SimpleRe
         // When pulling up the hints during puzzle loading 
         PuzzleContext pc = Game.Get.puzzleContext;
         if (pc==null) {
-            forcedHintToUse = Game.Get.selected.forcehint;
+            forcedHintToUse = Game.Get.selected != null ? Game.Get.selected.forcehint : string.Empty;
         }else {
             forcedHintToUse = pc.activeCustomLevelInfo.forcehint;
         }
@@ -159,9 +159,9 @@ public class LoadingHintRes : SimpleRes<LoadingHintRes>, CDNImportable, SimpleRe
 
                 // Test pre game settings
                 if (Game.Get.selected != null) {
-                    // A play-only-before list rules a hint out both for its listed collectible
-                    // types and whenever the loading is not into the puzzle state.
-                    if (opt.m_PlayOnlyBefore != null && opt.m_PlayOnlyBefore.Count>0 && (opt.m_PlayOnlyBefore.Contains(Game.Get.selected.collectibleType) || m_LastRequestedGameState != Game.eStates.puzzle)) continue;
+                    // A play-only-before list rules a hint out both for collectible types it does
+                    // not list and whenever the loading is not into the puzzle state.
+                    if (opt.m_PlayOnlyBefore != null && opt.m_PlayOnlyBefore.Count>0 && (!opt.m_PlayOnlyBefore.Contains(Game.Get.selected.collectibleType) || m_LastRequestedGameState != Game.eStates.puzzle)) continue;
                     if (opt.m_DontPlayBefore != null && opt.m_DontPlayBefore.Contains(Game.Get.selected.collectibleType)) continue;
                 }
 
@@ -186,9 +186,9 @@ public class LoadingHintRes : SimpleRes<LoadingHintRes>, CDNImportable, SimpleRe
                 m_PlayCounts[m_Choice.m_UniqueID]++;
             }
         }
-        // When no hint qualifies, m_Choice stays null and the dereference below throws.
+        // When no hint qualifies, m_Choice stays null and no prefab is returned.
         m_UsingChoice++;
-        return Prefabber.LoadGameObject(m_Choice.m_ResourcePath);
+        return m_Choice != null ? Prefabber.LoadGameObject(m_Choice.m_ResourcePath) : null;
     }
 
     /// <summary>
