@@ -333,7 +333,7 @@ public class MapNode : ZPooledGameObject {
                 }
             } else {
                 // Gates below the furthest level show all checks; later ones show all locks.
-                bool bPrevious = levelIndex < largestAvailableClearedLevel.levelInfo.levelIndex;
+                bool bPrevious = largestAvailableClearedLevel != null && levelIndex < largestAvailableClearedLevel.levelInfo.levelIndex;
 
                 foreach(ViralGateLock gate in m_ViralGateLocks) {
                     UIGlobal.setActiveSafe(gate.m_GameObject, true);
