@@ -33,6 +33,7 @@ public class MapPath
 		// if sub nodes are not to be included, remove them
 		if( !includeSubNodes )
 		{
+			subNodes.Clear();
 			// Put the subnodes (names not ending in a digit, 'v' or 'V') into the list
 			int nNodeLevel = -1;//start before 0 because the first node will increment when hit
 			foreach(Transform nextNode in tl)
@@ -43,7 +44,7 @@ public class MapPath
 					if (nextNode.name[nextNode.name.Length-1] != 'v' 
 					    && nextNode.name[nextNode.name.Length-1] != 'V') 
 					{
-						// subNodes is never cleared, so calling this again appends duplicates.
+						// subNodes is cleared above, so each call rebuilds it from scratch.
 						if( !subNodes.ContainsKey(nNodeLevel) ) { subNodes.Add(nNodeLevel, new List<Transform>()); }
 						subNodes[nNodeLevel].Add(nextNode);
 						continue;
