@@ -11,9 +11,9 @@ public class MapReward
 
 	public bool isUnlocked()
 	{
-		// The result is cached on the first call, so a reward that becomes unlocked later in the
-		// session still reports its first answer. The debug override is not cached.
-		if( m_Locked == null )
+		// Only an unlocked result is cached, so a reward that becomes unlocked later in the
+		// session is checked again. The debug override is not cached.
+		if( m_Locked == null || !m_Locked.Value )
 		{
 			if ( DebugMenu.GetBool("Map/Unlock Map Rewards", false) ) { return true; }
 			m_Locked = SatisfiesRequirements();
