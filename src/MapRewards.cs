@@ -82,9 +82,9 @@ public class MapRewards : MonoBehaviour
 	
 	/// <summary>
 	/// Config entries overwrite the gift and requirement lists. Levels that are missing from the
-	/// serialized list are created with m_RequiresLevelComplete set to true. Entries created here
-	/// go only into m_LevelDict, not m_LevelMapRewardList, so FindFirstReadyMapReward does not scan
-	/// them.
+	/// serialized list are created with m_RequiresLevelComplete set to true. Entries created for
+	/// gifts are also added to m_LevelMapRewardList so FindFirstReadyMapReward scans them; entries
+	/// created only for requirements go only into m_LevelDict.
 	/// </summary>
 	private void OnGameConfigUpdatedEvent( GameConfigUpdatedEvent evt )
 	{
@@ -102,6 +102,7 @@ public class MapRewards : MonoBehaviour
 					rewardEntry.m_RequiresLevelComplete = true;
 					rewardEntry.m_RewardInfo = new MapRewardInfo();
 					m_LevelDict[level] = rewardEntry;
+					m_LevelMapRewardList.Add(rewardEntry);
 				}
 				
 				// store the rewards. It can be a comma seperated list but the number of gifts given is greedily assigned for each gift found.
@@ -141,12 +142,15 @@ public class MapRewards : MonoBehaviour
 			}
 			else if( int.TryParse( keyVal.Key, out index ) )
 			{
-				EndChapterReward rewardEntry = FindEndOfChapterReward(index);
+				EndChapterReward rewardEntry = FindEndOfChapterReward(index - 1);
 				// A reference match means the chapter had no specific entry. The new object is
-				// registered, but its m_RewardInfo still points to the shared default. Setting the
-				// lists below therefore changes the default for every chapter that uses it.
+				// registered with its own copy of the default lists, so setting the lists below
+				// changes only this chapter.
 				if (rewardEntry.m_RewardInfo == m_DefaultEndChapterReward) // if the returned reward is just the default reward, add it to the dictionary
 				{
+					rewardEntry.m_RewardInfo = new MapRewardInfo();
+					rewardEntry.m_RewardInfo.m_Rewards = m_DefaultEndChapterReward.m_Rewards;
+					rewardEntry.m_RewardInfo.m_AdditionalRequirements = m_DefaultEndChapterReward.m_AdditionalRequirements;
 					rewardEntry.m_Chapter = index;
 					m_ChapterDict[index] = rewardEntry;	
 				}
@@ -166,9 +170,12 @@ public class MapRewards : MonoBehaviour
 			}
 			else if( int.TryParse( keyVal.Key, out index ) )
 			{
-				EndChapterReward rewardEntry = FindEndOfChapterReward(index);
+				EndChapterReward rewardEntry = FindEndOfChapterReward(index - 1);
 				if ( rewardEntry.m_RewardInfo == m_DefaultEndChapterReward ) // if the returned reward is just the default reward, add it to the dictionary
 				{
+					rewardEntry.m_RewardInfo = new MapRewardInfo();
+					rewardEntry.m_RewardInfo.m_Rewards = m_DefaultEndChapterReward.m_Rewards;
+					rewardEntry.m_RewardInfo.m_AdditionalRequirements = m_DefaultEndChapterReward.m_AdditionalRequirements;
 					rewardEntry.m_Chapter = index;
 					m_ChapterDict[index] = rewardEntry;	
 				}
@@ -296,9 +303,11 @@ public class MapRewards : MonoBehaviour
 	{
 		if (success)
 		{
-			// The reward is looked up again from the level data. On a chapter's last level this
-			// resolves to the end-of-chapter reward.
-			MapReward mapReward = GetMapReward(parameters.m_LevelData - 1);
+			// The reward is looked up again from the level data. An uncollected, ready level reward
+			// is preferred; otherwise on a chapter's last level this resolves to the end-of-chapter reward.
+			LevelMapReward levelReward = FindLevelMapReward(parameters.m_LevelData);
+			MapReward mapReward = (levelReward != null && !levelReward.isCollected() && levelReward.SatisfiesRequirements())
+				? levelReward : GetMapReward(parameters.m_LevelData - 1);
 			mapReward.Collect();
 		}		
 	}
