@@ -19,7 +19,7 @@ public class MeshCombine : MonoBehaviour {
 		// reset to the origin below.
 		foreach(Transform child in transform)
    		{
-          		if (i == 0) {
+          		if (child == transform) {
 				}
 				else
 				{
@@ -42,13 +42,14 @@ public class MeshCombine : MonoBehaviour {
 					i++;
 					continue;
 				}
-			combine[i].mesh = meshFilters[i].sharedMesh;
-			combine[i].transform = meshFilters[i].transform.localToWorldMatrix;
+			combine[j].mesh = meshFilters[i].sharedMesh;
+			combine[j].transform = meshFilters[i].transform.localToWorldMatrix;
 			meshFilters[i].gameObject.SetActive(false);
 		
 			i++;
 			j++;
 		}
+		System.Array.Resize(ref combine, j);
 		
 		// With the parent at the origin, the children's world matrices place the merged mesh
 		// correctly.
