@@ -170,8 +170,8 @@ public class PieceEffect
 				animation = go.GetComponent<Animation>();
 				if (animation == null)
 				{
-					// Assumes go has a parent when it has no Animation component of its own.
-					animation = go.transform.parent.GetComponent<Animation>();
+					// Falls back to the parent's Animation component when go has a parent.
+					animation = go.transform.parent != null ? go.transform.parent.GetComponent<Animation>() : null;
 					if (animation == null)
 					{
 						// Inserts a parent at the object's pose to carry the animation, so the
