@@ -21,6 +21,8 @@ public class PiecePop : MonoBehaviour
 
 	//make sure only one set of particles emit at a time
 	static bool m_isEmitting = false;
+	//whether this instance currently holds the static emitting flag
+	bool m_ownsEmitting = false;
 
 	//Set fx
 	public void Setup(Vector3 position, Color pieceColor)
@@ -33,6 +35,16 @@ public class PiecePop : MonoBehaviour
 		StartCoroutine(crPlay(position, pieceColor));
 	}
 
+	//release the shared flag if this pop is disabled or destroyed mid-play
+	void OnDisable()
+	{
+		if(m_ownsEmitting)
+		{
+			m_isEmitting = false;
+			m_ownsEmitting = false;
+		}
+	}
+
 	/// <summary>
 	/// The static flag serialises pops across all instances; later pops wait until every system of
 	/// the current one stops emitting.
@@ -43,6 +55,7 @@ public class PiecePop : MonoBehaviour
 		yield return null;
 
 		m_isEmitting = true;
+		m_ownsEmitting = true;
 		//move all child systems, but have an actual transform for the prefab to point to please
 		m_ParticleSystemTransform.position = position;
 
@@ -67,6 +80,7 @@ public class PiecePop : MonoBehaviour
 			if(emittingSystemsCnt == 0)
 			{
 				m_isEmitting = false;
+				m_ownsEmitting = false;
 			}
 		}
 		while(emittingSystemsCnt > 0);
