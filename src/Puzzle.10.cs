@@ -255,9 +255,9 @@ public partial class Puzzle : MonoBehaviour
 				bAny = true;
 
 				PuzzlePiece piece = AIUtils.PopLast(boardSpotsList);
-				// The int Range upper bound is exclusive, so pickedNumber falls in 0..total-2;
+				// The int Range upper bound is exclusive, so pickedNumber falls in 0..total-1;
 				// with starts 0,3,8 and total 10, pick 7 lands in the second reward.
-				int pickedNumber = Random.Range(0, totalProbweight - 1);
+				int pickedNumber = Random.Range(0, totalProbweight);
 				PuzzleLevelGameRes.MovesLeftReward reward = null;
 				int startIndex = 0;
 				int endIndex = listFixedIntervals.Count;
