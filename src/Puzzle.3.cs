@@ -13,7 +13,7 @@ public partial class Puzzle : MonoBehaviour
         {
             StartCoroutine(specialPiece.crPending());
         }
-        PuzzlePiece pp = specialPiece.GetPuzzlePiece();
+        PuzzlePiece pp = (specialPiece != null) ? specialPiece.GetPuzzlePiece() : null;
         if (pp != null && pp.isLayered && !pp.GetLayered().Full())
         {
         }
@@ -665,7 +665,7 @@ public partial class Puzzle : MonoBehaviour
                         if (!bs.puzzlePiece.IsSpecialPiece || bMergeSpecialPieces)
                         {
 
-                            if (ppPrefab != null)
+                            if (ppPrefab != null && spPrefab != null)
                             {
                                 // This is created from an interaction (i.e match 3, L, T).
                                 bs.puzzlePiece.PieceTypeCreatedOnDestruction = pBlock.m_ePieceType;
