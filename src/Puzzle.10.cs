@@ -157,7 +157,7 @@ public partial class Puzzle : MonoBehaviour
 		//Open the powerup for instant play if there was one in the package.
 		if (!string.IsNullOrEmpty (openPowerupTxt)) {
 			// Started after ResumeRound so the powerup opens on a live round.
-			StartCoroutine (crInGamePowerup (Game.Get.powerupInventory.getInv (openPowerupTxt), false));
+			StartCoroutine (crIPowerUp (Game.Get.powerupInventory.getInv (openPowerupTxt), false));
 		}
 	}
 	//Conveyor belt

@@ -232,6 +232,7 @@ public partial class Puzzle : MonoBehaviour
                 if (bPauseRetry)
                 {
                     DismissPopup(m_UIQuitConfirm);
+                    AIUtils.PopLast<string>(m_sBackButtonFunction);
                     progressEvent.quit();
                     movesEvent.FinalizeRound();
                     if (Game.Get.progressTracking.life.outOfLives)
@@ -275,6 +276,7 @@ public partial class Puzzle : MonoBehaviour
             case "pause retry confirm":
                 zAudioController.Play("SubSelect", 1f, 0f, 0f);
                 DismissPopup(m_UIQuitConfirm);
+                AIUtils.PopLast<string>(m_sBackButtonFunction);
                 progressEvent.quit();
                 movesEvent.FinalizeRound();
                 if (Game.Get.progressTracking.life.outOfLives)
@@ -472,7 +474,7 @@ public partial class Puzzle : MonoBehaviour
                     ResumeRound();
 
                     var inv = Game.Get.powerupInventory.getInv("#Powerup_Friend_Title");
-                    base.StartCoroutine(crInGamePowerup(inv));
+                    base.StartCoroutine(crIPowerUp(inv, true));
                 }
                 break;
             case "InGamePowerup":
@@ -1194,7 +1196,7 @@ public partial class Puzzle : MonoBehaviour
             if (PurchaseProduct != null)
             {
                 int iCost = PurchaseProduct.Cost;
-                if (zFriendFlixUser.coins((zUser)zCurrentUser.instance) < iCost)
+                if (zFriendFlixUser.coins((zUser)zCurrentUser.instance) >= iCost)
                 {
                     yield break;
                 }

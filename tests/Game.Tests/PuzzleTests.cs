@@ -168,6 +168,35 @@ public class PuzzleTests
 		}
 	});
 
+	/// <summary>The first-time offer of the config's type 1 holds a hammer with its moves: bought, it opens on the round, which goes on.</summary>
+	[Fact]
+	public void AFirstTimeOutOfMovesOfferWithAHammerOpensIt() => TestGame.InNewWorld(() =>
+	{
+		TestGame.Server.Eos.SetAssignment("PuzzleTests", "A", new Dictionary<string, string> { { "FirstTimeOutOfMovesOfferType", "1" } });
+		try
+		{
+			TestGame.Boot();
+			Assert.True(TestGame.RunUntil(() => GameConfig.getValue("FirstTimeOutOfMovesOfferType", 0) == 1, 10f), "the server's config did not come");
+			Puzzle p = StartLevel(2, false);
+			zFriendFlixUser.acceptGift(zFriendFlixUser.GiftTypes.Coins, 100, true, "test");
+			TestGame.LeaveOneLosingMove(p);
+			PlayMove(p);
+			Assert.True(TestGame.RunUntil(() => EngineHost.Find("OutOfMoves(Clone)/Buy/BuyButton") != null, 10f), "no out-of-moves offer");
+			TestGame.Tap("OutOfMoves(Clone)/Buy/BuyButton");
+			Assert.True(TestGame.RunUntil(() => EngineHost.Find("GiftCollect(Clone)/Collect/DoneButton") != null, 5f), "no gift shown");
+			TestGame.Tap("GiftCollect(Clone)/Collect/DoneButton");
+			Assert.True(TestGame.RunUntil(() => EngineHost.Find("PowerupActivation(Clone)") != null, 5f), "the hammer did not open");
+			TestGame.DragCells(new CRPair(3, 3), new CRPair(3, 3));
+			Assert.True(TestGame.RunUntil(() => p.movesEvent.powerupsUsed.Count == 1 && p.moveCompleteEvent == null, 8f), "the hammer was not used");
+			Assert.True(PlayMove(p), "the round did not go on");
+			Assert.Empty(EngineHost.Exceptions);
+		}
+		finally
+		{
+			TestGame.Server.Eos.Assignments.RemoveAll(a => a.Experiment == "PuzzleTests");
+		}
+	});
+
 	//// Job 4: boosters ////
 
 	/// <summary>
