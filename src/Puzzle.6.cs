@@ -48,7 +48,7 @@ public partial class Puzzle : MonoBehaviour
 							m_nExtendGameCostOverride += (int) m_fExtendGameModifierAmount;
 							break;
 						case EExtendGameModifierOperator.Multiply:
-							m_nExtendGameCostOverride = (int) (m_nExtendGameCostOverride * m_fExtendGameModifierAmount);
+							m_nExtendGameCostOverride = (int?) (m_nExtendGameCostOverride * m_fExtendGameModifierAmount);
 							break;
 					}
 					
@@ -145,7 +145,7 @@ public partial class Puzzle : MonoBehaviour
 	bool shouldShowStarterPackOffer()
 	{
 		// Debug menu option to force starter pack offer dialog
-		if (DebugMenu.GetBool("Puzzle/ShowStarterPackOffer", true))
+		if (DebugMenu.GetBool("Puzzle/ShowStarterPackOffer", false))
 		{
 			return true;
 		}
