@@ -602,9 +602,9 @@ public partial class Puzzle : MonoBehaviour {
 
     IEnumerator crWaitForBoardSpotHits()
     {
-        // This waits only while both counters are non-zero, so it returns as soon as either one
-        // reaches zero.
-        while ((0 != m_nBoardSpotHits) && (0 != m_nPuzzlePieceHits))
+        // This waits while either counter is non-zero, so it returns only once both
+        // reach zero.
+        while ((0 != m_nBoardSpotHits) || (0 != m_nPuzzlePieceHits))
             yield return null;
 
         yield break;
