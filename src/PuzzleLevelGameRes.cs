@@ -376,8 +376,8 @@ public class PuzzleLevelGameRes : ScriptableObject
             // Assistance shifts the effective cascade count. Positive assistance lowers it by
             // m_AssistanceAdjPos per unit, and negative assistance raises it by m_AssistanceAdjNeg
             // per unit, because the negative value times a positive factor is subtracted. Example:
-            // count 5, assistance -2, AdjNeg 1.5 gives 5 + round(-3) = 2.
-            int nCCa = nCascadeCount + Mathf.RoundToInt(fAssistance * ((fAssistance < 0.0f) ? m_AssistanceAdjNeg : -m_AssistanceAdjPos));
+            // count 5, assistance -2, AdjNeg 1.5 gives 5 + round(3) = 8.
+            int nCCa = nCascadeCount + Mathf.RoundToInt(fAssistance * ((fAssistance < 0.0f) ? -m_AssistanceAdjNeg : -m_AssistanceAdjPos));
             // Takes the last pair whose threshold is reached, so m_LimitPairs must be sorted by
             // ascending m_CascadeCount for the highest tier to win. No matching pair yields
             // probability 0 and adjustment 0.
