@@ -534,7 +534,8 @@ public class SPColorBomb : SpecialPiece
 		}
 
 		// Keep the pieces from being dropped
-		pp.holdFill = true;
+		if ( pp != null )
+			pp.holdFill = true;
 		BoardSpot bsFrom = hitInfo.m_bsMergeFrom;
 		puzzle.HoldFill(bsFrom);
 		puzzle.HoldFill(bs);
@@ -553,7 +554,8 @@ public class SPColorBomb : SpecialPiece
 		ppm.destroyedByPieceType = PuzzlePiece.eMatchingPieceType.none;
 		
 		// Pieces will start dropping again
-		pp.holdFill = false;
+		if ( pp != null )
+			pp.holdFill = false;
 		puzzle.ReleaseFill(bsFrom);
 		puzzle.ReleaseFill(bs);
 		waitForTrigger = false;		
