@@ -24,8 +24,7 @@ public class TransactionQueue : ITransactionQueue
     {
         this.coroutines = coroutines;
         queue = new Queue<Transaction>();
-        // This wrapped coroutine is the one Stop checks. Start, however, begins an unwrapped
-        // Process(), so Stop only acts if processCoroutine was started somewhere else.
+        // This wrapped coroutine is the one Start begins and Stop checks.
         processCoroutine = Process().TryCatch( e =>
         {
             Dictionary<string, object> data = new Dictionary<string, object>();
@@ -39,7 +38,7 @@ public class TransactionQueue : ITransactionQueue
 
     public void Start()
     {
-        coroutines.Begin(Process());
+        coroutines.Begin(processCoroutine);
     }
 
     public void Stop()
