@@ -171,6 +171,9 @@ public class UILabelRenderTexture : MonoBehaviour {
 		createdTexture.ReadPixels(new Rect(0, 0, nWidth, nHeight), 0, 0);
 		createdTexture.Apply(true, true);
 		
+		for (int i = 0; i < createdTextures.Count; i++)
+			Destroy(createdTextures[i]);
+		createdTextures.Clear();
 		createdTextures.Add(createdTexture);
 
 		RenderTexture.active = currentRT;
