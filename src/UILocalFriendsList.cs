@@ -1207,9 +1207,9 @@ public class UILocalFriendsList : MonoBehaviour
 	{
 		if (m_PhotoBoothUserType == PhotoBooth.UserType.newfriend)
 		{
-			// If a new friend is not accepted, the placeholder created by StartEditActiveSlot is
-			// removed again.
-			if (e.m_eResult != PhotoboothDoneEvent.Result.Accepted)
+			// If a new friend is neither accepted nor changed, the placeholder created by
+			// StartEditActiveSlot is removed again.
+			if (e.m_eResult != PhotoboothDoneEvent.Result.Accepted && e.m_eResult != PhotoboothDoneEvent.Result.Changed)
 			{
 				zCurrentUser.instance.removeFriend(mEditinguser);
 				zUserManager.instance.removeLocalUser(mEditinguser.localID);
