@@ -88,8 +88,8 @@ public class UIOutOfMoves : MonoBehaviour
 		bool bAcheivedCollectibles = pProgressEvent.collectiblesAchieved;
 
 		// The buy group is hidden when no fail is possible, or on a collectible round whose
-		// collectibles are already achieved. m_ButtonGroup is only assigned in Start, so in Awake
-		// this branch never runs.
+		// collectibles are already achieved. m_ButtonGroup is only assigned in Start, so this
+		// branch never runs here and Start hides the group instead.
 		bool bShowOutOfMovesModal = !bNoMoreMoves && (!pLevelData.isCollectibleRound || !bAcheivedCollectibles);
 		if (!bShowOutOfMovesModal && m_ButtonGroup != null)
 		{
@@ -129,6 +129,10 @@ public class UIOutOfMoves : MonoBehaviour
 		// Leaving this here, but the condition is always false now
 		bool bShowChefShopButton = false;
 		CheckGroup(!bShowChefShopButton, m_DefaultGroup);
+		if (!CanBuyMore() && m_ButtonGroup != null)
+		{
+			UIGlobal.setActiveSafe(m_ButtonGroup.m_GameObject, false);
+		}
 
 		CoinPurchaseProduct coinProduct = CoinPurchaseProducts.instance.getProduct(m_CoinProductID);
 		// Sale setup runs before the button group is filled in, and it sets m_nSaleCost, which
