@@ -64,12 +64,15 @@ public class UIPuzzleSharingHelpReceived : MonoBehaviour
 	}
 
 	private void OnUIMessageEvent(UIMessageEvent e) {
+		if (!e.buttonZ.transform.IsChildOf(transform)) {
+			return;
+		}
 		ProcessMessage(e.buttonZ.m_ClickCommand, e);
 	}
 
 	/// <summary>
-	/// This listens to every UIMessageEvent, so any button with this command accepts this row's
-	/// request.
+	/// This receives only UIMessageEvents from buttons under this row, so only this row's own
+	/// button with this command accepts this row's request.
 	/// </summary>
 	void ProcessMessage(string sMsg,  UIMessageEvent e) {
 		switch(sMsg) {

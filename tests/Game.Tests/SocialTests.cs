@@ -520,4 +520,23 @@ public class SocialTests
 		Assert.True(TestGame.RunUntil(() => TestGame.Server.Parse.Rows("Messages").Single(r => (string)r["objectId"] == sId).ContainsKey("read"), 3f));
 		Assert.Empty(EngineHost.Exceptions);
 	});
+
+	[Fact]
+	public void AcceptingOneFriendsPuzzleHelpLeavesTheOtherInTheInbox() => TestGame.InNewWorld(() =>
+	{
+		FacebookStandIn.AddFriend("400000000000003", "Ann Lee");
+		FacebookStandIn.AddFriend("400000000000004", "Bob Kim");
+		FacebookStandIn.AddRequest("400000000000003", "Help", "{\"gift_beatpuzzle\":99}");
+		FacebookStandIn.AddRequest("400000000000004", "Help", "{\"gift_beatpuzzle\":99}");
+		ConnectAndOpenMap();
+
+		TestGame.Tap("AppRequestsButton");
+		Assert.True(TestGame.RunUntil(() => EngineHost.Find("PuzzleSharingHelpRow(Clone)/AcceptHelpButton") != null, 5f));
+		TestGame.Tap("PuzzleSharingHelpRow(Clone)/AcceptHelpButton");
+
+		Assert.True(TestGame.RunUntil(() => FacebookStandIn.Requests.Count < 2, 3f), "the request was not deleted");
+		TestGame.Run(1f);
+		Assert.Single(FacebookStandIn.Requests);
+		Assert.Empty(EngineHost.Exceptions);
+	});
 }
