@@ -61,13 +61,14 @@ public class UIPuzzleSharingRequestReceived : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Any button with this command launches this row's request, since every UIMessageEvent reaches
-	/// this handler.
+	/// Only a button inside this row with this command launches this row's request, since every
+	/// UIMessageEvent reaches this handler.
 	/// </summary>
 	void ProcessMessage(string sMsg,  UIMessageEvent e) {
 		switch(sMsg) {
 		case "play_shared_puzzle":
-			ZEventSystem.Raise(new PuzzleSharingLaunchPuzzleEvent(m_appRequest));
+			if (e.buttonZ != null && e.buttonZ.transform.IsChildOf(transform))
+				ZEventSystem.Raise(new PuzzleSharingLaunchPuzzleEvent(m_appRequest));
 			break;
 		}
 	}
