@@ -178,10 +178,10 @@ public class UIScorePop : ZPooledGameObject {
 
 		float offSet = 0;
 		// Centres the digits: with 3 quads it shifts by the middle quad's x; with 4 it shifts by
-		// the mean of quads 1 and 2. With no quads, quad 0's x is still read.
+		// the mean of quads 1 and 2. With no quads, no offset is applied.
 		if(numQuads%2 == 1){
 			offSet = quads[numQuads/2].transform.localPosition.x;
-		} else {
+		} else if(numQuads > 0){
 			offSet = quads[numQuads/2].transform.localPosition.x + quads[numQuads/2-1].transform.localPosition.x;
 			offSet /= 2;
 		}
