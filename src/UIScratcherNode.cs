@@ -144,6 +144,7 @@ public class UIScratcherNode : MonoBehaviour
 
 	public void InputStop()
 	{
+		StopLoopingFX ();
 		switch ( m_eState )
 		{
 		case State.Scratching_InBounds:
