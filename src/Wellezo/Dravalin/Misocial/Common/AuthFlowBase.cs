@@ -173,6 +173,10 @@ namespace Wellezo.Dravalin.Misocial.Common {
 				}
 			}
 
+			if (runningLoginAttempts.Count == 0) {
+				src.TrySetResult(true);
+			}
+
 			return src.Task;
 		}
 
