@@ -73,6 +73,7 @@ namespace Wellezo.Dravalin.Misocial.Common {
 
 			isRunning = false;
 			AuthFlow = null;
+			servicesAvailable = false;
 
 			// Tasks handed out earlier keep their state; WaitForServices callers after this wait
 			// on the new source.
@@ -90,12 +91,13 @@ namespace Wellezo.Dravalin.Misocial.Common {
 		private Task Check() {
 			TaskCompletionSource<bool> src = new TaskCompletionSource<bool>();
 
-			// Work is done only while something is logged out; once AllLoggedIn is true, each
-			// check completes at once.
-			if(!AuthFlow.AllLoggedIn) {
+			// Work is done while something is logged out or login/services are not yet reported;
+			// after that, once AllLoggedIn is true, each check completes at once.
+			if(!AuthFlow.AllLoggedIn || !loggedIn || !servicesAvailable) {
 				AuthFlow.ReconnectAll().Callback(reconnectAllTask => {
-					// loggedIn and servicesAvailable only ever become true here, so LoginCompleted
-					// and ServicesAvailable fire at most once per instance.
+					if(AuthFlow == null) { src.SetResult(true); return; }
+					// loggedIn and servicesAvailable only become true here, so LoginCompleted fires
+					// at most once per instance and ServicesAvailable at most once per monitoring session.
 					if(!loggedIn && AuthFlow.AllLoggedIn) {
 						loggedIn = true;
 
