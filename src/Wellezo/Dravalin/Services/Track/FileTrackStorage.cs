@@ -147,7 +147,7 @@ namespace Wellezo.Dravalin.Services.Track
                 string[] fileNames = Directory.GetFiles(path);
                 foreach (string file in fileNames)
                 {
-                    if (!file.Contains("/TrackCalls"))
+                    if (!Path.GetFileName(file).StartsWith("TrackCalls", StringComparison.Ordinal))
                         continue;
                     lines.Clear();
 
