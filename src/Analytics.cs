@@ -313,7 +313,7 @@ public partial class Analytics : MonoBehaviour
 			{ "os", os },
 			{ "os_version", osVersion },
 			{ "app_version", sAppVersion },
-			{ "client_device_ts", System.DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss") },
+			{ "client_device_ts", System.DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) },
 			{ "idfa_android_id", sIDFA_AndroidID },
 		});
 		

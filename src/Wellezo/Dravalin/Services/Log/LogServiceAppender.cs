@@ -90,7 +90,7 @@ namespace Wellezo.Dravalin.Services.Log
 			long occurredAt = TimeUtil.DateTimeToTimestamp(logMessage.TimeOccurred);
 			
 			// Format the date/time in ISO8601.
-			string occurredAtTime = logMessage.TimeOccurred.ToString("yyyy-MM-dd HH:mm:sszzz");
+			string occurredAtTime = logMessage.TimeOccurred.ToString("yyyy-MM-dd HH:mm:sszzz", System.Globalization.CultureInfo.InvariantCulture);
 
 			// Build up the log entries that will be sent to the server.
 			Dictionary<string, string> entry = new Dictionary<string, string> 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Wellezo.Core.Util;
 using Wellezo.Core.JsonUtil;
 using Wellezo.Dravalin.Services.Common;
@@ -110,7 +111,7 @@ namespace Wellezo.Dravalin.Services.Track
             // as given, with no conversion to UTC.
             if (birthdate.HasValue)
             {
-                json.Put("birthdate", birthdate.Value.ToString("yyyy-MM-dd"));
+                json.Put("birthdate", birthdate.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
             }
         }
 
