@@ -74,9 +74,8 @@ namespace WelmeRa
 		{
 			CheckUsage(MethodBase.GetCurrentMethod().Name);
 
-			// Assigns rather than ORs, so clearing an empty table resets an earlier dirty flag to
-			// false.
-			dirty = (m_oHashtable.Count > 0);
+			// ORs rather than assigns, so clearing an empty table keeps an earlier dirty flag.
+			dirty |= (m_oHashtable.Count > 0);
 
 			m_oHashtable.Clear();
 		}
