@@ -94,22 +94,22 @@ public class ZCompression
                     {
                         if (ms_nNative64)
                         {
-                            nCompressedSize = LZ4ps.LZ4Codec.Encode64(pSource, 0, nSourceSize, pCompresseBuffer, nHeaderOffset, nSourceSize - nHeaderOffset);
+                            nCompressedSize = LZ4ps.LZ4Codec.Encode64(pSource, 0, nSourceSize, pCompresseBuffer, nHeaderOffset, nMaxOutputLength - nHeaderOffset);
                         }
                         else
                         {
-                            nCompressedSize = LZ4ps.LZ4Codec.Encode32(pSource, 0, nSourceSize, pCompresseBuffer, nHeaderOffset, nSourceSize - nHeaderOffset);
+                            nCompressedSize = LZ4ps.LZ4Codec.Encode32(pSource, 0, nSourceSize, pCompresseBuffer, nHeaderOffset, nMaxOutputLength - nHeaderOffset);
                         }
                     }
                     else // LZ4HC
                     {
                         if (ms_nNative64)
                         {
-                            nCompressedSize = LZ4ps.LZ4Codec.Encode64HC(pSource, 0, nSourceSize, pCompresseBuffer, nHeaderOffset, nSourceSize - nHeaderOffset);
+                            nCompressedSize = LZ4ps.LZ4Codec.Encode64HC(pSource, 0, nSourceSize, pCompresseBuffer, nHeaderOffset, nMaxOutputLength - nHeaderOffset);
                         }
                         else
                         {
-                            nCompressedSize = LZ4ps.LZ4Codec.Encode32HC(pSource, 0, nSourceSize, pCompresseBuffer, nHeaderOffset, nSourceSize - nHeaderOffset);
+                            nCompressedSize = LZ4ps.LZ4Codec.Encode32HC(pSource, 0, nSourceSize, pCompresseBuffer, nHeaderOffset, nMaxOutputLength - nHeaderOffset);
                         }
                     }
 
@@ -246,7 +246,16 @@ public class ZCompression
 
                         using (var zip = new GZipStream(ms, CompressionMode.Decompress))
                         {
-                            zip.Read(pDecompressBuffer, 0, expectedLength);
+                            int nTotalRead = 0;
+                            while (nTotalRead < expectedLength)
+                            {
+                                int nRead = zip.Read(pDecompressBuffer, nTotalRead, expectedLength - nTotalRead);
+                                if (nRead <= 0)
+                                {
+                                    break;
+                                }
+                                nTotalRead += nRead;
+                            }
                         }
                     }
                     finally
