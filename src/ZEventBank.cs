@@ -42,7 +42,23 @@ public class ZEventBank
     }
 
     /// Add/Remove
-    ~ZEventBank() { RemoveAll(); }
+    // Finalizers run on another thread, so the listeners are queued and unregistered on the next main-thread call.
+    ~ZEventBank()
+    {
+        if ( isValid ) {
+            lock ( pendingRemovals ) {
+                foreach ( ListenerSet l in listeners ) { pendingRemovals.Enqueue( l ); }
+            }
+        }
+        listeners = null;
+    }
+    private static readonly Queue<ListenerSet> pendingRemovals = new Queue<ListenerSet>();
+    private static void FlushPendingRemovals()
+    {
+        lock ( pendingRemovals ) {
+            while ( pendingRemovals.Count > 0 ) { ZEventSystem.RemoveListener( pendingRemovals.Dequeue() ); }
+        }
+    }
 	/// <summary>
 	/// Lets a caller toggle subscriptions with one flag.
 	/// </summary>
@@ -52,6 +68,7 @@ public class ZEventBank
 	}
 	public void Add( params ListenerSet[] eventListeners )
 	{
+		FlushPendingRemovals();
 		// Every given listener is registered with ZEventSystem, even one already in this bank.
 		if ( isValid ) { listeners.UnionWith( eventListeners ); }
 		else { listeners = new HashSet<ListenerSet>( eventListeners ); }
@@ -60,6 +77,7 @@ public class ZEventBank
 	}
 	public void Remove( params ListenerSet[] eventListeners )
 	{
+		FlushPendingRemovals();
 		if ( isValid ) {
 			foreach ( ListenerSet l in eventListeners ) {
 				// Only listeners this bank holds are unregistered, so removing an unknown one does
@@ -78,6 +96,7 @@ public class ZEventBank
 	/// Start/Stop
 	public void StartAll()
 	{
+		FlushPendingRemovals();
 		if ( isValid )
 		{
 			foreach ( ListenerSet l in listeners ) {
@@ -87,6 +106,7 @@ public class ZEventBank
 	}
 	public void StopAll()
 	{
+		FlushPendingRemovals();
 		if ( isValid )
 		{
 			foreach ( ListenerSet l in listeners ) {
