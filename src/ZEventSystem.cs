@@ -74,6 +74,7 @@ public static class ZEventSystem
 		if ( e == null ) return;
 		
 		ms_nPost++;
+		try {
 
 		// Special cases for changed delegates
 		Dictionary<Delegate, bool> cDict;
@@ -112,6 +113,7 @@ public static class ZEventSystem
 			}
 		}
 		
+		} finally {
 		// exit post
 		if ( --ms_nPost == 0 )
 		{
@@ -124,6 +126,7 @@ public static class ZEventSystem
 				}
 			}
 			ms_Posts.Clear();
+		}
 		}
 	}
 	/// <summary>

@@ -15,4 +15,21 @@ public class BootTests
 		Assert.Equal("French", Localization.language);
 		Assert.Empty(EngineHost.Exceptions);
 	});
+
+	class Heard : ZGameEvent {}
+	class Thrown : ZGameEvent {}
+
+	[Fact]
+	public void AListenerThatThrowsLeavesTheEventSystemWorking() => TestGame.InNewWorld(() =>
+	{
+		int nHeard = 0;
+		ZEventBank bank = new ZEventBank(ZEventBank.Listener<Heard>(e => nHeard++));
+		ZEventSystem.AddListener<Thrown>(e => throw new System.InvalidOperationException());
+		Assert.ThrowsAny<System.Exception>(() => ZEventSystem.Raise(new Thrown()));
+
+		bank.StopAll();
+		bank.StartAll();
+		ZEventSystem.Raise(new Heard());
+		Assert.Equal(1, nHeard);
+	});
 }
