@@ -373,14 +373,16 @@ public static class ZFacebook
 			if (Time.realtimeSinceStartup >= ms_fEndTime)
 			{
 				// Setting this before the callback runs makes a late SDK answer be swallowed in
-				// Callback. ms_bBusy stays true until the SDK answers.
+				// Callback while no new call has started. ms_bBusy is released so later calls can run.
 				ms_bTimedOut = true;
+				ms_bBusy = false;
 				UnregisterProcess();
-                if (ms_pfnCallback != null)
+				Action<FacebookResult> pfnToCall = ms_pfnCallback;
+				ms_pfnCallback = null;
+                if (pfnToCall != null)
 				{
                     FacebookResult err = new FacebookResult(new FBError("timed out!"));
-                    ms_pfnCallback(err);
-                    ms_pfnCallback = null;
+                    pfnToCall(err);
 				}
 			}
 		}
