@@ -100,9 +100,11 @@ public class ZHTTPRequest : MonoBehaviour
 
         public void Send()
         {
-            // Queued before the HTTP request exists, so Update must run on the same thread as
-            // Send, or Process may see a null request.
-            AddRequest( this );
+            // Results of any earlier send are cleared so a reused request starts fresh.
+            this.IsDone = false;
+            this.IsCanceled = false;
+            this.Error = null;
+            this.Result = null;
 
             // Append params to URL
             string sUrl = this.Url;
@@ -115,6 +117,9 @@ public class ZHTTPRequest : MonoBehaviour
             m_oStopwatch.Reset();
             m_oStopwatch.Start();
             Send( sUrl );
+
+            // Queued only after the HTTP request exists, so Process never sees a null request.
+            AddRequest( this );
         }
 
         private void Send( string sFullUrl )
