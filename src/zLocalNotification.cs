@@ -583,9 +583,10 @@ public class zLocalNotification : MonoBehaviour
 			return nCompare;
 		} );
 		
-		// The list is sorted ascending by event, then fire date, then match priority, so the last
-		// entry holds the highest priority of its run and seeds the backward walk.
+		// The list is sorted ascending by event, then fire date, then match priority, and the last
+		// entry seeds the backward walk.
 		PotentialNotificationData pPriorData = m_pPotentialNotificationList.Last(0);
+		int nPriorIndex = m_pPotentialNotificationList.Count-1;
 		Notification.eEvent nPriorEvent = pPriorData.m_pNotification.m_Event;
 		DateTime oPriorFireDate = pPriorData.m_oFireDate;
 		Notification pPriorNotification = pPriorData.m_pNotification;
@@ -614,10 +615,21 @@ public class zLocalNotification : MonoBehaviour
 				{
 					zLocalNotification.DebugLog( string.Format( "Excluded notification '{0}' due to lower event match priority. Overriden by notification '{1}'", pCurrentData.m_pNotification.m_ID, pPriorNotification.m_ID ) );
 					m_pPotentialNotificationList.RemoveAt( i );
+					nPriorIndex--;
+				}
+				else if (pCurrentData.m_pNotification.m_EventMatchPriority > nPriorEventMatchPriority)
+				{
+					zLocalNotification.DebugLog( string.Format( "Excluded notification '{0}' due to lower event match priority. Overriden by notification '{1}'", pPriorNotification.m_ID, pCurrentData.m_pNotification.m_ID ) );
+					m_pPotentialNotificationList.RemoveAt( nPriorIndex );
+					nPriorIndex = i;
+					oPriorFireDate = pCurrentData.m_oFireDate;
+					pPriorNotification = pCurrentData.m_pNotification;
+					nPriorEventMatchPriority = pPriorNotification.m_EventMatchPriority;
 				}
 			}
 			else
 			{
+				nPriorIndex = i;
 				nPriorEvent = pCurrentData.m_pNotification.m_Event;
 				oPriorFireDate = pCurrentData.m_oFireDate;
 				pPriorNotification = pCurrentData.m_pNotification;
