@@ -77,7 +77,7 @@ public class ZHTTPRequest : MonoBehaviour
                 m_oParams = new ArrayList();
             }
             
-            string str = oValue.ToString();
+            string str = System.Convert.ToString( oValue, System.Globalization.CultureInfo.InvariantCulture );
             str = WWW.EscapeURL( str );
             m_oParams.Add( sKey + "=" + str );
         }

@@ -249,8 +249,7 @@ public class zNanigansWebClient : MonoBehaviour
 		Dictionary<string, object> oDict = new Dictionary<string, object>();
 		oDict.Add("type", "visit");
 		oDict.Add("name", "dau");
-		// m_sCustomerID may be null here; the only caller checks it first, because CreateURL calls
-		// ToString on every value.
+		// m_sCustomerID may be null here; the only caller checks it first.
 		oDict.Add("user_id", m_sCustomerID);
 
 		return CreateURL(oDict);
@@ -258,10 +257,14 @@ public class zNanigansWebClient : MonoBehaviour
 	
 	private string GetCommonUrlPrefix()
 	{
+		if (string.IsNullOrEmpty(ZFacebook.AppId))
+		{
+			return BASE_URL + "?" + "fb_app_id=" + ZFacebook.AppId + "&" + "app_id=" + m_ApplicationID;
+		}
 		if (m_sCommonUrlPrefix == null)
 		{
 			// Built once and cached, so a change to ZFacebook.AppId or m_ApplicationID after the
-			// first URL is not picked up.
+			// first URL with an app id is not picked up.
 			m_sCommonUrlPrefix = BASE_URL + "?" + "fb_app_id=" + ZFacebook.AppId + "&" + "app_id=" + m_ApplicationID;
 		}
 		return m_sCommonUrlPrefix;
@@ -286,7 +289,7 @@ public class zNanigansWebClient : MonoBehaviour
 			sb.Append ("=");
 			// Values are URL-escaped but keys and the advertising ID are appended raw, so keys
 			// must stay URL-safe.
-			sb.Append (WWW.EscapeURL(oPair.Value.ToString()));
+			sb.Append (WWW.EscapeURL(Convert.ToString(oPair.Value, System.Globalization.CultureInfo.InvariantCulture)));
 		}
 	
 		return sb.ToString();
@@ -523,10 +526,7 @@ public class zNanigansWebClient : MonoBehaviour
 				LocalSaveData.setString(eventNameKey, s);
 			}
 						
-			if (m_PendingEvents.Count > 0)
-			{
-				LocalSaveData.save();
-			}
+			LocalSaveData.save();
 			
 			// Clearing right after saving keeps the saved copy as the only copy until LoadEvents
 			// reads it back.
