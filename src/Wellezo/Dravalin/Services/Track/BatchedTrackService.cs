@@ -67,8 +67,8 @@ namespace Wellezo.Dravalin.Services.Track
             this.highPriorityBatcher.OnBeforeBatch += HandleOnBeforeBatch;
             this.highPriorityBatcher.OnJobDropped += HandleOnJobDropped;
 
-            // Handlers are attached before Init, so calls that Init loads are not missed, and they
-            // are fed back without being stored again.
+            // Handlers are attached before Init, so calls that Init loads are not missed; they are
+            // stored again, as the file storage deletes what it loads.
             this.normalPriorityStorage.OnTrackCallsLoaded += HandleTrackCallsLoaded;
             this.highPriorityStorage.OnTrackCallsLoaded += HandleTrackCallsLoaded;
             // Init runs after both batchers and the priority predicate are set, because loaded
@@ -438,8 +438,6 @@ namespace Wellezo.Dravalin.Services.Track
                 if (checkHighPriority(call))
                 {
                     this.highPriorityBatcher.Add(call);
-                    // store is false only for calls that storage has just reloaded, so they are
-                    // not written back a second time.
                     if (store)
                     {
                         this.highPriorityStorage.Store(call);
