@@ -4,7 +4,7 @@ using StandIn;
 using UnityEngine;
 using Xunit;
 
-// Job 11: the rewarded video the out-of-lives popup offers and the interstitial after a lost
+// The rewarded video the out-of-lives popup offers and the interstitial after a lost
 // level's last life, through AdSystemGame and the AppLovin stand-in.
 public class AdsTests
 {

@@ -3,7 +3,7 @@ using zFriendFlix.Data.Models;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Job 17: the chef shop and outfits.</summary>
+/// <summary>The chef shop and outfits.</summary>
 public class ChefShopTests
 {
 	static string Label(string path)

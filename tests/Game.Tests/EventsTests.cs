@@ -5,7 +5,7 @@ using StandIn;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 15 (live game events) and 16 (the daily scratcher).</summary>
+/// <summary>Live game events and the daily scratcher.</summary>
 public class EventsTests
 {
 	internal static void BootToMap()

@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Jobs 6-8: the map (levels, unlocks, map rewards, event maps), the screens before and after a level,
+/// The map (levels, unlocks, map rewards, event maps), the screens before and after a level,
 /// and lives.
 /// </summary>
 public class MapTests
@@ -53,7 +53,7 @@ public class MapTests
 		TestGame.Tap("QuitConfirm(Clone)/" + sChoice + "/ConfirmButton");
 	}
 
-	//// Job 6: the map ////
+	//// The map ////
 
 	[Fact]
 	public void ALevelChosenOnTheMapOpensItsPreGameAndPlayStartsIt()
@@ -180,7 +180,7 @@ public class MapTests
 		});
 	}
 
-	//// Job 7: before and after a level ////
+	//// Before and after a level ////
 
 	[Fact]
 	public void AWonLevelShowsItsStarsAndScoreAndTheMapOpensTheNext()
@@ -264,7 +264,7 @@ public class MapTests
 		});
 	}
 
-	//// Job 8: lives ////
+	//// Lives ////
 
 	[Fact]
 	public void QuittingALevelCostsALife()

@@ -8,7 +8,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Jobs 28-35: languages and dynamic strings, cross promotion, support, achievements, the debug menu, CDN
+/// Languages and dynamic strings, cross promotion, support, achievements, the debug menu, CDN
 /// content updates, the app update prompt and the first level's tutorial.
 /// </summary>
 public class MiscTests

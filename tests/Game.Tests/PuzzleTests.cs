@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Jobs 2-5: a puzzle level played through the game's own Puzzle (swaps, matches, refills, moves, score),
+/// A puzzle level played through the game's own Puzzle (swaps, matches, refills, moves, score),
 /// buying extra moves with coins when out of moves, boosters, and the level goals.
 /// </summary>
 public class PuzzleTests
@@ -53,7 +53,7 @@ public class PuzzleTests
 		return go != null ? go.GetComponent<UILabel>().text : null;
 	}
 
-	//// Job 2 (issue 8): a level played through the game's own Puzzle ////
+	//// A level played through the game's own Puzzle ////
 
 	[Fact]
 	public void ALegalSwapMatchesClearsRefillsAndCostsAMoveAnIllegalSwapIsRefused() => TestGame.InNewWorld(() =>
@@ -127,7 +127,7 @@ public class PuzzleTests
 		Assert.All(p.hintManager.subtleHintGroup, pp => Assert.Equal(ppMove.m_MatchingPieceType, pp.m_MatchingPieceType));
 	});
 
-	//// Job 5: out of moves, extra moves for coins ////
+	//// Out of moves, extra moves for coins ////
 
 	/// <summary>
 	/// The last move spent opens the out-of-moves offer: the intro product (5 coins) to a player who never bought it
@@ -197,7 +197,7 @@ public class PuzzleTests
 		}
 	});
 
-	//// Job 4: boosters ////
+	//// Boosters ////
 
 	/// <summary>
 	/// An in-game hammer from the HUD (unlocked by level 1, which introduces it): one the player has none of is bought first (its product's
@@ -277,7 +277,7 @@ public class PuzzleTests
 		Assert.True(TestGame.RunUntil(() => inv.unlocked && inv.available == 3, 5f), "the start bomb was not unlocked");
 	});
 
-	//// Job 3: level goals ////
+	//// Level goals ////
 
 	/// <summary>
 	/// A goal level counts what its moves collect, on the HUD too: the jelly under a match (level 2), the pieces a

@@ -9,12 +9,12 @@ using Xunit;
 using zFriendFlix.Data.Models;
 
 /// <summary>
-/// Jobs 18-21: the photo booth and screenshot sharing, cutscenes and the title animation, local
+/// The photo booth and screenshot sharing, cutscenes and the title animation, local
 /// notifications and their settings, music and sound effects.
 /// </summary>
 public class ScenesTests
 {
-	//// Cutscenes and the title animation (job 19) ////
+	//// Cutscenes and the title animation ////
 
 	[Fact]
 	public void TheTitleAnimationBuildsThePlayersOwnChef()
@@ -98,7 +98,7 @@ public class ScenesTests
 		});
 	}
 
-	//// The photo booth and sharing (job 18) ////
+	//// The photo booth and sharing ////
 
 	// The booth opens on the cutscene clip's event.
 	[Fact]
@@ -185,7 +185,7 @@ public class ScenesTests
 		});
 	}
 
-	//// Local notifications and their settings (job 20) ////
+	//// Local notifications and their settings ////
 
 	[Fact]
 	public void PausingSchedulesLocalNotificationsAndResumingCancelsThem()
@@ -278,7 +278,7 @@ public class ScenesTests
 		});
 	}
 
-	//// Music and sound effects (job 21) ////
+	//// Music and sound effects ////
 
 	// Map music on the title, puzzle music in the level; the pause menu's settings switch the music off and on.
 	[Fact]

@@ -8,7 +8,7 @@ using Xunit;
 
 /// <summary>
 /// Facebook friends on the map and in the stats, invites, the inbox of app requests and gifts, and
-/// puzzle sharing (jobs 12-14): each test fills the Facebook stand-in's graph (and the cloud rows
+/// puzzle sharing: each test fills the Facebook stand-in's graph (and the cloud rows
 /// the game reads) with its own friends, then connects from the title screen.
 /// </summary>
 public class SocialTests
@@ -55,7 +55,7 @@ public class SocialTests
 			{ "fbid", sFacebookID }, { "zid", "zid" + sFacebookID }, { "data", sDataJson }, { "savedTicks", nTicks } });
 	}
 
-	//// Job 12: Facebook connect, friends on the map and in stats ////
+	//// Facebook connect, friends on the map and in stats ////
 
 	[Fact]
 	public void ConnectingShowsAPlayingFriendOnTheMap() => TestGame.InNewWorld(() =>
@@ -309,7 +309,7 @@ public class SocialTests
 		Assert.Empty(EngineHost.Exceptions);
 	});
 
-	//// Job 13: invites, app requests, gifts ////
+	//// Invites, app requests, gifts ////
 
 	[Fact]
 	public void InviteSendsAnAppRequestToTheFriendsLeftSelected() => TestGame.InNewWorld(() =>
@@ -416,7 +416,7 @@ public class SocialTests
 		Assert.Empty(EngineHost.Exceptions);
 	});
 
-	//// Job 14: puzzle sharing ////
+	//// Puzzle sharing ////
 
 	[Fact]
 	public void FailingOnTheLastLifeAsksFriendsToBeatTheLevel() => TestGame.InNewWorld(() =>

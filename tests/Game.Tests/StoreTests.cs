@@ -4,7 +4,7 @@ using StandIn.Billing;
 using UnityEngine;
 using Xunit;
 
-// Jobs 9 and 10: the coin store and in-app purchases, the store's special offer, dynamic sales.
+// The coin store and in-app purchases, the store's special offer, dynamic sales.
 public class StoreTests
 {
 	const string FirstPack = "CoinStore(Clone)/Ready/ScrollView/Grid/000";
@@ -102,7 +102,7 @@ public class StoreTests
 		Assert.False(zFriendFlixUser.isSpender(zCurrentUser.instance));
 	});
 
-	// Job 10: once the player has bought, the store shows a special offer; its gifts come with its
+	// Once the player has bought, the store shows a special offer; its gifts come with its
 	// coins, each as often as the offer allows.
 	[Fact]
 	public void ASpendersSpecialOfferGivesItsGiftsOnceAndItsCoinsEachTime() => TestGame.InNewWorld(() =>
@@ -132,7 +132,7 @@ public class StoreTests
 		Assert.Equal(nGifts + gift.m_Quantity, zCurrentUser.instance.getInt(sInventory, 0));
 	});
 
-	// Job 10: the starter pack, offered at a level's end of moves from the level the game config
+	// The starter pack, offered at a level's end of moves from the level the game config
 	// names (StarterPackMinLevel, default 6; a server experiment lowers it so that a short test
 	// reaches it), once in StarterPackTimeHours (48).
 	static void OutOfMovesWithStarterPackFrom(int nMinLevel, int nHoursSinceShown, System.Action then)
@@ -180,7 +180,7 @@ public class StoreTests
 		});
 	});
 
-	// Job 10: a dynamic sale. Its file comes from the CDN (compressed JSON); sales are offered from the
+	// A dynamic sale. Its file comes from the CDN (compressed JSON); sales are offered from the
 	// level the game config names (DynamicSalesRequiredLevel, default 13; a server experiment sets it).
 	static void OnMapWithSale(string sDates, int nRequiredLevel, System.Action then)
 	{
