@@ -197,7 +197,7 @@ public class AdSystemGame : MonoBehaviour
     {
         RenrobexPlugin.StartKeepAliveService();
         if (m_Dimmer != null)
-            m_oDimmerInstance = (GameObject)Instantiate(m_Dimmer);
+            m_oDimmerInstance = Instantiate(m_Dimmer);
         Analytics.Ad(Analytics.eAdAction.show, oSession.Type.ToString(), oSession.ProviderName);
         LocalSaveData.addInt("AdsShownCounter", 1);
         // Scaled time freezes during the ad. OnAdEnded restores it to 1, not to any earlier value.

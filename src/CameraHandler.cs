@@ -305,7 +305,7 @@ public class CameraHandler : MonoBehaviour
         bool flag = this.UpdateCameraPosition(this.m_PrevScreenPos, this.m_NewScreenPos, num);
         if (flag)
         {
-            Map.Get.CalcViewSections((this.m_newDeltaPos > 0f) ? true : false);
+            Map.Get.CalcViewSections(this.m_newDeltaPos > 0f);
         }
         // m_isFirstMovement only forces the single Update after a reposition.
         this.m_isFirstMovement = false;

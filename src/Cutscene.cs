@@ -460,7 +460,7 @@ public class Cutscene : MonoBehaviour
     {
         // The Unity null check also skips destroyed objects. The work function runs on a parent
         // before its children.
-        bool bExists = gameObject ? true : false;
+        bool bExists = gameObject;
         if (bExists)
         {
             workFunction(gameObject);

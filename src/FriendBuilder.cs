@@ -546,7 +546,7 @@ public class FriendBuilder : MonoBehaviour
 		foreach (ActorAnimatorParam param in m_BoolAnimatorParams)
 		{
 			// Any nonzero value counts as true, e.g. 0.5.
-			actor.ParamSet(param.parameter, param.value == 0 ? false : true);
+			actor.ParamSet(param.parameter, param.value != 0);
 		}
 		foreach (ActorAnimatorParam param in m_FloatAnimatorParams)
 		{

@@ -279,7 +279,7 @@ public class Game : MonoBehaviour
 			puzzleContext = null;
 		if (oPrefab != null)
 		{
-			m_StateObject = (GameObject)Instantiate(oPrefab, transform);
+			m_StateObject = Instantiate(oPrefab, transform);
 			m_StateObject.name = oPrefab.name;
 		}
 		m_bChanging = false;

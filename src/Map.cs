@@ -258,7 +258,7 @@ public class Map : MonoBehaviour
 		GameObject oPrefab = Prefabber.LoadGameObject(levels.puzzleLevelSets[nChapter].m_LevelSetResources + "/" + m_SectionPrefabName);
 		if (oPrefab == null)
 			return false;
-		GameObject oSection = (GameObject)Instantiate(oPrefab, m_Chapters);
+		GameObject oSection = Instantiate(oPrefab, m_Chapters);
 		oSection.transform.localPosition = new Vector3(0f, nChapter * m_SectionHeight, 0f);
 		SectionData oData = new SectionData();
 		oData.nChapter = nChapter;

@@ -215,7 +215,7 @@ public static class SaveGame
             case ESystemValueTypes.eSVTbool:
             {
                 // Reads one byte; any value other than zero counts as true.
-                bool bValue = ( ( aData[nOffset] != 0x0 ) ? true : false );
+                bool bValue = ( aData[nOffset] != 0x0 );
                 return bValue;
             }
 
