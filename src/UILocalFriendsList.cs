@@ -251,11 +251,9 @@ public class UILocalFriendsList : MonoBehaviour
 				}
 				continue;
 			}
-			string @string;
 			// A story-character slot keeps its user only if that user has a saved cutscene
 			// character type; otherwise the user is deleted when the screen is destroyed.
-			bool flag = !((@string = user.getString("CutsceneCharacterType", string.Empty)) == string.Empty);
-			if (!flag)
+			if (user.getString("CutsceneCharacterType", string.Empty) == string.Empty)
 			{
 				deleteFriend(user);
 				m_StagingSlots[key].m_pAvatar.user = null;
@@ -271,25 +269,25 @@ public class UILocalFriendsList : MonoBehaviour
 	private void CreateLocalFriendShareObjects()
 	{
 		int index = UnityEngine.Random.Range(0, m_LocalFriendSharePrefabs.Count);
-		GameObject gameObject = m_LocalFriendSharePrefabs[index];
+		GameObject oSharePrefab = m_LocalFriendSharePrefabs[index];
 		ShareScreenshotHelper shareScreenshotHelper = null;
 		GameObject commonScenePrefab = IntermittentShareManager.instance.GetCommonScenePrefab();
 		if (commonScenePrefab != null)
 		{
-			GameObject item = Prefabber.Build(commonScenePrefab, null, false);
-			m_ShareObjects.Add(item);
+			GameObject oCommonScene = Prefabber.Build(commonScenePrefab, null, false);
+			m_ShareObjects.Add(oCommonScene);
 			if (shareScreenshotHelper == null)
 			{
-				shareScreenshotHelper = item.GetComponent<ShareScreenshotHelper>();
+				shareScreenshotHelper = oCommonScene.GetComponent<ShareScreenshotHelper>();
 			}
 		}
-		if (gameObject != null)
+		if (oSharePrefab != null)
 		{
-			GameObject item2 = Prefabber.Build(gameObject, null, false);
-			m_ShareObjects.Add(item2);
+			GameObject oShareScene = Prefabber.Build(oSharePrefab, null, false);
+			m_ShareObjects.Add(oShareScene);
 			if (shareScreenshotHelper == null)
 			{
-				shareScreenshotHelper = item2.GetComponent<ShareScreenshotHelper>();
+				shareScreenshotHelper = oShareScene.GetComponent<ShareScreenshotHelper>();
 			}
 		}
 		// This requires a ShareScreenshotHelper on the common scene prefab or the chosen share
@@ -298,14 +296,14 @@ public class UILocalFriendsList : MonoBehaviour
 		GameObject commonUIPrefab = IntermittentShareManager.instance.GetCommonUIPrefab();
 		if (commonUIPrefab != null)
 		{
-			GameObject item3 = UIPrefabber.Build(commonUIPrefab);
-			m_ShareObjects.Add(item3);
+			GameObject oCommonUI = UIPrefabber.Build(commonUIPrefab);
+			m_ShareObjects.Add(oCommonUI);
 			if (shareScreenshotHelper != null)
 			{
-				UIShare component = item3.GetComponent<UIShare>();
-				component.m_ShareType = UIShare.ShareType.PhotoOp;
-				component.m_ShareName = gameObject.name;
-				component.SetupWithHelper(shareScreenshotHelper);
+				UIShare pShare = oCommonUI.GetComponent<UIShare>();
+				pShare.m_ShareType = UIShare.ShareType.PhotoOp;
+				pShare.m_ShareName = oSharePrefab.name;
+				pShare.SetupWithHelper(shareScreenshotHelper);
 			}
 		}
 	}
@@ -315,11 +313,11 @@ public class UILocalFriendsList : MonoBehaviour
 		if (m_Flash != null)
 		{
 			m_Flash.SetActive(true);
-			UITweener component = m_Flash.GetComponent<UITweener>();
-			if (component != null)
+			UITweener pTweener = m_Flash.GetComponent<UITweener>();
+			if (pTweener != null)
 			{
-				component.ResetToBeginning();
-				component.PlayForward();
+				pTweener.ResetToBeginning();
+				pTweener.PlayForward();
 			}
 		}
 	}
@@ -343,11 +341,11 @@ public class UILocalFriendsList : MonoBehaviour
 	{
 		if (m_CurPopupInstance != null)
 		{
-			UIGlobal instance = UIGlobal.instance;
-			if (instance != null)
+			UIGlobal pGlobal = UIGlobal.instance;
+			if (pGlobal != null)
 			{
-				instance.removeModalDialog(m_CurPopupInstance, false);
-				instance.popPopup(bPlayAnim);
+				pGlobal.removeModalDialog(m_CurPopupInstance, false);
+				pGlobal.popPopup(bPlayAnim);
 			}
 			if (!bPlayAnim)
 			{
@@ -368,11 +366,9 @@ public class UILocalFriendsList : MonoBehaviour
 		// background friends, slot 0 sits one X offset right of the first friend anchor and slot 4
 		// sits five offsets right.
 		index = ((index != m_FacebookPosition) ? (index + 1) : 0);
-		Vector3 position = m_FirstFriend.transform.position;
 		// Z also steps per column, so later columns sit slightly further back (0.05 per column by
 		// default) and overlapping avatars sort predictably.
-		Vector3 position2 = new Vector3(position.x + (float)index * m_FriendXOffset, m_FirstFriend.transform.position.y, m_FirstFriend.transform.position.z + (float)index * m_FriendZOffset);
-		return position2;
+		return new Vector3(m_FirstFriend.transform.position.x + index * m_FriendXOffset, m_FirstFriend.transform.position.y, m_FirstFriend.transform.position.z + index * m_FriendZOffset);
 	}
 
 	private void replaceFriendInPrimary()
@@ -395,74 +391,70 @@ public class UILocalFriendsList : MonoBehaviour
 			break;
 		}
 		pAvatar.avatar.transform.position = getPositionForIndex(-1);
-		UIButtonZ[] componentsInChildren = pAvatar.avatar.GetComponentsInChildren<UIButtonZ>();
-		foreach (UIButtonZ uIButtonZ in componentsInChildren)
+		foreach (UIButtonZ pButton in pAvatar.avatar.GetComponentsInChildren<UIButtonZ>())
 		{
-			uIButtonZ.m_IntData = m_ActiveSlot.m_pAvatar.index;
-			uIButtonZ.m_Owner = base.gameObject;
+			pButton.m_IntData = m_ActiveSlot.m_pAvatar.index;
+			pButton.m_Owner = base.gameObject;
 		}
 		UpdateRenderQueueForAvatar(pAvatar.avatar);
 	}
 
 	private void buildFriend(int i)
 	{
-		int i2 = i;
-		GameObject gameObject = null;
-		GameObject gameObject2 = null;
+		GameObject oCameraIcon = null;
 		CharacterType characterType = CharacterType.None;
-		gameObject2 = NGUITools.AddChild(m_FriendsParent, m_CharacterAvatarPrefabs[CharacterType.None]);
-		FriendBuilder componentInChildren = gameObject2.GetComponentInChildren<FriendBuilder>();
-		if (componentInChildren != null)
+		GameObject oAvatar = NGUITools.AddChild(m_FriendsParent, m_CharacterAvatarPrefabs[CharacterType.None]);
+		FriendBuilder pFriendBuilder = oAvatar.GetComponentInChildren<FriendBuilder>();
+		if (pFriendBuilder != null)
 		{
 			// Slots at or above backgroundFriendCount are story characters, in the order they were
 			// unlocked; lower slots are plain local friends.
 			if (i >= backgroundFriendCount)
 			{
 				characterType = nonChefStoryCharacterOrder[i - backgroundFriendCount];
-				componentInChildren.m_CutsceneCharacterType = characterType;
-				componentInChildren.m_HeadAccessory = HeadBase.eHeadAccesories.cutscene_character;
+				pFriendBuilder.m_CutsceneCharacterType = characterType;
+				pFriendBuilder.m_HeadAccessory = HeadBase.eHeadAccesories.cutscene_character;
 			}
 			if (i < m_ExistingLocalFriendAvatars.Count)
 			{
 				// Only the first m_ExistingLocalFriendAvatars.Count slots have a saved friend; the
 				// rest are built blank.
-				componentInChildren.m_ForceLocalFriendIndex = m_ExistingLocalFriendAvatars[i].getInt("LocalFriendSlotIndex", -1);
+				pFriendBuilder.m_ForceLocalFriendIndex = m_ExistingLocalFriendAvatars[i].getInt("LocalFriendSlotIndex", -1);
 			}
-			componentInChildren.m_Counter = i;
-			componentInChildren.BuildFriend(null);
+			pFriendBuilder.m_Counter = i;
+			pFriendBuilder.BuildFriend(null);
             // Only plain friend slots get the camera icon. Its scale is the inverse of the head's
             // scale, so it keeps its authored size whatever the head scale is.
             if (i < backgroundFriendCount)
             {
-                Transform transform = gameObject2.GetComponentInChildren<UserHead>().transform;
-                gameObject = Prefabber.Build(m_CameraIcon, transform);
-                gameObject.transform.localScale = new Vector3(1f / transform.localScale.x, 1f / transform.localScale.y, 1f / transform.localScale.z);
+                Transform pHead = oAvatar.GetComponentInChildren<UserHead>().transform;
+                oCameraIcon = Prefabber.Build(m_CameraIcon, pHead);
+                oCameraIcon.transform.localScale = new Vector3(1f / pHead.localScale.x, 1f / pHead.localScale.y, 1f / pHead.localScale.z);
             }
 		}
-		gameObject2.transform.position = getPositionForIndex(i);
-		UIButtonZ[] componentsInChildren = gameObject2.GetComponentsInChildren<UIButtonZ>();
-		foreach (UIButtonZ uIButtonZ in componentsInChildren)
+		oAvatar.transform.position = getPositionForIndex(i);
+		foreach (UIButtonZ pButton in oAvatar.GetComponentsInChildren<UIButtonZ>())
 		{
-			uIButtonZ.m_IntData = i2;
-			uIButtonZ.m_Owner = base.gameObject;
+			pButton.m_IntData = i;
+			pButton.m_Owner = base.gameObject;
 		}
 		// Rebuilding replaces the slot entry, so any earlier StagingSlot for this index, and the
 		// transform it recorded, is dropped.
-		m_StagingSlots[i] = new StagingSlot(new LocalFriendAvatar(gameObject2, i, characterType));
-		m_StagingSlots[i].m_pAvatar.m_CameraInstance = gameObject;
+		m_StagingSlots[i] = new StagingSlot(new LocalFriendAvatar(oAvatar, i, characterType));
+		m_StagingSlots[i].m_pAvatar.m_CameraInstance = oCameraIcon;
 		if (i < m_ExistingLocalFriendAvatars.Count)
 		{
 			m_StagingSlots[i].m_pAvatar.user = m_ExistingLocalFriendAvatars[i];
 		}
-		UpdateRenderQueueForAvatar(gameObject2);
+		UpdateRenderQueueForAvatar(oAvatar);
 	}
 
 	private void UpdateRenderQueueForAvatar(GameObject pAvatar)
 	{
-		RenderQueueOverride component = pAvatar.transform.parent.gameObject.GetComponent<RenderQueueOverride>();
-		if (component != null)
+		RenderQueueOverride pOverride = pAvatar.transform.parent.gameObject.GetComponent<RenderQueueOverride>();
+		if (pOverride != null)
 		{
-			component.ForceUpdate();
+			pOverride.ForceUpdate();
 		}
 	}
 
@@ -474,57 +466,55 @@ public class UILocalFriendsList : MonoBehaviour
 
 	private void UpdateNametag()
 	{
-		string nametagStringFromType = CharacterRes.GetNametagStringFromType(m_ActiveSlot.m_pAvatar.identifier);
-		if (string.IsNullOrEmpty(nametagStringFromType))
+		string sNametag = CharacterRes.GetNametagStringFromType(m_ActiveSlot.m_pAvatar.identifier);
+		if (string.IsNullOrEmpty(sNametag))
 		{
 			m_Nametag.SetActive(false);
 			return;
 		}
 		m_Nametag.SetActive(true);
-		UILabel componentInChildren = m_Nametag.GetComponentInChildren<UILabel>();
-		componentInChildren.text = nametagStringFromType;
+		m_Nametag.GetComponentInChildren<UILabel>().text = sNametag;
 	}
 
 	private void setupFriends()
 	{
 		m_StagingSlots = new Dictionary<int, StagingSlot>();
-		bool @bool = zCurrentUser.instance.getBool("HasCollectedLocalFriendsReward", false);
+		bool bHasCollectedReward = zCurrentUser.instance.getBool("HasCollectedLocalFriendsReward", false);
 		UIGlobal.setActiveSafe(m_FriendReward, false);
-		GameObject gameObject = NGUITools.AddChild(m_PrimaryParent, m_CharacterAvatarPrefabs[CharacterType.Chef]);
-		gameObject.transform.position = getPositionForIndex(-1);
-		UpdateRenderQueueForAvatar(gameObject);
+		GameObject oChef = NGUITools.AddChild(m_PrimaryParent, m_CharacterAvatarPrefabs[CharacterType.Chef]);
+		oChef.transform.position = getPositionForIndex(-1);
+		UpdateRenderQueueForAvatar(oChef);
 		// The chef's slot key comes after every friend and story-character slot
 		// (backgroundFriendCount + story count), so it cannot collide with the keys 0..n-1 that
 		// buildFriend fills.
-		int num = backgroundFriendCount + nonChefStoryCharacterOrder.Count;
-		m_StagingSlots[num] = new StagingSlot(new LocalFriendAvatar(gameObject, num, CharacterType.Chef));
-		m_StagingSlots[num].m_pAvatar.user = zCurrentUser.instance;
+		int nChefSlot = backgroundFriendCount + nonChefStoryCharacterOrder.Count;
+		m_StagingSlots[nChefSlot] = new StagingSlot(new LocalFriendAvatar(oChef, nChefSlot, CharacterType.Chef));
+		m_StagingSlots[nChefSlot].m_pAvatar.user = zCurrentUser.instance;
 		// Restoring the transform flips X for avatars that contain a ChefBuilder, so the chef
 		// faces the opposite way from friends.
-		m_StagingSlots[num].RepositionToOriginalTransform();
-		m_ActiveSlot = m_StagingSlots[num];
+		m_StagingSlots[nChefSlot].RepositionToOriginalTransform();
+		m_ActiveSlot = m_StagingSlots[nChefSlot];
 		UpdateNametag();
-		UIButtonZ[] componentsInChildren = gameObject.GetComponentsInChildren<UIButtonZ>();
-		foreach (UIButtonZ uIButtonZ in componentsInChildren)
+		foreach (UIButtonZ pButton in oChef.GetComponentsInChildren<UIButtonZ>())
 		{
-			uIButtonZ.m_IntData = num;
-			uIButtonZ.m_Owner = base.gameObject;
+			pButton.m_IntData = nChefSlot;
+			pButton.m_Owner = base.gameObject;
 		}
-		GameObject gameObject2 = NGUITools.AddChild(m_FriendsParent, m_FacebookAvatarPrefab);
-		gameObject2.transform.position = getPositionForIndex(m_FacebookPosition);
-		foreach (zUser item in zCurrentUser.instance.getLocalFriends())
+		GameObject oFacebookAvatar = NGUITools.AddChild(m_FriendsParent, m_FacebookAvatarPrefab);
+		oFacebookAvatar.transform.position = getPositionForIndex(m_FacebookPosition);
+		foreach (zUser user in zCurrentUser.instance.getLocalFriends())
 		{
 			// Only plain local friends, with no cutscene character type, are loaded into slots.
 			// Any without a usable head texture are deleted rather than shown.
-			if (item.getString("CutsceneCharacterType", "None") == "None")
+			if (user.getString("CutsceneCharacterType", "None") == "None")
 			{
-				if (!zFriendFlixUser.isHeadTextureReadyForUse(item))
+				if (!zFriendFlixUser.isHeadTextureReadyForUse(user))
 				{
-					deleteFriend(item);
+					deleteFriend(user);
 				}
 				else
 				{
-					m_ExistingLocalFriendAvatars.Add(item);
+					m_ExistingLocalFriendAvatars.Add(user);
 				}
 			}
 		}
@@ -543,12 +533,12 @@ public class UILocalFriendsList : MonoBehaviour
 
 	private void OnAnimatorEvent(AnimatorEvent e)
 	{
-		string text;
-		bool flag;
-		bool flag2;
-		if ((text = e.animatorEvent) != null)
+		string sEvent;
+		bool bOutrosDone;
+		bool bIntrosDone;
+		if ((sEvent = e.animatorEvent) != null)
 		{
-			switch (text)
+			switch (sEvent)
 			{
 			case "BoothExitComplete":
 				// During a delete, the exit animation's completion removes the user, builds a
@@ -561,16 +551,16 @@ public class UILocalFriendsList : MonoBehaviour
 				}
 				else
 				{
-					flag = false;
+					bOutrosDone = false;
 					// Swapping slots plays two outro animations; the swap only continues once both
 					// have reported BoothExitComplete. The count is then reset to 2 for the two
 					// intros.
 					m_PendingSwapAnimReferenceCount--;
 					if (m_PendingSwapAnimReferenceCount <= 0)
 					{
-						flag = true;
+						bOutrosDone = true;
 					}
-					if (flag)
+					if (bOutrosDone)
 					{
 						// If the player leaves a new, unaccepted friend in the primary slot to
 						// swap to another slot, the placeholder user created for it is deleted.
@@ -597,14 +587,14 @@ public class UILocalFriendsList : MonoBehaviour
 			case "BoothEntranceComplete":
 				if (m_DeletingAvatar == null)
 				{
-					flag2 = false;
+					bIntrosDone = false;
 					// The photo booth only opens again after both intro animations have finished.
 					m_PendingSwapAnimReferenceCount--;
 					if (m_PendingSwapAnimReferenceCount <= 0)
 					{
-						flag2 = true;
+						bIntrosDone = true;
 					}
-					if (flag2)
+					if (bIntrosDone)
 					{
 						StartEditActiveSlot();
 					}
@@ -616,11 +606,11 @@ public class UILocalFriendsList : MonoBehaviour
 
 	private void OnUIMessageEvent(UIMessageEvent e)
 	{
-		int intData = e.buttonZ.m_IntData;
-		string text;
-		if ((text = e.buttonZ.m_ClickCommand) != null)
+		int nSlot = e.buttonZ.m_IntData;
+		string sCommand;
+		if ((sCommand = e.buttonZ.m_ClickCommand) != null)
 		{
-			switch (text)
+			switch (sCommand)
 			{
 			case "cancel":
 			case "backbutton":
@@ -672,12 +662,12 @@ public class UILocalFriendsList : MonoBehaviour
 				{
 					break;
 				}
-				if (intData != m_ActiveSlot.m_pAvatar.index && m_StagingSlots.ContainsKey(intData))
+				if (nSlot != m_ActiveSlot.m_pAvatar.index && m_StagingSlots.ContainsKey(nSlot))
 				{
 					zAudioController.Play("SelectConfirm");
 					UIGlobal.setActiveSafe(m_Nametag, false);
 					HidePhotobooth();
-					m_PendingSwapSlot = intData;
+					m_PendingSwapSlot = nSlot;
 					m_PendingSwapAnimReferenceCount = 2;
 					StagingSlotDoOutro(m_StagingSlots[m_PendingSwapSlot]);
 					StagingSlotDoOutro(m_ActiveSlot);
@@ -715,8 +705,7 @@ public class UILocalFriendsList : MonoBehaviour
 				}
 				else
 				{
-					string characterDefaultHead = CharacterRes.GetCharacterDefaultHead(identifier);
-					SetToGuestHead(characterDefaultHead);
+					SetToGuestHead(CharacterRes.GetCharacterDefaultHead(identifier));
 				}
 				break;
 			}
@@ -827,8 +816,8 @@ public class UILocalFriendsList : MonoBehaviour
 	{
 		m_InFacebook = true;
 		m_FacebookFriendSettingsObject = UIPrefabber.Build(m_FacebookFriendSettingsPrefab, null);
-		UIFacebookFriendSettings component = m_FacebookFriendSettingsObject.GetComponent<UIFacebookFriendSettings>();
-		component.ExitCallback = delegate
+		UIFacebookFriendSettings pSettings = m_FacebookFriendSettingsObject.GetComponent<UIFacebookFriendSettings>();
+		pSettings.ExitCallback = delegate
 		{
 			HideChooseFacebookFriends();
 		};
@@ -865,16 +854,15 @@ public class UILocalFriendsList : MonoBehaviour
 			// If the chosen social-network friend is already assigned to a story character, that
 			// character gets a fresh local user with its default head, so the friend is only used
 			// once.
-			foreach (StagingSlot value in m_StagingSlots.Values)
+			foreach (StagingSlot pSlot in m_StagingSlots.Values)
 			{
-				if (value.m_pAvatar.identifier == m_Collision)
+				if (pSlot.m_pAvatar.identifier == m_Collision)
 				{
-					zUser user = (value.m_pAvatar.user = zFriendFlixUser.addNewLocalUser());
+					zUser user = (pSlot.m_pAvatar.user = zFriendFlixUser.addNewLocalUser());
 					zCurrentUser.instance.addFriend(user);
-					string characterDefaultHead = CharacterRes.GetCharacterDefaultHead(m_Collision);
-					user.setString("GuestHeadName", characterDefaultHead);
-					Game.Get.headPool.AddCutsceneCharacterHead(user, value.m_pAvatar.identifier);
-					value.m_pAvatar.avatar.GetComponentInChildren<FriendBuilder>().RebuildHead(user);
+					user.setString("GuestHeadName", CharacterRes.GetCharacterDefaultHead(m_Collision));
+					Game.Get.headPool.AddCutsceneCharacterHead(user, pSlot.m_pAvatar.identifier);
+					pSlot.m_pAvatar.avatar.GetComponentInChildren<FriendBuilder>().RebuildHead(user);
 					break;
 				}
 			}
@@ -902,46 +890,42 @@ public class UILocalFriendsList : MonoBehaviour
 	private void DoShare()
 	{
 		Game.Get.ResetCurrentCutsceneAnimInfo("LocalFriends");
-		List<StagingSlot> list = new List<StagingSlot>();
-		foreach (StagingSlot value in m_StagingSlots.Values)
+		List<StagingSlot> aSlots = new List<StagingSlot>(m_StagingSlots.Values);
+		AIUtils.Shuffle(aSlots);
+		int nFriendActor = 1;
+		foreach (StagingSlot pSlot in aSlots)
 		{
-			list.Add(value);
-		}
-		AIUtils.Shuffle(list);
-		int num = 1;
-		foreach (StagingSlot item in list)
-		{
-			if (item.m_pAvatar == null)
+			if (pSlot.m_pAvatar == null)
 			{
 				continue;
 			}
-			switch (item.m_pAvatar.identifier)
+			switch (pSlot.m_pAvatar.identifier)
 			{
 			case CharacterType.Chef:
 			{
-				ChefBuilder componentInChildren2 = item.m_pAvatar.avatar.GetComponentInChildren<ChefBuilder>();
-				if (componentInChildren2 != null)
+				ChefBuilder pChefBuilder = pSlot.m_pAvatar.avatar.GetComponentInChildren<ChefBuilder>();
+				if (pChefBuilder != null)
 				{
-					CutsceneAnimInfo.ActorInfo actorInfo2 = componentInChildren2.CalcCutsceneAnimActorInfo();
-					if (actorInfo2 != null)
+					CutsceneAnimInfo.ActorInfo pActorInfo = pChefBuilder.CalcCutsceneAnimActorInfo();
+					if (pActorInfo != null)
 					{
-						Game.Get.m_pCurrentCutsceneAnimInfo.AddActorInfo(componentInChildren2.m_CutsceneActorID, actorInfo2);
+						Game.Get.m_pCurrentCutsceneAnimInfo.AddActorInfo(pChefBuilder.m_CutsceneActorID, pActorInfo);
 					}
 				}
 				break;
 			}
 			case CharacterType.None:
 			{
-				FriendBuilder componentInChildren = item.m_pAvatar.avatar.GetComponentInChildren<FriendBuilder>();
-				if (componentInChildren != null)
+				FriendBuilder pFriendBuilder = pSlot.m_pAvatar.avatar.GetComponentInChildren<FriendBuilder>();
+				if (pFriendBuilder != null)
 				{
-					CutsceneAnimInfo.ActorInfo actorInfo = componentInChildren.CalcCutsceneAnimActorInfo();
-					if (actorInfo != null)
+					CutsceneAnimInfo.ActorInfo pActorInfo = pFriendBuilder.CalcCutsceneAnimActorInfo();
+					if (pActorInfo != null)
 					{
 						// Friend actor IDs get +1, +2, … so several friends do not overwrite one
 						// another in the cutscene actor list. The shuffle decides the order.
-						Game.Get.m_pCurrentCutsceneAnimInfo.AddActorInfo(componentInChildren.m_CutsceneActorID + num, actorInfo);
-						num++;
+						Game.Get.m_pCurrentCutsceneAnimInfo.AddActorInfo(pFriendBuilder.m_CutsceneActorID + nFriendActor, pActorInfo);
+						nFriendActor++;
 					}
 				}
 				break;
@@ -978,10 +962,10 @@ public class UILocalFriendsList : MonoBehaviour
 
 	private void EnableClickMeObjectsForAvatar(GameObject oAvatar, bool bEnable)
 	{
-		LocalFriendBlankHead componentInChildren = oAvatar.GetComponentInChildren<LocalFriendBlankHead>();
-		if (componentInChildren != null)
+		LocalFriendBlankHead pBlankHead = oAvatar.GetComponentInChildren<LocalFriendBlankHead>();
+		if (pBlankHead != null)
 		{
-			componentInChildren.EnableClickMeObjects(bEnable);
+			pBlankHead.EnableClickMeObjects(bEnable);
 		}
 		UpdateRenderQueueForAvatar(oAvatar);
 	}
@@ -993,13 +977,13 @@ public class UILocalFriendsList : MonoBehaviour
 		case CharacterType.None:
 		{
 			zUser user = m_ActiveSlot.m_pAvatar.user;
-			bool flag = user == null;
-			if (flag)
+			bool bNewUser = user == null;
+			if (bNewUser)
 			{
 				user = (m_ActiveSlot.m_pAvatar.user = zFriendFlixUser.addNewLocalUser());
 				zCurrentUser.instance.addFriend(user);
 			}
-			startEditUser(user, (!flag) ? PhotoBooth.UserType.editfriend : PhotoBooth.UserType.newfriend);
+			startEditUser(user, bNewUser ? PhotoBooth.UserType.newfriend : PhotoBooth.UserType.editfriend);
 			break;
 		}
 		case CharacterType.Chef:
@@ -1016,8 +1000,8 @@ public class UILocalFriendsList : MonoBehaviour
 
 	private void StagingSlotDoOutro(StagingSlot pSlot)
 	{
-		Animator componentInChildren = pSlot.m_pAvatar.avatar.GetComponentInChildren<Animator>();
-		componentInChildren.SetTrigger("TriggerLocalFriendOutro");
+		Animator pAnimator = pSlot.m_pAvatar.avatar.GetComponentInChildren<Animator>();
+		pAnimator.SetTrigger("TriggerLocalFriendOutro");
 	}
 
 	private void StagingSlotDoIntro(StagingSlot pSlot)
@@ -1059,20 +1043,19 @@ public class UILocalFriendsList : MonoBehaviour
 
 	private void SetShareObjectsEnabled(bool bEnable)
 	{
-		foreach (GameObject item in m_DisableForShare)
+		foreach (GameObject oObject in m_DisableForShare)
 		{
-			item.SetActive(bEnable);
+			oObject.SetActive(bEnable);
 		}
 	}
 
 	private void DeleteUser(LocalFriendAvatar pAvatar)
 	{
-		GameObject gameObject = AIUtils.RandomElement(m_ExitAnimPrefabs);
-		if (gameObject != null)
+		GameObject oExitAnimPrefab = AIUtils.RandomElement(m_ExitAnimPrefabs);
+		if (oExitAnimPrefab != null)
 		{
-			GameObject gameObject2 = Prefabber.Build(gameObject, base.transform);
-			UIBoothExitAnim componentInChildren = gameObject2.GetComponentInChildren<UIBoothExitAnim>();
-			componentInChildren.m_Actor = pAvatar.avatar.GetComponentInChildren<Actor>();
+			UIBoothExitAnim pExitAnim = Prefabber.Build(oExitAnimPrefab, base.transform).GetComponentInChildren<UIBoothExitAnim>();
+			pExitAnim.m_Actor = pAvatar.avatar.GetComponentInChildren<Actor>();
 		}
 		else
 		{
@@ -1113,9 +1096,9 @@ public class UILocalFriendsList : MonoBehaviour
 
 	private void Start()
 	{
-		foreach (CharacterToPrefab item in m_CharacterToAvatarMapping)
+		foreach (CharacterToPrefab pMapping in m_CharacterToAvatarMapping)
 		{
-			m_CharacterAvatarPrefabs[item.character] = item.prefab;
+			m_CharacterAvatarPrefabs[pMapping.character] = pMapping.prefab;
 		}
 		foreach (CharacterType characterType in CharacterRes.Get.CharacterTypes)
 		{
@@ -1128,10 +1111,10 @@ public class UILocalFriendsList : MonoBehaviour
 				nonChefStoryCharacterOrder.Add(characterType);
             }
 		}
-		UIToggleObject componentInChildren = base.gameObject.GetComponentInChildren<UIToggleObject>();
-		if (componentInChildren != null)
+		UIToggleObject pToggle = base.gameObject.GetComponentInChildren<UIToggleObject>();
+		if (pToggle != null)
 		{
-			UIGlobal.setActiveSafe(componentInChildren.m_Root, true);
+			UIGlobal.setActiveSafe(pToggle.m_Root, true);
 		}
 		setupFriends();
 		// The row starts shifted three columns left so the first friends are not hidden behind the
@@ -1140,8 +1123,8 @@ public class UILocalFriendsList : MonoBehaviour
 		m_FriendsParent.transform.position -= new Vector3(3f * m_FriendXOffset, 0f, 0f);
 		m_CurrentFriendCount = m_ExistingLocalFriendAvatars.Count;
 		UpdateFriendCount();
-		bool @bool = LocalSaveData.getBool("HasSeenLocalPhotoFriendListFTUE", false);
-		if (!@bool)
+		bool bHasSeenFTUE = LocalSaveData.getBool("HasSeenLocalPhotoFriendListFTUE", false);
+		if (!bHasSeenFTUE)
 		{
 			LocalSaveData.setBool("HasSeenLocalPhotoFriendListFTUE", true);
 			StagingSlot pSlot = null;
@@ -1162,15 +1145,15 @@ public class UILocalFriendsList : MonoBehaviour
 				SetStagingSlotActive(pSlot);
 			}
 		}
-		if (componentInChildren != null)
+		if (pToggle != null)
 		{
-			UIGlobal.setActiveSafe(componentInChildren.m_Root, false);
+			UIGlobal.setActiveSafe(pToggle.m_Root, false);
 		}
 		zHelpshift.LeaveBreadcrumb("EnterLocalFriends");
 		Analytics.Click("OpenLocalFriends", string.Empty);
 		StartCoroutine(crDelayedTurnOffPrimaryClickMeObjects());
 		StartEditActiveSlot();
-		if (!@bool)
+		if (!bHasSeenFTUE)
 		{
 			StartCoroutine(ShowInitialHelp());
 		}
@@ -1228,31 +1211,31 @@ public class UILocalFriendsList : MonoBehaviour
 		}
 		mEditinguser.saveIcon("HeadTexture", false);
 		zUserManager.instance.saveUsers();
-		string empty = string.Empty;
+		string sFriendID = string.Empty;
 		if (mEditinguser != null)
 		{
-			empty = mEditinguser.localID;
+			sFriendID = mEditinguser.localID;
 		}
 		else
 		{
-			empty = "Unknown friend";
+			sFriendID = "Unknown friend";
 		}
 		if (m_PhotoBoothUserType == PhotoBooth.UserType.newfriend)
 		{
 			if (e.m_eResult == PhotoboothDoneEvent.Result.Accepted)
 			{
-				zHelpshift.LeaveBreadcrumb("Photo booth new friend: " + empty);
+				zHelpshift.LeaveBreadcrumb("Photo booth new friend: " + sFriendID);
 			}
 		}
 		else if (m_PhotoBoothUserType == PhotoBooth.UserType.editfriend)
 		{
 			if (e.m_eResult == PhotoboothDoneEvent.Result.Accepted)
 			{
-				zHelpshift.LeaveBreadcrumb("Photo booth edit friend: " + empty);
+				zHelpshift.LeaveBreadcrumb("Photo booth edit friend: " + sFriendID);
 			}
 			else if (e.m_eResult == PhotoboothDoneEvent.Result.DeleteRequested)
 			{
-				zHelpshift.LeaveBreadcrumb("Photo booth delete friend: " + empty);
+				zHelpshift.LeaveBreadcrumb("Photo booth delete friend: " + sFriendID);
 			}
 		}
 		switch (e.m_eResult)
@@ -1272,12 +1255,11 @@ public class UILocalFriendsList : MonoBehaviour
 					startEditUser(mEditinguser, PhotoBooth.UserType.editfriend);
 					break;
 				}
-				FriendBuilder componentInChildren = m_ActiveSlot.m_pAvatar.avatar.GetComponentInChildren<FriendBuilder>();
 				m_DeletingAvatar = m_ActiveSlot.m_pAvatar;
-				Actor componentInChildren2 = m_ActiveSlot.m_pAvatar.avatar.GetComponentInChildren<Actor>();
-				if (componentInChildren2 != null)
+				Actor pActor = m_ActiveSlot.m_pAvatar.avatar.GetComponentInChildren<Actor>();
+				if (pActor != null)
 				{
-					componentInChildren2.ParamSet(Actor.eParams.PrepareExit, true);
+					pActor.ParamSet(Actor.eParams.PrepareExit, true);
 				}
 				// The count drops right away. The user data is removed later in
 				// OnReadyToDeleteUser, either after the exit animation or when the screen is
@@ -1326,20 +1308,19 @@ public class UILocalFriendsList : MonoBehaviour
 		{
 		case CharacterType.Chef:
 		{
-			ChefBuilder componentInChildren2 = m_ActiveSlot.m_pAvatar.avatar.GetComponentInChildren<ChefBuilder>();
-			HeadBase headUser2 = Game.Get.headPool.GetHeadUser();
-			if (headUser2 != null)
+			ChefBuilder pChefBuilder = m_ActiveSlot.m_pAvatar.avatar.GetComponentInChildren<ChefBuilder>();
+			HeadBase pHead = Game.Get.headPool.GetHeadUser();
+			if (pHead != null)
 			{
-				UserHead component2 = headUser2.GetComponent<UserHead>();
-				component2.setup(mEditinguser);
-				componentInChildren2.chef.AttachHead(headUser2, true);
-				GameObject original3 = null;
+				pHead.GetComponent<UserHead>().setup(mEditinguser);
+				pChefBuilder.chef.AttachHead(pHead, true);
+				GameObject oHatPrefab = null;
 				ChefShopManager.ChefOutfit.Variation equippedOutfitVariation = ChefShopManager.Get.GetEquippedOutfitVariation(zCurrentUser.instance);
 				if (equippedOutfitVariation != null)
 				{
-					original3 = (GameObject)Resources.Load(equippedOutfitVariation.m_HatPrefabName);
+					oHatPrefab = (GameObject)Resources.Load(equippedOutfitVariation.m_HatPrefabName);
 				}
-				componentInChildren2.chef.ShowChefHat(true, original3);
+				pChefBuilder.chef.ShowChefHat(true, oHatPrefab);
 			}
 			break;
 		}
@@ -1348,20 +1329,18 @@ public class UILocalFriendsList : MonoBehaviour
 			// The camera icon is moved to the friends parent before RebuildHead, so replacing the
 			// old head does not take the icon with it. It is then attached to the new head.
 			m_ActiveSlot.m_pAvatar.m_CameraInstance.transform.SetParent(m_FriendsParent.transform, false);
-			FriendBuilder componentInChildren = m_ActiveSlot.m_pAvatar.avatar.GetComponentInChildren<FriendBuilder>();
-			HeadBase headBase = componentInChildren.RebuildHead(mEditinguser).GetComponent<HeadBase>();
-			Transform transform = headBase.transform;
-			m_ActiveSlot.m_pAvatar.m_CameraInstance.transform.SetParent(transform, false);
+			FriendBuilder pFriendBuilder = m_ActiveSlot.m_pAvatar.avatar.GetComponentInChildren<FriendBuilder>();
+			Transform pHead = pFriendBuilder.RebuildHead(mEditinguser).GetComponent<HeadBase>().transform;
+			m_ActiveSlot.m_pAvatar.m_CameraInstance.transform.SetParent(pHead, false);
 			// The icon's scale is the inverse of the new head's scale, so a rebuilt head keeps the
 			// icon at its authored size.
-			m_ActiveSlot.m_pAvatar.m_CameraInstance.transform.localScale = new Vector3(1f / transform.localScale.x, 1f / transform.localScale.y, 1f / transform.localScale.z);
+			m_ActiveSlot.m_pAvatar.m_CameraInstance.transform.localScale = new Vector3(1f / pHead.localScale.x, 1f / pHead.localScale.y, 1f / pHead.localScale.z);
 			break;
 		}
 		default:
 		{
 			Game.Get.headPool.AddCutsceneCharacterHead(mEditinguser, m_ActiveSlot.m_pAvatar.identifier);
-			FriendBuilder componentInChildren = m_ActiveSlot.m_pAvatar.avatar.GetComponentInChildren<FriendBuilder>();
-			componentInChildren.RebuildHead(mEditinguser);
+			m_ActiveSlot.m_pAvatar.avatar.GetComponentInChildren<FriendBuilder>().RebuildHead(mEditinguser);
 			break;
 		}
 		}
@@ -1461,7 +1440,7 @@ public class UILocalFriendsList : MonoBehaviour
 		// The left drag limit is derived from the number of columns: background friends, unlocked
 		// story characters, and 2 more for the social network avatar and the chef. With 5 friends,
 		// 2 characters and an X offset of 0.5: 0.375 - 9 * 0.5 + 1 = -3.125.
-		this.min = this.max - ((float)(backgroundFriendCount + nonChefStoryCharacterOrder.Count + 2) * m_FriendXOffset) + 1f;
+		this.min = this.max - ((backgroundFriendCount + nonChefStoryCharacterOrder.Count + 2) * m_FriendXOffset) + 1f;
 		this.startInput = true;
 	}
 
@@ -1477,14 +1456,14 @@ public class UILocalFriendsList : MonoBehaviour
 			}
 			else
 			{
-				float num = this.startingTouchX - e.posTime.m_vPos.x;
+				float fTouchDelta = this.startingTouchX - e.posTime.m_vPos.x;
 				// Touch movement is in input points; dividing by 400 points per world unit
 				// converts it, and the sign makes the row follow the finger. A 200-point drag to
 				// the left moves the row 0.5 units left.
-				float num2 = -(num / this.eventPointsPerWorldUnit);
+				float fWorldDelta = -(fTouchDelta / this.eventPointsPerWorldUnit);
 				// While dragging, the row may overshoot the limits by the bounce zone;
 				// bounceBackCR later pulls it back inside [min, max].
-				this.m_FriendsParent.transform.position = new Vector3(Mathf.Min(Mathf.Max(this.startingObjectX + num2, this.min - this.bounceZone), this.max + this.bounceZone), this.m_FriendsParent.transform.position.y, this.m_FriendsParent.transform.position.z);
+				this.m_FriendsParent.transform.position = new Vector3(Mathf.Min(Mathf.Max(this.startingObjectX + fWorldDelta, this.min - this.bounceZone), this.max + this.bounceZone), this.m_FriendsParent.transform.position.y, this.m_FriendsParent.transform.position.z);
 			}
 		}
 	}
