@@ -205,11 +205,10 @@ public class CameraHandler : MonoBehaviour
         this.m_MoveQueue.Clear();
         this.m_Vel = 0f;
         this.m_InputType = CameraHandler.InputMoveType.End;
-        float y = this.m_Camera.transform.position.y;
         // The first level uses its own offset so the camera frames its node differently from the
         // other levels.
-        float b = ((Game.Get.selected.levelIndex == 0) ? this.m_FirstLevelOffset : this.m_LevelOffset);
-        y = Map.Get.GetYWorldPosRelativeToNode(nNodeIndex) + b;
+        float levelOffset = ((Game.Get.selected.levelIndex == 0) ? this.m_FirstLevelOffset : this.m_LevelOffset);
+        float y = Map.Get.GetYWorldPosRelativeToNode(nNodeIndex) + levelOffset;
         y = Mathf.Clamp(y, this.m_MinBounds, this.m_MaxBounds);
         this.SetCameraPosition(y);
         Map.Get.m_PlayerChef.transform.position = Map.Get.CalcWorldPos(Map.Get.m_fChefPos, Map.Get.m_vChefOffset, out Map.Get.m_ChefPositionValid);
@@ -227,13 +226,12 @@ public class CameraHandler : MonoBehaviour
         this.m_Vel = 0f;
         this.m_InputType = CameraHandler.InputMoveType.End;
         float oldPos = this.m_Camera.transform.position.y;
-        float vPos = this.m_Camera.transform.position.y;
         float posLevelOffset = ((Game.Get.selected.levelIndex == 0) ? this.m_FirstLevelOffset : this.m_LevelOffset);
-        vPos = Map.Get.m_PlayerChef.transform.position.y + posLevelOffset;
-        vPos = Mathf.Clamp(vPos, this.m_MinBounds, this.m_MaxBounds);
+        float targetPos = Map.Get.m_PlayerChef.transform.position.y + posLevelOffset;
+        targetPos = Mathf.Clamp(targetPos, this.m_MinBounds, this.m_MaxBounds);
         if (time <= 0f)
         {
-            this.SetCameraPosition(vPos);
+            this.SetCameraPosition(targetPos);
         }
         else
         {
@@ -250,12 +248,12 @@ public class CameraHandler : MonoBehaviour
                 // Ease-out curve 2r - r². For example, r = 0.5 gives 0.75, and r = 1 gives 1 with
                 // zero slope.
                 ratio = -(ratio * ratio - 2f * ratio);
-                float pos = (vPos - oldPos) * ratio + oldPos;
+                float pos = (targetPos - oldPos) * ratio + oldPos;
                 this.SetCameraPosition(pos);
                 yield return null;
             }
         }
-        this.SetCameraPosition(vPos);
+        this.SetCameraPosition(targetPos);
         this.m_isFirstMovement = true;
         Map.Get.CalcViewSections(true);
         Map.Get.CalcViewSections(false);
@@ -272,26 +270,26 @@ public class CameraHandler : MonoBehaviour
         {
             return;
         }
-        Map.SectionData value = Map.Get.m_SectionsLoaded.First.Value;
-        Map.SectionData value2 = Map.Get.m_SectionsLoaded.Last.Value;
+        Map.SectionData firstSection = Map.Get.m_SectionsLoaded.First.Value;
+        Map.SectionData lastSection = Map.Get.m_SectionsLoaded.Last.Value;
         // m_BoundsOffset is added at the bottom and subtracted at the top. With -22, both limits
         // pull 22 units inward from the loaded section edges.
-        this.m_MinBounds = Map.Get.m_Chapters.TransformPoint(value.vBottom).y + this.m_BoundsOffset;
-        if (value2.mapWall.m_IsLastSection)
+        this.m_MinBounds = Map.Get.m_Chapters.TransformPoint(firstSection.vBottom).y + this.m_BoundsOffset;
+        if (lastSection.mapWall.m_IsLastSection)
         {
             // The last section uses its own offset so the camera stops short of the end of the
             // map.
-            this.m_MaxBounds = Map.Get.m_Chapters.TransformPoint(value2.vTop).y + this.m_LastBoundsOffset;
+            this.m_MaxBounds = Map.Get.m_Chapters.TransformPoint(lastSection.vTop).y + this.m_LastBoundsOffset;
             return;
         }
-        this.m_MaxBounds = Map.Get.m_Chapters.TransformPoint(value2.vTop).y - this.m_BoundsOffset;
+        this.m_MaxBounds = Map.Get.m_Chapters.TransformPoint(lastSection.vTop).y - this.m_BoundsOffset;
     }
 
     private void Update()
     {
         // dt never falls below 1/60 s, which caps the swipe speed computed from a single very
         // short frame.
-        float num = Mathf.Max(0.016666668f, Time.deltaTime);
+        float dt = Mathf.Max(0.016666668f, Time.deltaTime);
         // With no new move this frame, the new position equals the previous one, which reads as a
         // Hold.
         this.m_NewScreenPos = this.m_PrevScreenPos;
@@ -302,8 +300,7 @@ public class CameraHandler : MonoBehaviour
             return;
         }
         this.FetchNewScreenPos();
-        bool flag = this.UpdateCameraPosition(this.m_PrevScreenPos, this.m_NewScreenPos, num);
-        if (flag)
+        if (this.UpdateCameraPosition(this.m_PrevScreenPos, this.m_NewScreenPos, dt))
         {
             Map.Get.CalcViewSections(this.m_newDeltaPos > 0f);
         }
@@ -352,13 +349,13 @@ public class CameraHandler : MonoBehaviour
 
     private bool UpdateCameraPosition(float fPrevPos, float fPos, float dt)
     {
-        float num = this.m_Vel;
+        float vel = this.m_Vel;
         if (this.m_InputType == CameraHandler.InputMoveType.Middle)
         {
             // Prev minus new: dragging the finger down the screen gives a positive value and moves
             // the camera up.
-            float num2 = fPrevPos - fPos;
-            float swipeSpeed = num2 / dt;
+            float screenDelta = fPrevPos - fPos;
+            float swipeSpeed = screenDelta / dt;
             CameraHandler.GestureType gestureType = this.GetGestureType(swipeSpeed);
             switch (gestureType)
             {
@@ -367,13 +364,13 @@ public class CameraHandler : MonoBehaviour
                     // frame then keeps only 5% of the speed with the 0.95 default.
                     if (this.m_stopTimer < 0f)
                     {
-                        num *= 1f - this.m_FingerHoldDampingFactor;
+                        vel *= 1f - this.m_FingerHoldDampingFactor;
                     }
                     break;
                 case CameraHandler.GestureType.SlowSwipe:
                     // A slow swipe replaces the velocity outright, so the camera follows the
                     // finger with no built-up momentum.
-                    num = 2f * swipeSpeed;
+                    vel = 2f * swipeSpeed;
                     break;
                 case CameraHandler.GestureType.FastSwipe:
                     // Only the sound time is recorded here; nothing is played at this point.
@@ -384,52 +381,52 @@ public class CameraHandler : MonoBehaviour
                     // A fast swipe in the same direction adds to the velocity. A reversal discards
                     // the old velocity. With speed 3 and factor 2, this adds 12 before the clamp
                     // to ±m_MaxCameraSpeed.
-                    if (num * swipeSpeed >= 0f)
+                    if (vel * swipeSpeed >= 0f)
                     {
-                        num += this.m_accelerationFactor * 2f * swipeSpeed;
+                        vel += this.m_accelerationFactor * 2f * swipeSpeed;
                     }
                     else
                     {
-                        num = 2f * swipeSpeed;
+                        vel = 2f * swipeSpeed;
                     }
                     break;
             }
             this.m_stopTimer -= dt;
-            num = Mathf.Clamp(num, -this.m_MaxCameraSpeed, this.m_MaxCameraSpeed);
+            vel = Mathf.Clamp(vel, -this.m_MaxCameraSpeed, this.m_MaxCameraSpeed);
         }
         else
         {
-            if (num == 0f)
+            if (vel == 0f)
             {
                 return false;
             }
             // With no touch, the velocity decays 5% a frame at the default factor, and it snaps to
             // 0 below 0.005 so the inertia ends.
-            num = ((Mathf.Abs(num) >= 0.005f) ? (num * (1f - this.m_velocityDampingFactor)) : 0f);
+            vel = ((Mathf.Abs(vel) >= 0.005f) ? (vel * (1f - this.m_velocityDampingFactor)) : 0f);
         }
-        this.m_Vel = num;
+        this.m_Vel = vel;
         this.m_PrevScreenPos = this.m_NewScreenPos;
-        this.m_newDeltaPos = num * dt;
+        this.m_newDeltaPos = vel * dt;
         if (this.m_newDeltaPos != 0f || this.m_isFirstMovement)
         {
             float y = this.m_Camera.transform.position.y;
             // The velocity is in screen ratio, so it is scaled by the orthographic size to get
             // world units.
-            float num3 = y + this.m_newDeltaPos * this.m_Camera.orthographicSize;
-            bool flag = false;
-            if (num3 < this.m_MinBounds)
+            float newY = y + this.m_newDeltaPos * this.m_Camera.orthographicSize;
+            bool reachedTop = false;
+            if (newY < this.m_MinBounds)
             {
-                num3 = this.m_MinBounds;
+                newY = this.m_MinBounds;
             }
-            else if (num3 > this.m_MaxBounds)
+            else if (newY > this.m_MaxBounds)
             {
                 // Only the top limit sets the flag; reaching the bottom limit is silent.
-                flag = true;
-                num3 = this.m_MaxBounds;
+                reachedTop = true;
+                newY = this.m_MaxBounds;
             }
             // The delta is recomputed after clamping, so parallax objects and listeners get the
             // distance the camera actually moved.
-            this.m_newDeltaPos = num3 - y;
+            this.m_newDeltaPos = newY - y;
             this.m_Camera.transform.Translate(0f, this.m_newDeltaPos, 0f);
             // Parallax
             foreach (MapParallaxObject mapParallaxObject in Map.Get.m_RegisteredMapParallaxObjects)
@@ -437,14 +434,14 @@ public class CameraHandler : MonoBehaviour
                 mapParallaxObject.CameraMoved(this.m_newDeltaPos);
             }
             MapAmbientLightDriver.instance.UpdateColor();
-            bool flag2 = this.m_newDeltaPos != 0f;
+            bool moved = this.m_newDeltaPos != 0f;
             // Listeners fire only if the camera moved this frame and hit the top. They don't fire
             // on every frame spent resting at the limit.
-            if (this.m_pUpperLimitReachedDelegate != null && flag && flag2)
+            if (this.m_pUpperLimitReachedDelegate != null && reachedTop && moved)
             {
                 this.m_pUpperLimitReachedDelegate();
             }
-            return flag2;
+            return moved;
         }
         return false;
     }
