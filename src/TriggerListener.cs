@@ -4,9 +4,7 @@ public class TriggerListener : MonoBehaviour
 {
 	public void TriggerChildren(string triggerName)
 	{
-		Animator[] componentsInChildren = GetComponentsInChildren<Animator>();
-		Animator[] array = componentsInChildren;
-		foreach (Animator animator in array)
+		foreach (Animator animator in GetComponentsInChildren<Animator>())
 		{
 			// The Animator on this object itself is excluded; only child objects are triggered.
 			if (animator.gameObject != base.gameObject)
@@ -20,14 +18,12 @@ public class TriggerListener : MonoBehaviour
 	{
 		// Only Bodies that have an Animator on the same object are triggered; the listener's own
 		// object is not excluded here.
-		Body[] componentsInChildren = GetComponentsInChildren<Body>();
-		Body[] array = componentsInChildren;
-		foreach (Body body in array)
+		foreach (Body body in GetComponentsInChildren<Body>())
 		{
-			Animator component = body.GetComponent<Animator>();
-			if (component != null)
+			Animator animator = body.GetComponent<Animator>();
+			if (animator != null)
 			{
-				component.SetTrigger(triggerName);
+				animator.SetTrigger(triggerName);
 			}
 		}
 	}
