@@ -256,12 +256,12 @@ public class zpackages : MonoBehaviour
 		};
 		IAPPackage = new InAppPurchasePackage(Net, ServicesCommon, Track, coroutinesPackage, servicesSettings, settings, DeviceInfoDetector);
 		// Any environment other than Prod is reported as "development".
-		string text2 = "development";
+		string eosEnvironment = "development";
 		if (AppEnv == EAppEnvironment.Prod)
 		{
-			text2 = "production";
+			eosEnvironment = "production";
 		}
-		EOS = new EOSPackage(ServicesCommon, DeviceInfoDetector, text2);
+		EOS = new EOSPackage(ServicesCommon, DeviceInfoDetector, eosEnvironment);
 		// Both handlers hand work to the Unity thread through the dispatcher.
 		TaskScheduler.UnobservedTaskException += delegate
 		{
