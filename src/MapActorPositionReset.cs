@@ -40,12 +40,11 @@ public class MapActorPositionReset : MonoBehaviour
 
 	private void Update()
 	{
-		if (!(m_Actor == null))
+		if (m_Actor != null)
 		{
 			// The reset fires whenever the actor comes closer than the distance, measured between
 			// world positions.
-			bool flag = m_ResetTriggerDistance > Vector3.Distance(m_Actor.transform.position, m_ResetTrigger.position);
-			if (flag)
+			if (m_ResetTriggerDistance > Vector3.Distance(m_Actor.transform.position, m_ResetTrigger.position))
 			{
 				m_Actor.transform.position = m_ResetPosition.transform.position;
 			}
