@@ -42,10 +42,10 @@ public class CharacterOutfitFX : MonoBehaviour
                 particleSystem.simulationSpace = ParticleSystemSimulationSpace.World;
                 particleSystem.Stop();
             }
-            foreach (ParticleSystem particleSystem2 in this.m_ParticleSystems3D)
+            foreach (ParticleSystem particleSystem in this.m_ParticleSystems3D)
             {
-                particleSystem2.simulationSpace = ParticleSystemSimulationSpace.World;
-                particleSystem2.Stop();
+                particleSystem.simulationSpace = ParticleSystemSimulationSpace.World;
+                particleSystem.Stop();
             }
         }
     }
