@@ -96,10 +96,10 @@ public class CounterProps : MonoBehaviour {
 		if (actor != null && m_Items.Count > 0) {
 			GameObject item = AIUtils.PopFirst(m_Items);
 			if (item != null && item.transform.childCount > 0) {
-				Transform item0 = item.transform.GetChild(0);
-				actor.Attach(item0, attachJoint, false);
-				item0.localPosition = Vector3.zero;
-                item0.eulerAngles = Vector3.zero;
+				Transform prop = item.transform.GetChild(0);
+				actor.Attach(prop, attachJoint, false);
+				prop.localPosition = Vector3.zero;
+                prop.eulerAngles = Vector3.zero;
                 ZEventSystem.Raise(new CounterPropUpdateEvent(this.Count));
 			}
 
