@@ -206,10 +206,10 @@ public partial class Puzzle : MonoBehaviour
                 // Otherwise the round resumes.
                 if (this.m_bPaused)
                 {
-                    UIQuitConfirmScreen component = this.m_UIQuitConfirm.GetComponent<UIQuitConfirmScreen>();
-                    if (component != null && component.m_BackgroundDim != null)
+                    UIQuitConfirmScreen quitConfirm = this.m_UIQuitConfirm.GetComponent<UIQuitConfirmScreen>();
+                    if (quitConfirm != null && quitConfirm.m_BackgroundDim != null)
                     {
-                        component.m_BackgroundDim.SetActive(false);
+                        quitConfirm.m_BackgroundDim.SetActive(false);
                     }
                     UIGlobal.instance.playIntro(this.m_PauseMenuDialog);
                 }
@@ -297,10 +297,10 @@ public partial class Puzzle : MonoBehaviour
                 AIUtils.PopLast<string>(m_sBackButtonFunction);
                 if (m_bPaused)
                 {
-                    UISettingsPane component = this.m_UIInGameSettings.GetComponent<UISettingsPane>();
-                    if (component != null && component.m_BackgroundDim != null)
+                    UISettingsPane settingsPane = this.m_UIInGameSettings.GetComponent<UISettingsPane>();
+                    if (settingsPane != null && settingsPane.m_BackgroundDim != null)
                     {
-                        component.m_BackgroundDim.SetActive(false);
+                        settingsPane.m_BackgroundDim.SetActive(false);
                     }
                     UIGlobal.instance.playIntro(m_PauseMenuDialog);
                 }
