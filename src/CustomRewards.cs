@@ -221,11 +221,7 @@ public class CustomRewards : MonoBehaviour
 				continue;
 			}
 
-			int nRewardIndex = -1;
-			if(!m_rewardIDToRewardIndex.TryGetValue(sRewardID, out nRewardIndex))
-			{
-				nRewardIndex = -1;
-			}
+			int nRewardIndex = GetRewardIndex(sRewardID);
 			CustomReward reward = null;
 			// An unknown rewardID is read into a new reward that is never added to rewardList.
 			if(nRewardIndex < 0)
