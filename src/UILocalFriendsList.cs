@@ -415,10 +415,10 @@ public class UILocalFriendsList : MonoBehaviour
 				pFriendBuilder.m_CutsceneCharacterType = characterType;
 				pFriendBuilder.m_HeadAccessory = HeadBase.eHeadAccesories.cutscene_character;
 			}
-			if (i < m_ExistingLocalFriendAvatars.Count)
+			if (i < backgroundFriendCount && i < m_ExistingLocalFriendAvatars.Count)
 			{
-				// Only the first m_ExistingLocalFriendAvatars.Count slots have a saved friend; the
-				// rest are built blank.
+				// Only the first m_ExistingLocalFriendAvatars.Count plain slots have a saved friend;
+				// the rest are built blank.
 				pFriendBuilder.m_ForceLocalFriendIndex = m_ExistingLocalFriendAvatars[i].getInt("LocalFriendSlotIndex", -1);
 			}
 			pFriendBuilder.m_Counter = i;
@@ -442,7 +442,7 @@ public class UILocalFriendsList : MonoBehaviour
 		// transform it recorded, is dropped.
 		m_StagingSlots[i] = new StagingSlot(new LocalFriendAvatar(oAvatar, i, characterType));
 		m_StagingSlots[i].m_pAvatar.m_CameraInstance = oCameraIcon;
-		if (i < m_ExistingLocalFriendAvatars.Count)
+		if (i < backgroundFriendCount && i < m_ExistingLocalFriendAvatars.Count)
 		{
 			m_StagingSlots[i].m_pAvatar.user = m_ExistingLocalFriendAvatars[i];
 		}

@@ -290,6 +290,25 @@ public class SocialTests
 		Assert.Empty(EngineHost.Exceptions);
 	});
 
+	/// <summary>More photo friends than the list's plain slots, with a story character met: leaving the list keeps them all.</summary>
+	[Fact]
+	public void LeavingTheListKeepsPhotoFriendsBeyondItsPlainSlots() => TestGame.InNewWorld(() =>
+	{
+		ToMapPastTheEvent();
+		for (int i = 0; i <= UILocalFriendsList.backgroundFriendCount; i++)
+		{
+			zUser oFriend = zFriendFlixUser.addNewLocalUser();
+			oFriend.setTexture2D("HeadTexture", new Texture2D(8, 6));
+			zCurrentUser.instance.addFriend(oFriend);
+		}
+		zCurrentUser.instance.setBool(CharacterRes.GetUnlockedSaveDataKeyForType(CharacterType.SousChef), true);
+		DragOnTheBlankHeads();
+		AwaitLocalFriends();
+		TestGame.Tap("LocalFriendsBooth(Clone)/BackButton");
+		Assert.True(TestGame.RunUntil(() => Game.Get.gameState == Game.eStates.map && EngineHost.Find("Map/Hud") != null, 10f), "the map did not come back");
+		Assert.Equal(UILocalFriendsList.backgroundFriendCount + 1, zCurrentUser.instance.getLocalFriends().Count);
+	});
+
 	[Fact]
 	public void TheBoothsGuestButtonOffersTheGuestHeadsAndTheChosenOneBecomesTheChefsFace() => TestGame.InNewWorld(() =>
 	{
