@@ -86,12 +86,11 @@ public class AdProviderAppLovin : ZAdProvider
             AppLovin.PreloadInterstitial();
             break;
         case "LOADFAILED":
-            if (m_fnOnAdEnded != null)
-                m_fnOnAdEnded(EAdResults.Fail);
+            // A failed preload ends no ad (none plays before one is loaded): another is asked for.
+            AppLovin.PreloadInterstitial();
             break;
         case "REWARDEDLOADFAILED":
-            if (m_fnOnAdEnded != null)
-                m_fnOnAdEnded(EAdResults.Fail);
+            AppLovin.LoadRewardedInterstitial();
             break;
         case "DISPLAYEDREWARDED":
             break;

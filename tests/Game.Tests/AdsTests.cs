@@ -50,6 +50,22 @@ public class AdsTests
 		Assert.True(UIGlobal.instance.inputEnabled);
 	});
 
+	// Ads that found no fill are asked for again, and come once the network has some.
+	[Fact]
+	public void AnAdThatFailedToLoadIsAskedForAgain() => TestGame.InNewWorld(() =>
+	{
+		AppLovin.HasFill = false;
+		TestGame.Boot();
+		Assert.True(TestGame.RunUntil(() => ExperimentFetches > 0, 10f), "no game config sync");
+		TestGame.Run(0.5f);
+		TestGame.Tap("PlayButton");
+		TestGame.Run(1f);
+		Assert.False(AdSystemGame.IsAvailable(ZAdProvider.EAdTypes.Rewarded));
+
+		AppLovin.HasFill = true;
+		Assert.True(TestGame.RunUntil(() => AdSystemGame.IsAvailable(ZAdProvider.EAdTypes.Rewarded) && AppLovin.HasPreloadedInterstitial(), 5f), "no ad after the failure");
+	});
+
 	[Theory]
 	[InlineData(1, 1, true)]
 	[InlineData(2, 1, false)] // the session's two videos are watched
