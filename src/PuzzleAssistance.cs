@@ -262,10 +262,18 @@ public class PuzzleAssistance
 		m_fGap -= gapTarget;
 		m_nPiecesTotalAssisted++;
 
+		// The type with the highest boost; among equal boosts the last one.
 		PuzzlePieceSet.WeightedPiece pBestType = null;
+		int nBestBoost = -1;
 		foreach (var type in psd.matchingTypes)
 		{
-			pBestType = type;
+			int nBoost;
+			pieceTypeBoost.TryGetValue(type.m_Prefab, out nBoost);
+			if (nBoost >= nBestBoost)
+			{
+				nBestBoost = nBoost;
+				pBestType = type;
+			}
 		}
 
 		return pBestType;
@@ -296,6 +304,13 @@ public class PuzzleAssistance
 		foreach (Collectible.sub s in subs)
 		{
 			if (s == null || s.subComplete) continue;
+
+			foreach (GameObject pf in s.subRequirement.prefabList)
+			{
+				int nOld;
+				pieceTypeBoost.TryGetValue(pf, out nOld);
+				pieceTypeBoost[pf] = Mathf.Max(nOld, nBoost);
+			}
 		}
 	}
 
