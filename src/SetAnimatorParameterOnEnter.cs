@@ -32,9 +32,9 @@ public class SetAnimatorParameterOnEnter : StateMachineBehaviour
 			case ParameterType.pFLOAT:
 			{
 				float			fl = 0.0f;
-				// Unparsable numbers leave the parameter unchanged. Parsing uses the current
-				// culture.
-				if (float.TryParse( m_Value, out fl ))			{ animator.SetFloat( m_Parameter, fl );		}
+				// Unparsable numbers leave the parameter unchanged. The authored value is read with
+				// a dot for decimals, whatever the device's culture.
+				if (float.TryParse( m_Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out fl ))			{ animator.SetFloat( m_Parameter, fl );		}
 			} break;
 
 			case ParameterType.pINT:
