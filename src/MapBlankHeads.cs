@@ -1,7 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Shows placeholder heads until enough local friends have picked a cutscene character.
+/// Shows placeholder heads until the player has enough plain local friends (friends who play no
+/// cutscene character).
 /// </summary>
 public class MapBlankHeads : MapFriendOverride {
     public GameObject m_BlankGroup;
